@@ -53,7 +53,7 @@ namespace MigrationTool_01 {
 			System.Windows.Forms.Application.DoEvents();			
 			label18.Text = "Current progress : Load xml files ...";
 			System.Windows.Forms.Application.DoEvents();
-			ImportSQL fDAL = new ImportSQL();
+			ImportWelsaRixSQL fDAL = new ImportWelsaRixSQL();
 			using (SqlConnection sourceConnection = new  SqlConnection(ImportRF.ImportConnString(DataSource,dbName))) {
 			try {
 				sourceConnection.Open();
@@ -70,7 +70,7 @@ namespace MigrationTool_01 {
 				label18.Text = "Current progress : Importing process started ...";
 				sysStr = label18.Text;
 				System.Windows.Forms.Application.DoEvents();				
-				SqlCommand MyCommand = new SqlCommand(ImportSQL.ImpAddrRootPathGet(),sourceConnection);
+				SqlCommand MyCommand = new SqlCommand(ImportWelsaRixSQL.ImpAddrRootPathGet(),sourceConnection);
 				MyCommand.Parameters.Add("@xStorageID",System.Data.SqlDbType.Int).Value = 101;					        
 				SqlDataReader MyReader = MyCommand.ExecuteReader(); 
 				MyReader.Read();
@@ -105,7 +105,7 @@ namespace MigrationTool_01 {
 								dCmd.Dispose();
 								dReader.Close();
 								dReader.Dispose();															
-								SqlCommand dMyCommand = new SqlCommand(ImportSQL.fxspDomainCr(),sourceConnection);
+								SqlCommand dMyCommand = new SqlCommand(ImportWelsaRixSQL.fxspDomainCr(),sourceConnection);
 								dMyCommand.CommandType = CommandType.StoredProcedure;
 								dMyCommand.Parameters.Add("@xParentDomainID",System.Data.SqlDbType.BigInt).Value = 0;
 								dMyCommand.Parameters.Add("@xDomainName",System.Data.SqlDbType.NVarChar,100).Value = xFxtbDomainName;
@@ -119,7 +119,7 @@ namespace MigrationTool_01 {
 								dMyCommand.ExecuteNonQuery();
 								xOldDomainID = System.Convert.ToInt64(dMyCommand.Parameters["@xDomainID"].Value);
 								dMyCommand.Dispose();
-								SqlCommand dMyCommand2 = new SqlCommand(ImportSQL.tbImpDomainsLinksInsert(),sourceConnection);
+								SqlCommand dMyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpDomainsLinksInsert(),sourceConnection);
 								dMyCommand2.Parameters.Add("@xNewDomainID",System.Data.SqlDbType.BigInt).Value = xOldDomainID;
 								dMyCommand2.Parameters.Add("@xOldDomainID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(xOldFxtbDomainID);
 								dMyCommand2.CommandTimeout = 300;
@@ -133,7 +133,7 @@ namespace MigrationTool_01 {
 								dCmd.Dispose();
 								dReader.Close();
 								dReader.Dispose();	
-								SqlCommand dMyCommand2 = new SqlCommand(ImportSQL.fxtbDomainNameUpdate(),sourceConnection);
+								SqlCommand dMyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxtbDomainNameUpdate(),sourceConnection);
 								dMyCommand2.Parameters.Add("@xDomainName",System.Data.SqlDbType.NVarChar,100).Value = xFxtbDomainName;
 								dMyCommand2.Parameters.Add("@xNewDomainID",System.Data.SqlDbType.BigInt).Value = xOldDomainID;
 								dMyCommand2.CommandTimeout = 300;
@@ -190,7 +190,7 @@ namespace MigrationTool_01 {
 					tMyCommand0.Parameters.Clear() ;
 					tMyCommand0.Dispose();
 
-					SqlCommand tMyCommand = new SqlCommand(ImportSQL.tmpspUserCr(),sourceConnection);
+					SqlCommand tMyCommand = new SqlCommand(ImportWelsaRixSQL.tmpspUserCr(),sourceConnection);
 					tMyCommand.CommandType = CommandType.StoredProcedure;
 					//Load the data and convert into Datatable
 					if(userDs.Tables.Count > 0) {
@@ -201,7 +201,7 @@ namespace MigrationTool_01 {
 								tUserRoleID = 1;
 							}
 							sysStr = "Reading New Domain ID";
-							SqlCommand tMyCommand2 = new SqlCommand(ImportSQL.tbImpDomainsLinksSelect(),sourceConnection);
+							SqlCommand tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpDomainsLinksSelect(),sourceConnection);
 							tMyCommand2.Parameters.Add("@xOldParentDomainID",System.Data.SqlDbType.BigInt).Value = drUser["xGroupID"].ToString();
 							tMyCommand2.CommandTimeout = 300;
 							SqlDataReader tReader = tMyCommand2.ExecuteReader();
@@ -249,7 +249,7 @@ namespace MigrationTool_01 {
 								tMyCommand.Parameters.Clear();
 								tMyCommand.Dispose();	
 								sysStr = "Insert default Address Book ID into temp table";
-								tMyCommand2 = new SqlCommand(ImportSQL.tbImpContactAddrBookDefaultInsert(),sourceConnection);
+								tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpContactAddrBookDefaultInsert(),sourceConnection);
 								tMyCommand2.Parameters.Add("@xOldUserID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
 								tMyCommand2.Parameters.Add("@xNewAddrBookID",System.Data.SqlDbType.Int).Value = xNewAddrBookID;
 								tMyCommand2.CommandTimeout = 300;
@@ -269,7 +269,7 @@ namespace MigrationTool_01 {
 							}
 							sysStr = "Update User's config value";
 							string[] strConfig = new string[4] {"COMPANY.ADDR.STATE","COMPANY.NAME","FAX.SEND.LOCAL.CALLER.ID","FAX.SEND.LOCAL.NUMBER"};
-							SqlCommand IN_fxsp_User_Cfg_Update = new SqlCommand(ImportSQL.fxspUserCfgUpd(),sourceConnection);
+							SqlCommand IN_fxsp_User_Cfg_Update = new SqlCommand(ImportWelsaRixSQL.fxspUserCfgUpd(),sourceConnection);
 							IN_fxsp_User_Cfg_Update.CommandType = CommandType.StoredProcedure;
 							for (int a = 0; a < strConfig.Length; a++) {
 								if (drUser[(string)strConfig.GetValue(a)].ToString() != string.Empty) {
@@ -283,13 +283,13 @@ namespace MigrationTool_01 {
 								}
 							}
 							IN_fxsp_User_Cfg_Update.Dispose();	
-							tMyCommand2 = new SqlCommand(ImportSQL.UpdateUserNotifySetting(),sourceConnection);
+							tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.UpdateUserNotifySetting(),sourceConnection);
 							tMyCommand2.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
 							tMyCommand2.ExecuteNonQuery();
 							tMyCommand2.Parameters.Clear();
 							tMyCommand2.Dispose() ;				
 							sysStr = "Create User's self contact profile";
-							tMyCommand2 = new SqlCommand(ImportSQL.fxspContactCr(),sourceConnection);
+							tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxspContactCr(),sourceConnection);
 							tMyCommand2.CommandType = CommandType.StoredProcedure;
 							tMyCommand2.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
 							tMyCommand2.Parameters.Add("@xAddrBookID",System.Data.SqlDbType.Int).Value = 0;
@@ -324,7 +324,7 @@ namespace MigrationTool_01 {
 								if (drUser["xRouteFmt"].ToString() == "5") {
 									rfStr = " FMT=PDF"; 
 								}
-								tMyCommand2 = new SqlCommand(ImportSQL.fxspContactAddressCr(),sourceConnection);
+								tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxspContactAddressCr(),sourceConnection);
 								tMyCommand2.CommandType = CommandType.StoredProcedure;
 								tMyCommand2.Parameters.Add("@xContactID",System.Data.SqlDbType.BigInt).Value = xNewContactID;
 								tMyCommand2.Parameters.Add("@xAddressTypeID",System.Data.SqlDbType.TinyInt).Value = 1;
@@ -346,7 +346,7 @@ namespace MigrationTool_01 {
 							//mobile
 							if (drUser["xMobile"].ToString() != string.Empty) {
 								sysStr = "Create user mobile address";
-								tMyCommand2 = new SqlCommand(ImportSQL.fxspContactAddressCr(),sourceConnection);
+								tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxspContactAddressCr(),sourceConnection);
 								tMyCommand2.CommandType = CommandType.StoredProcedure;
 								tMyCommand2.Parameters.Add("@xContactID",System.Data.SqlDbType.BigInt).Value = xNewContactID;
 								tMyCommand2.Parameters.Add("@xAddressTypeID",System.Data.SqlDbType.TinyInt).Value = 7;
@@ -368,7 +368,7 @@ namespace MigrationTool_01 {
 							//fax
 							if (drUser["xFaxNo"].ToString() != string.Empty) {
 								sysStr = "Create user fax address";
-								tMyCommand2 = new SqlCommand(ImportSQL.fxspContactAddressCr(),sourceConnection);
+								tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxspContactAddressCr(),sourceConnection);
 								tMyCommand2.CommandType = CommandType.StoredProcedure;
 								tMyCommand2.Parameters.Add("@xContactID",System.Data.SqlDbType.BigInt).Value = xNewContactID;
 								tMyCommand2.Parameters.Add("@xAddressTypeID",System.Data.SqlDbType.TinyInt).Value = 2;
@@ -390,7 +390,7 @@ namespace MigrationTool_01 {
 							//phone
 							if (drUser["xPhoneNo"].ToString() != string.Empty) {
 								sysStr = "Create user phone address";
-								tMyCommand2 = new SqlCommand(ImportSQL.fxspContactAddressCr(),sourceConnection);
+								tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxspContactAddressCr(),sourceConnection);
 								tMyCommand2.CommandType = CommandType.StoredProcedure;
 								tMyCommand2.Parameters.Add("@xContactID",System.Data.SqlDbType.BigInt).Value = xNewContactID;
 								tMyCommand2.Parameters.Add("@xAddressTypeID",System.Data.SqlDbType.TinyInt).Value = 10;
@@ -412,7 +412,7 @@ namespace MigrationTool_01 {
 							//routedigit
 							if (drUser["xRouteDigit"].ToString() != string.Empty) {
 								sysStr = "Create user inbound routing record";
-								tMyCommand2 = new SqlCommand(ImportSQL.fxsp_Route_IB_cr(),sourceConnection);
+								tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxsp_Route_IB_cr(),sourceConnection);
 								tMyCommand2.CommandType = CommandType.StoredProcedure;
 								tMyCommand2.Parameters.Add("@xIsActive",System.Data.SqlDbType.Bit).Value = 1 ;
 								tMyCommand2.Parameters.Add("@xPriority",System.Data.SqlDbType.Int).Value = 100 ;
@@ -438,7 +438,7 @@ namespace MigrationTool_01 {
 					}						
 					userDs.Clear();
 					userDs.Dispose();	
-					SqlCommand tMyCommand4 = new SqlCommand(ImportSQL.UpdateMaxUserID(),sourceConnection);
+					SqlCommand tMyCommand4 = new SqlCommand(ImportWelsaRixSQL.UpdateMaxUserID(),sourceConnection);
 					tMyCommand4.ExecuteNonQuery();
 					tMyCommand4.Dispose();	
 					tMyCommand0 = new SqlCommand("DELETE FROM dbo.tb_Imp_InActive_Users",sourceConnection);
@@ -508,7 +508,7 @@ namespace MigrationTool_01 {
 					if(contactDs.Tables.Count > 0) {
 						foreach(DataRow drContact in contactDs.Tables[0].Rows){            
 							sysStr = "Read User's New Address Book ID";
-							MyCommand2 = new SqlCommand(ImportSQL.tbImpContactAddrBookDefaultSelect(),sourceConnection);
+							MyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpContactAddrBookDefaultSelect(),sourceConnection);
 							MyCommand2.Parameters.Add("@xOldUserID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drContact["xOwnerID"]);
 							ReturnResult = MyCommand2.ExecuteReader();
 							ReturnResult.Read();
@@ -519,7 +519,7 @@ namespace MigrationTool_01 {
 							ReturnResult.Dispose();							
 							if (drContact["xContactTypeID"].ToString() == "0") {
 								sysStr = "Create User's contact";
-								SqlCommand tMyCommand = new SqlCommand(ImportSQL.fxspContactCr(),sourceConnection);
+								SqlCommand tMyCommand = new SqlCommand(ImportWelsaRixSQL.fxspContactCr(),sourceConnection);
 								tMyCommand.CommandType = CommandType.StoredProcedure;
 								tMyCommand.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drContact["xOwnerID"]);
 								tMyCommand.Parameters.Add("@xAddrBookID",System.Data.SqlDbType.Int).Value = xNewAddrBookID;
@@ -547,7 +547,7 @@ namespace MigrationTool_01 {
 								tMyCommand.Dispose();	
 								if (drContact["xFax"].ToString() != string.Empty) {
 									sysStr = "Create user contact fax address";
-									tMyCommand = new SqlCommand(ImportSQL.fxspContactAddressCr(),sourceConnection);
+									tMyCommand = new SqlCommand(ImportWelsaRixSQL.fxspContactAddressCr(),sourceConnection);
 									tMyCommand.CommandType = CommandType.StoredProcedure;
 									tMyCommand.Parameters.Add("@xContactID",System.Data.SqlDbType.BigInt).Value = xNewContactID;
 									tMyCommand.Parameters.Add("@xAddressTypeID",System.Data.SqlDbType.TinyInt).Value = 2;
@@ -575,7 +575,7 @@ namespace MigrationTool_01 {
 									if (drContact["xRouteFmt"].ToString() == "5") {
 										rfStr = " FMT=PDF"; 
 									}
-									tMyCommand = new SqlCommand(ImportSQL.fxspContactAddressCr(),sourceConnection);
+									tMyCommand = new SqlCommand(ImportWelsaRixSQL.fxspContactAddressCr(),sourceConnection);
 									tMyCommand.CommandType = CommandType.StoredProcedure;
 									tMyCommand.Parameters.Add("@xContactID",System.Data.SqlDbType.BigInt).Value = xNewContactID;
 									tMyCommand.Parameters.Add("@xAddressTypeID",System.Data.SqlDbType.TinyInt).Value = 1;
@@ -597,7 +597,7 @@ namespace MigrationTool_01 {
 								//mobile
 								if (drContact["xMobile"].ToString() != string.Empty) {
 									sysStr = "Create user contact mobile address";
-									tMyCommand = new SqlCommand(ImportSQL.fxspContactAddressCr(),sourceConnection);
+									tMyCommand = new SqlCommand(ImportWelsaRixSQL.fxspContactAddressCr(),sourceConnection);
 									tMyCommand.CommandType = CommandType.StoredProcedure;
 									tMyCommand.Parameters.Add("@xContactID",System.Data.SqlDbType.BigInt).Value = xNewContactID;
 									tMyCommand.Parameters.Add("@xAddressTypeID",System.Data.SqlDbType.TinyInt).Value = 7;
@@ -619,7 +619,7 @@ namespace MigrationTool_01 {
 								//phone
 								if (drContact["xPhone"].ToString() != string.Empty) {
 									sysStr = "Create user contact phone address";
-									tMyCommand = new SqlCommand(ImportSQL.fxspContactAddressCr(),sourceConnection);
+									tMyCommand = new SqlCommand(ImportWelsaRixSQL.fxspContactAddressCr(),sourceConnection);
 									tMyCommand.CommandType = CommandType.StoredProcedure;
 									tMyCommand.Parameters.Add("@xContactID",System.Data.SqlDbType.BigInt).Value = xNewContactID;
 									tMyCommand.Parameters.Add("@xAddressTypeID",System.Data.SqlDbType.TinyInt).Value = 10;
@@ -641,7 +641,7 @@ namespace MigrationTool_01 {
 							}
 							else {
 								sysStr = "Create User's contact group";
-								SqlCommand tMyCommand = new SqlCommand(ImportSQL.fxspContactGroupCr(),sourceConnection);
+								SqlCommand tMyCommand = new SqlCommand(ImportWelsaRixSQL.fxspContactGroupCr(),sourceConnection);
 								tMyCommand.CommandType = CommandType.StoredProcedure;
 								tMyCommand.Parameters.Add("@xAddrBookID",System.Data.SqlDbType.Int).Value = xNewAddrBookID;
 								tMyCommand.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drContact["xOwnerID"]);
@@ -662,7 +662,7 @@ namespace MigrationTool_01 {
 								tMyCommand.Dispose();	
 							}
 							sysStr = "Insert new and old Contact ID into temp table";
-							MyCommand2 = new SqlCommand(ImportSQL.tbImpContactsLinksInsert(),sourceConnection);
+							MyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpContactsLinksInsert(),sourceConnection);
 							MyCommand2.Parameters.Add("@xOldContactID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drContact["xContactID"]);
 							MyCommand2.Parameters.Add("@xNewContactID",System.Data.SqlDbType.BigInt).Value = xNewContactID;
 							MyCommand2.ExecuteNonQuery();
@@ -693,7 +693,7 @@ namespace MigrationTool_01 {
 					if(contactDs.Tables.Count > 0) {
 						foreach(DataRow drContact in contactDs.Tables[0].Rows){   	
 							sysStr = "Read User's New Contact Group ID";
-							MyCommand2 = new SqlCommand(ImportSQL.tbImpContactsLinksSelect(),sourceConnection);
+							MyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpContactsLinksSelect(),sourceConnection);
 							MyCommand2.Parameters.Add("@xOldContactID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drContact["xContactGroupID"]);
 							ReturnResult = MyCommand2.ExecuteReader();							
 							ReturnResult.Read();
@@ -709,7 +709,7 @@ namespace MigrationTool_01 {
 							ReturnResult.Close();
 							ReturnResult.Dispose();																				
 							sysStr = "Read User's New Contact ID";
-							MyCommand2 = new SqlCommand(ImportSQL.tbImpContactsLinksSelect(),sourceConnection);
+							MyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpContactsLinksSelect(),sourceConnection);
 							MyCommand2.Parameters.Add("@xOldContactID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drContact["xItemContactID"]);
 							ReturnResult = MyCommand2.ExecuteReader();							
 							ReturnResult.Read();
@@ -726,7 +726,7 @@ namespace MigrationTool_01 {
 							ReturnResult.Dispose();						
 							if ((xNewMsgID != 0) && (xNewContactID != 0)) {
 								sysStr = "Create User's Contact Group Entry";
-								MyCommand2 = new SqlCommand(ImportSQL.fxtbContactGroupListInsert(),sourceConnection);
+								MyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxtbContactGroupListInsert(),sourceConnection);
 								MyCommand2.Parameters.Add("@xNewGroupContactID",System.Data.SqlDbType.BigInt).Value = xNewMsgID;
 								MyCommand2.Parameters.Add("@xNewContactID",System.Data.SqlDbType.BigInt).Value = xNewContactID;
 								MyCommand2.ExecuteNonQuery();
@@ -757,7 +757,7 @@ namespace MigrationTool_01 {
 					if(folderDs.Tables.Count > 0) {
 						foreach(DataRow drFolder in folderDs.Tables[0].Rows){              
 							sysStr = "Read User's message parent folder ID";
-							MyCommand2 = new SqlCommand(ImportSQL.tbImpPFolderLinksSelect(),sourceConnection);
+							MyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpPFolderLinksSelect(),sourceConnection);
 							MyCommand2.Parameters.Add("@xOldPFolderID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drFolder["xParentFolderID"]);
 							MyCommand2.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drFolder["xUserID"]);
 							ReturnResult = MyCommand2.ExecuteReader();							
@@ -788,7 +788,7 @@ namespace MigrationTool_01 {
 							ReturnResult.Dispose()	;
 							if (!isExistsP) {
 								sysStr = "Create User's message folder";
-								SqlCommand tMyCommand = new SqlCommand(ImportSQL.fxspPFolderCr(),sourceConnection);
+								SqlCommand tMyCommand = new SqlCommand(ImportWelsaRixSQL.fxspPFolderCr(),sourceConnection);
 								tMyCommand.CommandType = CommandType.StoredProcedure;
 								tMyCommand.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drFolder["xUserID"]);
 								tMyCommand.Parameters.Add("@xNewFolderName",System.Data.SqlDbType.NVarChar,100).Value = drFolder["xName"];
@@ -804,7 +804,7 @@ namespace MigrationTool_01 {
 									tMyCommand.Parameters.Clear() ;	
 									tMyCommand.Dispose();	
 									sysStr = "Insert User's message old & new folder ID into temp table";
-									MyCommand2 = new SqlCommand(ImportSQL.tbImpPFolderLinksInsert(),sourceConnection);
+									MyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpPFolderLinksInsert(),sourceConnection);
 									MyCommand2.Parameters.Add("@xOldPFolderID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
 									MyCommand2.Parameters.Add("@xNewPFolderID",System.Data.SqlDbType.BigInt).Value = xNewDomainID;
 									MyCommand2.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drFolder["xUserID"]);
@@ -851,7 +851,7 @@ namespace MigrationTool_01 {
 									sysStr = "Create IB Message record";
 									using (SqlConnection myConnection = new SqlConnection(ImportRF.ImportConnString(DataSource,dbName))) {
 										myConnection.Open();
-										MyCommand = new SqlCommand(ImportSQL.tmpspMsgIBCr(),myConnection);
+										MyCommand = new SqlCommand(ImportWelsaRixSQL.tmpspMsgIBCr(),myConnection);
 										MyCommand.CommandType = CommandType.StoredProcedure;
 										MyCommand.Parameters.Add("@xRemoteCSID",System.Data.SqlDbType.NVarChar,100).Value = drMsg["xRemoteCSID"];
 										MyCommand.Parameters.Add("@xCallingNumber",System.Data.SqlDbType.NVarChar,100).Value = drMsg["xCallingNum"];
@@ -894,7 +894,7 @@ namespace MigrationTool_01 {
 									sysStr = "Create OB Message record";
 									using (SqlConnection myConnection = new SqlConnection(ImportRF.ImportConnString(DataSource,dbName))) {
 										myConnection.Open();
-										MyCommand = new SqlCommand(ImportSQL.tmpspMsgOBCr(),myConnection);
+										MyCommand = new SqlCommand(ImportWelsaRixSQL.tmpspMsgOBCr(),myConnection);
 										MyCommand.CommandType = CommandType.StoredProcedure;
 										MyCommand.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drMsg["xUserID"]);
 										MyCommand.Parameters.Add("@xCrDate",System.Data.SqlDbType.DateTime).Value = System.Convert.ToDateTime(drMsg["xCreDT"], System.Globalization.CultureInfo.InvariantCulture);
@@ -973,7 +973,7 @@ namespace MigrationTool_01 {
 								using (SqlConnection myConnection = new SqlConnection(ImportRF.ImportConnString(DataSource,dbName))) {
 									myConnection.Open();
 									sysStr = "Reading Message link record";
-									MyCommand = new SqlCommand(ImportSQL.tbImpMsgLinksSelect(),myConnection);
+									MyCommand = new SqlCommand(ImportWelsaRixSQL.tbImpMsgLinksSelect(),myConnection);
 									MyCommand.Parameters.Add("@xOldMsgID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drXsact["xMsgID"]);
 									MyCommand.Parameters.Add("@xNewMsgID",System.Data.SqlDbType.BigInt);
 									MyCommand.Parameters["@xNewMsgID"].Direction = System.Data.ParameterDirection.Output;
@@ -992,7 +992,7 @@ namespace MigrationTool_01 {
 									try {
 										if (IN_ADDR_ID == 1) {
 											sysStr = "Create ob transaction record";
-											SqlCommand MyCommand1 = new SqlCommand(ImportSQL.tmpspMsgOBXsactCr(),myConnection);
+											SqlCommand MyCommand1 = new SqlCommand(ImportWelsaRixSQL.tmpspMsgOBXsactCr(),myConnection);
 											MyCommand1.CommandType = CommandType.StoredProcedure;
 											MyCommand1.Parameters.Add("@xMessageID",System.Data.SqlDbType.BigInt).Value = OldMsgID;
 											MyCommand1.Parameters.Add("@xOldMsgID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drXsact["xMsgID"]);
@@ -1022,7 +1022,7 @@ namespace MigrationTool_01 {
 										}
 										else if (IN_ADDR_ID == 2) {
 											sysStr = "Create ib transaction record";
-											SqlCommand MyCommand3 = new SqlCommand(ImportSQL.tmpspMsgIBXsactCr(),myConnection);
+											SqlCommand MyCommand3 = new SqlCommand(ImportWelsaRixSQL.tmpspMsgIBXsactCr(),myConnection);
 											MyCommand3.CommandType = CommandType.StoredProcedure;
 											MyCommand3.Parameters.Add("@xMessageID",System.Data.SqlDbType.BigInt).Value = OldMsgID;
 											MyCommand3.Parameters.Add("@xOldMsgID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drXsact["xMsgID"]);
@@ -1113,7 +1113,7 @@ namespace MigrationTool_01 {
 									myConnection.Open();
 									sysStr = "Calling SP tmpspMsgXmitcr to create xmit record at msgID = " + System.Convert.ToString(drXmit["xMsgID"]);
 									try {
-										MyCommand = new SqlCommand(ImportSQL.tmpspMsgXmitcr(),myConnection);
+										MyCommand = new SqlCommand(ImportWelsaRixSQL.tmpspMsgXmitcr(),myConnection);
 										MyCommand.CommandType = CommandType.StoredProcedure;
 										MyCommand.Parameters.Add("@xOldMsgID",System.Data.SqlDbType.BigInt).Value = Convert.ToInt64(drXmit["xMsgID"]);
 										MyCommand.Parameters.Add("@xCrDate",System.Data.SqlDbType.DateTime).Value = System.Convert.ToDateTime(drXmit["xCrDT"], System.Globalization.CultureInfo.InvariantCulture);
@@ -1166,7 +1166,7 @@ namespace MigrationTool_01 {
 					//Load the data and convert into Datatable
 					if(netPrinterDs.Tables.Count > 0) {
 						foreach(DataRow drPrinter in netPrinterDs.Tables[0].Rows){
-							MyCommand2 = new SqlCommand(ImportSQL.fxsp_Printer_cr(),sqlConn);
+							MyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxsp_Printer_cr(),sqlConn);
 							MyCommand2.CommandType = CommandType.StoredProcedure;
 							try {
 								MyCommand2.Parameters.Add("@xDomainID",System.Data.SqlDbType.BigInt).Value = 0 ;

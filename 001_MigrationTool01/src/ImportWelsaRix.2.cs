@@ -3,11 +3,9 @@ using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Xml.XPath;
 
-using com.cyvivel.utility;
 using System.Security;
 using System.Security.Cryptography;
 
-using DALNEVEL.Comm;
 
 namespace MigrationTool_01
 {

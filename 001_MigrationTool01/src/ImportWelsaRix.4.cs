@@ -1750,7 +1750,7 @@ namespace MigrationTool_01
                                             // and process flags. When the XML gives a personal
                                             // folder, the lookup below replaces it with that
                                             // folder's new ID.
-                                            xMigToDomainID = SystemFolderIDGet(xMsgType.ToString(), xmlImp7["xProcessFlags"]);
+                                            xMigToDomainID = (int)SystemFolderIDGet(xMsgType.ToString(), xmlImp7["xProcessFlags"]);
 
                                             // "0" means no personal folder, so the system folder
                                             // stays.

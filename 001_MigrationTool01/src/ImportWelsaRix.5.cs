@@ -8,7 +8,7 @@ using System.Runtime;
 
 namespace MigrationTool_01
 {
-    public class ImportWelsaRix
+    public partial class ImportWelsaRix
     {
         /// <summary>
         /// Opens and closes the file on every call; the result is always true, and an I/O failure

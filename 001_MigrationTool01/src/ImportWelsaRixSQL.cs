@@ -703,6 +703,33 @@ namespace MigrationTool_01
 
             return str;
         }
+        public static string tmpspUserCr()
+        {
+            string str = "dbo.tmpsp_User_cr";
+
+            return str;
+        }
+        public static string tmpspMsgXmitcr()
+        {
+            string str = "dbo.tmpsp_Msg_Xmit_cr";
+
+            return str;
+        }
+        #endregion
+
+        #region ImportRF-only SQLs...
+        public static string fxtbDomainNameUpdate()
+        {
+            string str = "UPDATE dbo.fxtb_Domains SET xDomainName = @xDomainName WHERE xDomainID = @xNewDomainID";
+
+            return str;
+        }
+        public static string fxtbContactGroupListInsert()
+        {
+            string str = "INSERT INTO dbo.fxtb_Contact_GroupList (xGroupContactID,xContactID) VALUES (@xNewGroupContactID,@xNewContactID)";
+
+            return str;
+        }
         #endregion
     }
 }
