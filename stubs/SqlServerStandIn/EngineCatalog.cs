@@ -31,7 +31,8 @@ namespace SqlServerStandIn
         internal Catalog GetCatalog(string name)
         {
             if (catalogs.TryGetValue(name, out var c)) return c;
-            string file = Path.Combine(dataFolder, name.ToLowerInvariant() + ".db");
+            string safe = new string(name.ToLowerInvariant().Select(ch => char.IsLetterOrDigit(ch) || ch == '_' || ch == '-' ? ch : '_').ToArray());
+            string file = Path.Combine(dataFolder, safe + ".db");
             bool fresh = !File.Exists(file);
             c = new Catalog(name, file);
             catalogs[name] = c;

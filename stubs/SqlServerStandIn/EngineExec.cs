@@ -91,7 +91,7 @@ namespace SqlServerStandIn
         {
             var prevSink = sink; var prevCur = Cat.Current;
             sink = s; Cat.Current = this; depth = 0; tryDepth = 0;
-            Cat.Exec("BEGIN");
+            try { Cat.Exec("BEGIN"); } catch (SqliteException) { }   // still inside a transaction a failed COMMIT left open
             try { a(); }
             catch (SqlErr e) { Report(e); }
             catch (Exception e) { Console.Error.WriteLine("SqlServerStandIn: internal error: " + e); sink.Error(50000, "Internal error in the SQL Server stand-in: " + e.Message); }
@@ -297,6 +297,7 @@ namespace SqlServerStandIn
                     break;
                 case AlterTableAddTableElementStatement at: AlterTableAdd(at); break;
                 default:
+                    if (s.GetType().Name.StartsWith("Set")) break;   // other SET options: accepted, no effect
                     throw new SqlErr(40000, $"The SQL Server stand-in does not support the statement {s.GetType().Name}.");
             }
             Error = 0;
@@ -847,7 +848,6 @@ namespace SqlServerStandIn
                 f.Vars[p.VariableName.Value] = new Var { T = t, V = v };
             }
             depth++;
-            var savedPending = Cat.Pending;
             try { RunList(m.Body.Statements, f); }
             finally { depth--; }
             return Val.Conv(f.Ret, f.RetT, m.RetType);

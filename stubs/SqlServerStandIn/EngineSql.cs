@@ -295,6 +295,12 @@ namespace SqlServerStandIn
                 case "OBJECT_NAME": return ($"tsql_objectname({A(0).Item1})", TType.Parse("nvarchar(128)"));
                 case "DB_NAME": return (Lit(Cat.Name), TType.Parse("nvarchar(128)"));
                 case "SCHEMA_NAME": case "USER_NAME": case "SUSER_SNAME": case "SUSER_NAME": return ("'dbo'", TType.Parse("nvarchar(128)"));
+                case "SERVERPROPERTY":
+                    {
+                        string prop = Convert.ToString(S.Eval(ps[0], F).Item1) ?? "";
+                        string v = prop.ToLowerInvariant() switch { "productversion" => "15.0.2000.5", "edition" => "Developer Edition (64-bit)", "engineedition" => "3", "servername" or "machinename" => "localhost", "productlevel" => "RTM", "collation" => "SQL_Latin1_General_CP1_CI_AS", _ => null };
+                        return (v == null ? "NULL" : Lit(v), TType.Parse("nvarchar(128)"));
+                    }
                 case "HOST_NAME": return ("'localhost'", TType.Parse("nvarchar(128)"));
                 case "APP_NAME": return ("''", TType.Parse("nvarchar(128)"));
                 case "SCOPE_IDENTITY": return (P(S.Identity), TType.Parse("numeric(38,0)"));

@@ -281,9 +281,12 @@ namespace SqlServerStandIn
         }
 
         // Characters a varchar (code page 1252) cannot hold become '?'.
+        static readonly string Cp1252High = "\u20AC\u201A\u0192\u201E\u2026\u2020\u2021\u02C6\u2030\u0160\u2039\u0152\u017D\u2018\u2019\u201C\u201D\u2022\u2013\u2014\u02DC\u2122\u0161\u203A\u0153\u017E\u0178";
+
         static string Ansi(string s)
         {
-            foreach (char c in s) if (c > 0xFF) return new string(s.Select(ch => ch > 0xFF ? '?' : ch).ToArray());
+            foreach (char c in s)
+                if (c > 0xFF) return new string(s.Select(ch => ch <= 0xFF || Cp1252High.IndexOf(ch) >= 0 ? ch : '?').ToArray());
             return s;
         }
 
