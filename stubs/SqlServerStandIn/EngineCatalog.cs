@@ -39,7 +39,7 @@ namespace SqlServerStandIn
             if (fresh && Directory.Exists(scriptFolder))
             {
                 string script = Directory.GetFiles(scriptFolder, "*.sql").FirstOrDefault(f => Path.GetFileNameWithoutExtension(f).Equals(name, StringComparison.OrdinalIgnoreCase));
-                if (script != null) new Session(this, c).RunScript(File.ReadAllText(script), Path.GetFileName(script));
+                if (script != null) new Session(this, c).RunScript(File.ReadAllText(script).Replace("$(DataFolder)", dataFolder), Path.GetFileName(script));
             }
             return c;
         }
