@@ -14,8 +14,8 @@ namespace Tests
         // Only the message, transaction and transmission stages.
         static readonly string[] MessagesOnly = { "xImportGroup", "false", "xImportUser", "false", "xImportUserAddrBook", "false", "xImportContactGrp", "false", "xImportMsgFolder", "false", "xImportNetworkPrinter", "false" };
 
-        static long N(string sql) { return Convert.ToInt64(TestSupport.Scalar(Db, sql)); }
-        static string S(string sql) { return Convert.ToString(TestSupport.Scalar(Db, sql)); }
+        static long N(string sql, params object[] values) { return Convert.ToInt64(TestSupport.Scalar(Db, sql, values)); }
+        static string S(string sql, params object[] values) { return Convert.ToString(TestSupport.Scalar(Db, sql, values)); }
 
         static string Export()
         {
@@ -37,7 +37,7 @@ namespace Tests
         // Where an image goes: the storage's root + migrateFile\<rel> (storage 108's root is copied from 101's).
         static string Under(int storage, string rel)
         {
-            string root = S("SELECT xAddrRootPath FROM dbo.fxtb_Storage WHERE xStorageID = " + storage).Replace('\\', '/');
+            string root = S("SELECT xAddrRootPath FROM dbo.fxtb_Storage WHERE xStorageID = @p0", storage).Replace('\\', '/');
             return Path.Combine(root, "migrateFile", rel.Replace('\\', '/'));
         }
 
@@ -58,7 +58,7 @@ namespace Tests
 
         static string Msg(long oldId, string col, string table = "fxtb_Messages")
         {
-            return S("SELECT m." + col + " FROM dbo." + table + " m INNER JOIN dbo.tb_Imp_Msg_Links l ON l.xNewMsgID = m.xMessageID WHERE l.xOldMsgID = " + oldId);
+            return S("SELECT m." + col + " FROM dbo." + table + " m INNER JOIN dbo.tb_Imp_Msg_Links l ON l.xNewMsgID = m.xMessageID WHERE l.xOldMsgID = @p0", oldId);
         }
 
         [Fact]
@@ -76,14 +76,14 @@ namespace Tests
             Assert.Equal("JSMITH", S("SELECT xUserName FROM dbo.fxtb_Users WHERE xUserID = 3001"));
             Assert.Equal(1, N("SELECT xRoleID FROM dbo.fxtb_Users WHERE xUserID = 3002"));
             Assert.Equal("ACME SALES", S("SELECT xValue FROM dbo.fxtb_Users_Cfg WHERE xUserID = 3001 AND xConfigID = N'FAX.SEND.LOCAL.CALLER.ID'"));
-            string self = "FROM dbo.fxtb_Contact_Addresses a INNER JOIN dbo.fxtb_Contacts c ON c.xContactID = a.xContactID WHERE c.xIsSelfContact = 1 AND c.xUserID = ";
-            Assert.Equal(4, N("SELECT COUNT(*) " + self + "3001"));
-            Assert.Equal("jsmith@acme.example FMT=PDF", S("SELECT a.xCanonicalAddress " + self + "3001 AND a.xAddressTypeID = 1"));
-            Assert.Equal("0291110009", S("SELECT a.xDisplayAddress " + self + "3002"));
+            string self = "FROM dbo.fxtb_Contact_Addresses a INNER JOIN dbo.fxtb_Contacts c ON c.xContactID = a.xContactID WHERE c.xIsSelfContact = 1 AND c.xUserID = @p0";
+            Assert.Equal(4, N("SELECT COUNT(*) " + self, 3001));
+            Assert.Equal("jsmith@acme.example FMT=PDF", S("SELECT a.xCanonicalAddress " + self + " AND a.xAddressTypeID = 1", 3001));
+            Assert.Equal("0291110009", S("SELECT a.xDisplayAddress " + self, 3002));
             Assert.Equal(1, N("SELECT COUNT(*) FROM dbo.fxtb_Route_IB_Rules WHERE xDestExpr = N'3001'"));
 
-            string contact = "FROM dbo.fxtb_Contacts c INNER JOIN dbo.tb_Imp_Contacts_Links l ON l.xNewContactID = c.xContactID WHERE l.xOldContactID = ";
-            Assert.Equal("Alice Ames", S("SELECT c.xDisplayName " + contact + "7001"));
+            string contact = "FROM dbo.fxtb_Contacts c INNER JOIN dbo.tb_Imp_Contacts_Links l ON l.xNewContactID = c.xContactID WHERE l.xOldContactID = @p0";
+            Assert.Equal("Alice Ames", S("SELECT c.xDisplayName " + contact, 7001));
             Assert.Equal(2, N("SELECT COUNT(*) FROM dbo.fxtb_Contact_Addresses a INNER JOIN dbo.tb_Imp_Contacts_Links l ON l.xNewContactID = a.xContactID WHERE l.xOldContactID = 7002"));
             Assert.Equal(2, N("SELECT COUNT(*) FROM dbo.fxtb_Contact_GroupList g INNER JOIN dbo.tb_Imp_Contacts_Links l ON l.xNewContactID = g.xGroupContactID WHERE l.xOldContactID = 7003"));
 
@@ -151,7 +151,7 @@ namespace Tests
             Assert.Equal(1, Run(src, Images(), false));
 
             Assert.Equal(domains, N("SELECT COUNT(*) FROM dbo.fxtb_Domains"));
-            Assert.Equal("SALES EMEA", S("SELECT xDomainName FROM dbo.fxtb_Domains WHERE xDomainID = " + domain));
+            Assert.Equal("SALES EMEA", S("SELECT xDomainName FROM dbo.fxtb_Domains WHERE xDomainID = @p0", domain));
         }
 
         [Fact]
@@ -200,7 +200,7 @@ namespace Tests
             foreach (string name in new[] { "tb_Imp_Domains_Links", "tb_Imp_Contacts_AddrBooks", "tb_Imp_Contacts_Links", "tb_Imp_Contacts_AddrBooks_Default",
                 "tb_Imp_Msg_Links", "tb_Imp_MsgXsact_Links", "tb_Imp_PFolder_Links", "tb_Imp_InActive_Users", "tmpsp_Msg_OB_cr", "tmpsp_Msg_IB_cr",
                 "tmpsp_Msg_IB_Transact_cr", "tmpsp_Msg_OB_Transact_cr", "tmpsp_Msg_Xmit_cr", "tmpsp_User_cr" })
-                Assert.Equal(DBNull.Value, TestSupport.Scalar(Db, "SELECT OBJECT_ID(N'dbo." + name + "')"));
+                Assert.Equal(DBNull.Value, TestSupport.Scalar(Db, "SELECT OBJECT_ID(@p0)", "dbo." + name));
         }
     }
 }

@@ -36,11 +36,16 @@ namespace Tests
             return dir;
         }
 
-        public static object Scalar(string catalog, string sql)
+        // The first column of the first row; values are bound to @p0, @p1, ...
+        public static object Scalar(string catalog, string sql, params object[] values)
         {
             using (SqlConnection conn = new SqlConnection("Data Source=" + DataSource + ";Initial Catalog=" + catalog + ";User=test;Password=test;Connect Timeout=30"))
             using (SqlCommand cmd = new SqlCommand(sql, conn))
             {
+                for (int i = 0; i < values.Length; i++)
+                {
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                }
                 conn.Open();
                 return cmd.ExecuteScalar();
             }

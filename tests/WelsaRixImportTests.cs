@@ -37,14 +37,14 @@ namespace Tests
             Assert.Equal(1, new ImportWelsaRix().ImportSourceWelsaRix(folder, TestSupport.DataSource, new ProgressBar(), new Label(), true, delTempResources));
         }
 
-        static object Q(string sql)
+        static object Q(string sql, params object[] values)
         {
-            return TestSupport.Scalar("gartevio", sql);
+            return TestSupport.Scalar("gartevio", sql, values);
         }
 
-        static long N(string sql)
+        static long N(string sql, params object[] values)
         {
-            return Convert.ToInt64(Q(sql));
+            return Convert.ToInt64(Q(sql, values));
         }
 
         static string Log(string folder)
@@ -72,11 +72,11 @@ namespace Tests
             long audit = N("SELECT xNewDomainID FROM dbo.tb_Imp_Domains_Links WHERE xOldDomainID = 1302");
             Assert.Equal(1110, N("SELECT xNewDomainID FROM dbo.tb_Imp_Domains_Links WHERE xOldDomainID = 1110"));
             Assert.NotEqual(1301, accounts);
-            Assert.Equal(1110, N("SELECT xParentDomainID FROM dbo.fxtb_Domains WHERE xDomainID = " + accounts));
-            Assert.Equal(accounts, N("SELECT xParentDomainID FROM dbo.fxtb_Domains WHERE xDomainID = " + audit));
-            Assert.Equal(new DateTime(2007, 9, 3, 8, 0, 0), Q("SELECT xDomainCrDate FROM dbo.fxtb_Domains WHERE xDomainID = " + accounts));
-            Assert.Equal("Northwind Accounts", Q("SELECT xValue FROM dbo.fxtb_Domains_Cfg WHERE xConfigID = N'COMPANY.NAME' AND xDomainID = " + accounts));
-            Assert.Equal(1, N("SELECT COUNT(*) FROM dbo.fxtb_Domains_ExtAuth_Profiles WHERE xDomainID = " + accounts));
+            Assert.Equal(1110, N("SELECT xParentDomainID FROM dbo.fxtb_Domains WHERE xDomainID = @p0", accounts));
+            Assert.Equal(accounts, N("SELECT xParentDomainID FROM dbo.fxtb_Domains WHERE xDomainID = @p0", audit));
+            Assert.Equal(new DateTime(2007, 9, 3, 8, 0, 0), Q("SELECT xDomainCrDate FROM dbo.fxtb_Domains WHERE xDomainID = @p0", accounts));
+            Assert.Equal("Northwind Accounts", Q("SELECT xValue FROM dbo.fxtb_Domains_Cfg WHERE xConfigID = N'COMPANY.NAME' AND xDomainID = @p0", accounts));
+            Assert.Equal(1, N("SELECT COUNT(*) FROM dbo.fxtb_Domains_ExtAuth_Profiles WHERE xDomainID = @p0", accounts));
 
             // Users keep their old ids, with their settings; the group is a user row under its old id.
             Assert.Equal("erin", Q("SELECT xUserName FROM dbo.fxtb_Users WHERE xUserID = 2031"));
@@ -89,8 +89,8 @@ namespace Tests
 
             // Contacts with their addresses; the e-mail address shows without its format suffix.
             long fabrikam = N("SELECT xNewContactID FROM dbo.tb_Imp_Contacts_Links WHERE xOldContactID = 452");
-            Assert.Equal(2031, N("SELECT xUserID FROM dbo.fxtb_Contacts WHERE xContactID = " + fabrikam));
-            Assert.Equal("+1 555 020 3000", Q("SELECT xCanonicalAddress FROM dbo.fxtb_Contact_Addresses WHERE xContactID = " + fabrikam));
+            Assert.Equal(2031, N("SELECT xUserID FROM dbo.fxtb_Contacts WHERE xContactID = @p0", fabrikam));
+            Assert.Equal("+1 555 020 3000", Q("SELECT xCanonicalAddress FROM dbo.fxtb_Contact_Addresses WHERE xContactID = @p0", fabrikam));
             Assert.Equal("erin@northwind.test", Q("SELECT xDisplayAddress FROM dbo.fxtb_Contact_Addresses WHERE xCanonicalAddress = N'erin@northwind.test FMT=PDF'"));
             Assert.Equal(5, N("SELECT COUNT(*) FROM dbo.tb_Imp_Contacts_Addr_Links"));
             Assert.Equal(1, N("SELECT COUNT(*) FROM dbo.fxtb_Contact_Grouplist"));
@@ -100,21 +100,21 @@ namespace Tests
             long inbound = N("SELECT xNewMsgID FROM dbo.tb_Imp_Msg_Links WHERE xOldMsgID = 9203");
             long receipts = N("SELECT xNewPFolderID FROM dbo.tb_Imp_PFolder_Links WHERE xOldPFolderID = 751");
             Assert.Equal(3, N("SELECT COUNT(*) FROM dbo.fxtb_Messages"));
-            Assert.Equal("Invoice 77", Q("SELECT xSubject FROM dbo.fxtb_Messages WHERE xMsgNo = 160001 AND xUserID = 2031 AND xMessageID = " + invoice));
-            Assert.Equal(receipts, N("SELECT xFolderID FROM dbo.fxtb_Messages_Owners WHERE xUserID = 2031 AND xMessageID = " + invoice));
-            Assert.Equal(1003, N("SELECT xFolderID FROM dbo.fxtb_Messages_Owners WHERE xUserID = 2032 AND xMessageID = " + invoice));
-            Assert.Equal(receipts, N("SELECT xFolderID FROM dbo.fxtb_Messages_Owners WHERE xUserID = 2031 AND xMessageID = " + inbound));
+            Assert.Equal("Invoice 77", Q("SELECT xSubject FROM dbo.fxtb_Messages WHERE xMsgNo = 160001 AND xUserID = 2031 AND xMessageID = @p0", invoice));
+            Assert.Equal(receipts, N("SELECT xFolderID FROM dbo.fxtb_Messages_Owners WHERE xUserID = 2031 AND xMessageID = @p0", invoice));
+            Assert.Equal(1003, N("SELECT xFolderID FROM dbo.fxtb_Messages_Owners WHERE xUserID = 2032 AND xMessageID = @p0", invoice));
+            Assert.Equal(receipts, N("SELECT xFolderID FROM dbo.fxtb_Messages_Owners WHERE xUserID = 2031 AND xMessageID = @p0", inbound));
             Assert.Equal(1861, N("SELECT m.xServDocumentID FROM dbo.fxtb_Messages_Docs m JOIN dbo.tb_Imp_Msg_Links l ON l.xNewMsgID = m.xMessageID WHERE l.xOldMsgID = 9202"));
             Assert.Equal(3, N("SELECT COUNT(*) FROM dbo.fxtb_Messages_Transacts"));
             long failed = N("SELECT xNewXsactID FROM dbo.tb_Imp_MsgXsact_Links WHERE xOldXsactID = 9702");
-            Assert.Equal(1, N("SELECT xTransactStatus FROM dbo.fxtb_Messages_Transacts WHERE xMsgTransactID = " + failed));
+            Assert.Equal(1, N("SELECT xTransactStatus FROM dbo.fxtb_Messages_Transacts WHERE xMsgTransactID = @p0", failed));
             Assert.Equal(3, N("SELECT COUNT(*) FROM dbo.fxtb_Messages_Transmits_2"));
-            Assert.Equal(3, N("SELECT xErrorID FROM dbo.fxtb_Messages_Transmits_2 WHERE xTransmitStatus = 1 AND xMsgTransactID = " + failed));
+            Assert.Equal(3, N("SELECT xErrorID FROM dbo.fxtb_Messages_Transmits_2 WHERE xTransmitStatus = 1 AND xMsgTransactID = @p0", failed));
             Assert.Equal(3, N("SELECT COUNT(*) FROM dbo.fxtb_Messages_Transmits_All"));
 
             // Routes, e-mail maps, printers, and the printer address suffixed with the printer id.
             Assert.Equal(1, N("SELECT COUNT(*) FROM dbo.fxtb_Route_IB_Rules"));
-            Assert.Equal(1, N("SELECT COUNT(*) FROM dbo.fxtb_Domains_Email_Maps WHERE xDomainID = " + accounts));
+            Assert.Equal(1, N("SELECT COUNT(*) FROM dbo.fxtb_Domains_Email_Maps WHERE xDomainID = @p0", accounts));
             long printer = N("SELECT xPrinterID FROM dbo.fxtb_Printers WHERE xPrinterLabel = N'Audit Printer'");
             Assert.Equal("Audit Printer|" + printer, Q("SELECT xCanonicalAddress FROM dbo.fxtb_Contact_Addresses WHERE xAddressTypeID = 6"));
 
@@ -128,7 +128,7 @@ namespace Tests
             Assert.Equal("Audit Printer|" + N("SELECT xPrinterID FROM dbo.fxtb_Printers"), Q("SELECT xCanonicalAddress FROM dbo.fxtb_Contact_Addresses WHERE xAddressTypeID = 6"));
             foreach (string name in TempObjects)
             {
-                Assert.Equal(DBNull.Value, Q("SELECT OBJECT_ID(N'dbo." + name + "')"));
+                Assert.Equal(DBNull.Value, Q("SELECT OBJECT_ID(@p0)", "dbo." + name));
             }
         }
 
