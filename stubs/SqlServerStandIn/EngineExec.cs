@@ -13,7 +13,7 @@ namespace SqlServerStandIn
     sealed class Frame
     {
         public readonly Dictionary<string, Var> Vars = new Dictionary<string, Var>(StringComparer.OrdinalIgnoreCase);
-        public bool Returned, Breaking, Continuing;
+        public bool Returned;
         public object Ret; public TType RetT = TType.Int;
     }
 
@@ -42,16 +42,14 @@ namespace SqlServerStandIn
         internal bool NoCount;
         internal object Identity;
         internal int Error;
-        internal long RowCount;
-        internal int CaughtNum; internal string CaughtMsg;
         IResultSink sink;
-        int depth, tryDepth;
+        int depth;
 
         internal Session(Engine engine, Catalog cat) { this.engine = engine; Cat = cat; }
 
         public string Database => Cat.Name;
 
-        public void Reset() { NoCount = false; Identity = null; Error = 0; RowCount = 0; }
+        public void Reset() { NoCount = false; Identity = null; Error = 0; }
 
         public void ExecuteBatch(string sql, IResultSink sink)
         {
@@ -90,7 +88,7 @@ namespace SqlServerStandIn
         void Top(IResultSink s, Action a)
         {
             var prevSink = sink; var prevCur = Cat.Current;
-            sink = s; Cat.Current = this; depth = 0; tryDepth = 0;
+            sink = s; Cat.Current = this; depth = 0;
             try { Cat.Exec("BEGIN"); } catch (SqliteException) { }   // still inside a transaction a failed COMMIT left open
             try { a(); }
             catch (SqlErr e) { Report(e); }
@@ -173,7 +171,7 @@ namespace SqlServerStandIn
         {
             foreach (var s in list)
             {
-                if (f.Returned || f.Breaking || f.Continuing) return;
+                if (f.Returned) return;
                 Run(s, f);
             }
         }
@@ -187,7 +185,6 @@ namespace SqlServerStandIn
             }
             catch (SqlErr e)
             {
-                if (tryDepth > 0) throw;
                 Report(e);
                 if (e.Kind > 0) throw;
             }
@@ -206,29 +203,6 @@ namespace SqlServerStandIn
                         else if (i.ElseStatement != null) Run(i.ElseStatement, f);
                         return;
                     }
-                case WhileStatement w:
-                    while (!f.Returned && Cond(w.Predicate, f))
-                    {
-                        Error = 0;
-                        Run(w.Statement, f);
-                        f.Continuing = false;
-                        if (f.Breaking) { f.Breaking = false; break; }
-                    }
-                    return;
-                case BreakStatement: f.Breaking = true; return;
-                case ContinueStatement: f.Continuing = true; return;
-                case TryCatchStatement tc:
-                    {
-                        tryDepth++;
-                        try { RunList(tc.TryStatements.Statements, f); tryDepth--; }
-                        catch (SqlErr e)
-                        {
-                            tryDepth--;
-                            CaughtNum = e.Num; CaughtMsg = e.Message; Error = e.Num;
-                            RunList(tc.CatchStatements.Statements, f);
-                        }
-                        return;
-                    }
                 case DeclareVariableStatement d:
                     foreach (var v in d.Declarations)
                     {
@@ -242,15 +216,11 @@ namespace SqlServerStandIn
                     {
                         if (sv.Expression == null) throw new SqlErr(40000, "This form of SET is not supported by the SQL Server stand-in.");
                         var (x, xt) = Eval(sv.Expression, f);
-                        SetVar(f, sv.Variable.Name, x, xt, sv.AssignmentKind);
+                        SetVar(f, sv.Variable.Name, x, xt);
                         break;
                     }
                 case PredicateSetStatement p:
                     if ((p.Options & SetOptions.NoCount) != 0) NoCount = p.IsOn;
-                    break;
-                case SetIdentityInsertStatement: case SetTransactionIsolationLevelStatement: case SetOnOffStatement:
-                case SetCommandStatement: case UseStatement: case PrintStatement: case SetRowCountStatement:
-                case BeginTransactionStatement: case CommitTransactionStatement: case RollbackTransactionStatement: case SaveTransactionStatement:
                     break;
                 case ReturnStatement r:
                     if (r.Expression != null) { var (x, xt) = Eval(r.Expression, f); f.Ret = x; f.RetT = xt; }
@@ -261,68 +231,25 @@ namespace SqlServerStandIn
                 case UpdateStatement up: Update(up.UpdateSpecification, f); break;
                 case DeleteStatement del: Delete(del.DeleteSpecification, f); break;
                 case ExecuteStatement ex: Execute(ex.ExecuteSpecification, f); break;
-                case RaiseErrorStatement re:
-                    {
-                        var (m, _) = Eval(re.FirstParameter, f);
-                        string msg = Convert.ToString(m) ?? "";
-                        foreach (var p in re.OptionalParameters)
-                        {
-                            int k = msg.IndexOf('%');
-                            if (k < 0) break;
-                            int e = k + 1;
-                            while (e < msg.Length && !char.IsLetter(msg[e])) e++;
-                            msg = msg.Substring(0, k) + Convert.ToString(Eval(p, f).Item1) + (e < msg.Length ? msg.Substring(e + 1) : "");
-                        }
-                        long sev = Convert.ToInt64(Eval(re.SecondParameter, f).Item1 ?? 16L);
-                        if (sev > 10) throw new SqlErr(50000, msg);
-                        break;
-                    }
-                case ThrowStatement th:
-                    if (th.ErrorNumber == null) throw new SqlErr(CaughtNum, CaughtMsg ?? "");
-                    throw new SqlErr((int)Convert.ToInt64(Eval(th.ErrorNumber, f).Item1), Convert.ToString(Eval(th.Message, f).Item1));
                 case CreateTableStatement ct: CreateTable(ct); break;
                 case DropTableStatement dt:
-                    foreach (var o in dt.Objects) DropTable(o.BaseIdentifier.Value, dt.IsIfExists);
+                    foreach (var o in dt.Objects) DropTable(o.BaseIdentifier.Value);
                     break;
                 case CreateIndexStatement ci: CreateIndex(ci); break;
                 case DropIndexStatement di: DropIndex(di); break;
-                case CreateProcedureStatement: case CreateFunctionStatement: CreateModule(s, false, false); break;
-                case AlterProcedureStatement: case AlterFunctionStatement: CreateModule(s, true, false); break;
-                case CreateOrAlterProcedureStatement: case CreateOrAlterFunctionStatement: CreateModule(s, true, true); break;
+                case CreateProcedureStatement: case CreateFunctionStatement: CreateModule(s); break;
                 case DropProcedureStatement dp:
-                    foreach (var o in dp.Objects) DropModule(o.BaseIdentifier.Value, "P", "procedure", dp.IsIfExists);
+                    foreach (var o in dp.Objects) DropProcedure(o.BaseIdentifier.Value);
                     break;
-                case DropFunctionStatement df:
-                    foreach (var o in df.Objects) DropModule(o.BaseIdentifier.Value, "F", "function", df.IsIfExists);
-                    break;
-                case AlterTableAddTableElementStatement at: AlterTableAdd(at); break;
                 default:
-                    if (s.GetType().Name.StartsWith("Set")) break;   // other SET options: accepted, no effect
                     throw new SqlErr(40000, $"The SQL Server stand-in does not support the statement {s.GetType().Name}.");
             }
             Error = 0;
         }
 
-        void SetVar(Frame f, string name, object x, TType xt, AssignmentKind kind)
+        void SetVar(Frame f, string name, object x, TType xt)
         {
             if (!f.Vars.TryGetValue(name, out var v)) throw new SqlErr(137, $"Must declare the scalar variable \"{name}\".", 1);
-            if (kind != AssignmentKind.Equals)
-            {
-                if (kind == AssignmentKind.AddEquals && v.T.Cat == TK.Str) { x = v.V == null || x == null ? null : (string)v.V + Val.Conv(x, xt, TType.NVarMax); xt = v.T; }
-                else
-                {
-                    object a = v.V, b = Val.Conv(x, xt, v.T);
-                    if (a == null || b == null) x = null;
-                    else if (a is long la && b is long lb)
-                        x = kind switch { AssignmentKind.AddEquals => la + lb, AssignmentKind.SubtractEquals => la - lb, AssignmentKind.MultiplyEquals => la * lb, AssignmentKind.DivideEquals => la / lb, _ => la % lb };
-                    else
-                    {
-                        double da = Convert.ToDouble(a), db = Convert.ToDouble(b);
-                        x = kind switch { AssignmentKind.AddEquals => da + db, AssignmentKind.SubtractEquals => da - db, AssignmentKind.MultiplyEquals => da * db, AssignmentKind.DivideEquals => da / db, _ => da % db };
-                    }
-                    xt = v.T;
-                }
-            }
             v.V = Val.Conv(x, xt, v.T);
         }
 
@@ -334,15 +261,6 @@ namespace SqlServerStandIn
             {
                 case "@@IDENTITY": return (Identity, TType.BigInt);
                 case "@@ERROR": return ((long)Error, TType.Int);
-                case "@@ROWCOUNT": return (RowCount, TType.Int);
-                case "@@SPID": return (51L, TType.Int);
-                case "@@TRANCOUNT": return (0L, TType.Int);
-                case "@@FETCH_STATUS": return (-1L, TType.Int);
-                case "@@NESTLEVEL": return ((long)depth, TType.Int);
-                case "@@DATEFIRST": return (7L, TType.Int);
-                case "@@VERSION": return ("Microsoft SQL Server 2019 (stand-in on SQLite)", TType.Parse("nvarchar(300)"));
-                case "@@SERVERNAME": return ("localhost", TType.Parse("nvarchar(128)"));
-                case "@@LANGUAGE": return ("us_english", TType.Parse("nvarchar(128)"));
                 default: throw new SqlErr(137, $"Must declare the scalar variable \"{name}\".", 1);
             }
         }
@@ -424,16 +342,14 @@ namespace SqlServerStandIn
 
         void Select(SelectStatement sel, Frame f)
         {
-            if (sel.Into != null) throw new SqlErr(40000, "SELECT INTO is not supported by the SQL Server stand-in.");
             var tr = new Tr(this, f);
             var q = tr.Query(sel.QueryExpression, null);
             var rows = Rows(tr, q.Sql);
-            RowCount = rows.Count;
             if (q.Assign.Count > 0)
             {
                 foreach (var row in rows)
                     for (int i = 0; i < q.Assign.Count; i++)
-                        if (q.Assign[i] != null) SetVar(f, q.Assign[i].Variable.Name, row[i], q.Cols[i].T, q.Assign[i].AssignmentKind);
+                        if (q.Assign[i] != null) SetVar(f, q.Assign[i].Variable.Name, row[i], q.Cols[i].T);
                 return;
             }
             var cols = new List<Column>();
@@ -462,13 +378,10 @@ namespace SqlServerStandIn
             return t;
         }
 
-        static readonly object DefaultMark = new object();
-
         void Insert(InsertSpecification spec, Frame f)
         {
             if (spec.Target is not NamedTableReference nt) throw new SqlErr(40000, "Only INSERT into a table is supported by the SQL Server stand-in.");
             var table = Table(nt.SchemaObject);
-            if (table.IsView) throw new SqlErr(4406, $"Update or insert of view or function '{table.Name}' failed.");
             List<ColInfo> cols = spec.Columns.Count > 0
                 ? spec.Columns.Select(c => { string n = c.MultiPartIdentifier.Identifiers[^1].Value; return table.Col(n) ?? throw new SqlErr(207, $"Invalid column name '{n}'.", 1); }).ToList()
                 : table.Cols.Where(c => !c.Identity).ToList();
@@ -477,16 +390,11 @@ namespace SqlServerStandIn
             switch (spec.InsertSource)
             {
                 case ValuesInsertSource vs:
-                    if (vs.IsDefaultValues) { rows.Add(new object[0]); types.Add(new TType[0]); cols = new List<ColInfo>(); break; }
                     foreach (var rv in vs.RowValues)
                     {
                         var row = new object[rv.ColumnValues.Count];
                         var ts = new TType[row.Length];
-                        for (int i = 0; i < row.Length; i++)
-                        {
-                            if (rv.ColumnValues[i] is DefaultLiteral) { row[i] = DefaultMark; ts[i] = TType.Unknown; }
-                            else (row[i], ts[i]) = Eval(rv.ColumnValues[i], f);
-                        }
+                        for (int i = 0; i < row.Length; i++) (row[i], ts[i]) = Eval(rv.ColumnValues[i], f);
                         rows.Add(row); types.Add(ts);
                     }
                     break;
@@ -516,32 +424,12 @@ namespace SqlServerStandIn
                 for (int ri = 0; ri < rows.Count; ri++)
                 {
                     var vals = new object[table.Cols.Count];
-                    var given = new bool[table.Cols.Count];
                     for (int j = 0; j < cols.Count; j++)
-                    {
-                        if (rows[ri][j] == DefaultMark) continue;
-                        int k = table.Cols.IndexOf(cols[j]);
-                        vals[k] = Val.Conv(rows[ri][j], types[ri][j], cols[j].T, -1, true);
-                        given[k] = true;
-                    }
+                        vals[table.Cols.IndexOf(cols[j])] = Val.Conv(rows[ri][j], types[ri][j], cols[j].T, -1, true);
                     for (int k = 0; k < vals.Length; k++)
                     {
                         var c = table.Cols[k];
-                        if (c.Identity)
-                        {
-                            if (!given[k] || vals[k] == null)
-                            {
-                                vals[k] = table.IdentLast = table.IdentLast == null ? table.IdentSeed : table.IdentLast + table.IdentIncr;
-                                lastIdent = (long)vals[k];
-                            }
-                            else
-                            {
-                                long v = Convert.ToInt64(vals[k]);
-                                if (table.IdentLast == null || (table.IdentIncr > 0 ? v > table.IdentLast : v < table.IdentLast)) table.IdentLast = v;
-                                lastIdent = v;
-                            }
-                        }
-                        else if (!given[k] && c.Default != null) vals[k] = Val.Conv(EvalDefault(c), TType.Unknown, c.T, -1, true);
+                        if (c.Identity) lastIdent = (long)(vals[k] = table.IdentLast = table.IdentLast == null ? table.IdentSeed : table.IdentLast + table.IdentIncr);
                         if (vals[k] == null && !c.Nullable)
                             throw new SqlErr(515, $"Cannot insert the value NULL into column '{c.Name}', table '{Cat.Name}.dbo.{table.Name}'; column does not allow nulls. INSERT fails.");
                         ps[k].Value = vals[k] ?? DBNull.Value;
@@ -554,32 +442,13 @@ namespace SqlServerStandIn
                 return count;
             });
             if (n > 0) Identity = idc != null ? lastIdent : null;
-            RowCount = n;
             sink.Done(n, !NoCount);
         }
 
         SqlErr Constraint(SqliteException e, TableInfo table, object[] vals)
         {
-            if (e.SqliteExtendedErrorCode == 1555 || (e.SqliteExtendedErrorCode == 2067 && table.PkName != null && e.Message.Contains(table.Name + ".")))
-            {
-                var pk = table.Cols.Where(c => !c.Nullable).ToList();
-                string key = string.Join(", ", table.Cols.Select((c, i) => (c, i)).Where(x => e.Message.Contains("." + x.c.Name)).Select(x => Convert.ToString(vals[x.i])));
-                if (e.SqliteExtendedErrorCode == 1555 || table.PkName != null)
-                    return new SqlErr(2627, $"Violation of PRIMARY KEY constraint '{table.PkName}'. Cannot insert duplicate key in object 'dbo.{table.Name}'. The duplicate key value is ({key}).");
-            }
-            if (e.SqliteExtendedErrorCode == 2067)
-                return new SqlErr(2601, $"Cannot insert duplicate key row in object 'dbo.{table.Name}' with unique index. {e.Message}");
-            return new SqlErr(547, "The statement conflicted with a constraint. " + e.Message);
-        }
-
-        object EvalDefault(ColInfo c)
-        {
-            if (c.DefaultExpr == null)
-            {
-                var st = Parse("SELECT " + c.Default).Batches[0].Statements[0] as SelectStatement;
-                c.DefaultExpr = ((SelectScalarExpression)((QuerySpecification)st.QueryExpression).SelectElements[0]).Expression;
-            }
-            return Eval(c.DefaultExpr, new Frame()).Item1;
+            string key = string.Join(", ", table.Cols.Select((c, i) => (c, i)).Where(x => e.Message.Contains("." + x.c.Name)).Select(x => Convert.ToString(vals[x.i])));
+            return new SqlErr(2627, $"Violation of PRIMARY KEY constraint '{table.PkName}'. Cannot insert duplicate key in object 'dbo.{table.Name}'. The duplicate key value is ({key}).");
         }
 
         // Finds the UPDATE/DELETE target among the FROM sources: by alias first, then by table name.
@@ -616,31 +485,19 @@ namespace SqlServerStandIn
             var s = new QScope();
             var (from, src, table) = Target(tr, s, spec.Target, spec.FromClause);
             var items = new List<string>();
-            var targets = new List<(ColInfo col, string var, TType t)>();
-            foreach (var sc in spec.SetClauses)
+            var targets = new List<(ColInfo col, TType t)>();
+            foreach (AssignmentSetClause a in spec.SetClauses)
             {
-                if (sc is not AssignmentSetClause a) throw new SqlErr(40000, "Unsupported SET clause in UPDATE.");
                 var (x, t) = tr.E(a.NewValue, s);
-                ColInfo col = null;
-                if (a.Column != null)
-                {
-                    string cn = a.Column.MultiPartIdentifier.Identifiers[^1].Value;
-                    col = table.Col(cn) ?? throw new SqlErr(207, $"Invalid column name '{cn}'.", 1);
-                    if (col.Identity) throw new SqlErr(8102, $"Cannot update identity column '{col.Name}'.");
-                    if (a.AssignmentKind != AssignmentKind.Equals)
-                    {
-                        var op = a.AssignmentKind switch { AssignmentKind.AddEquals => BinaryExpressionType.Add, AssignmentKind.SubtractEquals => BinaryExpressionType.Subtract, AssignmentKind.MultiplyEquals => BinaryExpressionType.Multiply, AssignmentKind.DivideEquals => BinaryExpressionType.Divide, _ => BinaryExpressionType.Modulo };
-                        (x, t) = tr.Arith(op, (Tr.Q(src.Alias) + "." + Tr.Q(col.Name), col.T), (x, t));
-                    }
-                }
+                string cn = a.Column.MultiPartIdentifier.Identifiers[^1].Value;
+                var col = table.Col(cn) ?? throw new SqlErr(207, $"Invalid column name '{cn}'.", 1);
                 items.Add(x);
-                targets.Add((col, a.Variable?.Name, t));
+                targets.Add((col, t));
             }
             string where = spec.WhereClause?.SearchCondition != null ? " WHERE " + tr.B(spec.WhereClause.SearchCondition, s) : "";
-            string top = spec.TopRowFilter != null ? " LIMIT " + tr.E(spec.TopRowFilter.Expression, s).Item1 : "";
-            var rows = Rows(tr, $"SELECT {Tr.Q(src.Alias)}.rowid, {string.Join(", ", items)} FROM {from}{where}{top}");
+            var rows = Rows(tr, $"SELECT {Tr.Q(src.Alias)}.rowid, {string.Join(", ", items)} FROM {from}{where}");
             var seen = new HashSet<long>();
-            var colTargets = targets.Where(x => x.col != null).Select(x => x.col).Distinct().ToList();
+            var colTargets = targets.Select(x => x.col).Distinct().ToList();
             int n = Atomic(() =>
             {
                 using var cmd = Cat.Conn.CreateCommand();
@@ -654,26 +511,20 @@ namespace SqlServerStandIn
                     var vals = new object[colTargets.Count];
                     for (int i = 0; i < targets.Count; i++)
                     {
-                        var (col, var, t) = targets[i];
-                        if (var != null) SetVar(f, var, row[i + 1], t, AssignmentKind.Equals);
-                        if (col == null) continue;
+                        var (col, t) = targets[i];
                         object v = Val.Conv(row[i + 1], t, col.T, -1, true);
                         if (v == null && !col.Nullable)
                             throw new SqlErr(515, $"Cannot insert the value NULL into column '{col.Name}', table '{Cat.Name}.dbo.{table.Name}'; column does not allow nulls. UPDATE fails.");
                         vals[colTargets.IndexOf(col)] = v;
                     }
-                    if (colTargets.Count > 0)
-                    {
-                        for (int i = 0; i < vals.Length; i++) ps[i].Value = vals[i] ?? DBNull.Value;
-                        rid.Value = row[0];
-                        try { cmd.ExecuteNonQuery(); }
-                        catch (SqliteException e) when (e.SqliteErrorCode == 19) { throw Constraint(e, table, new object[table.Cols.Count]); }
-                    }
+                    for (int i = 0; i < vals.Length; i++) ps[i].Value = vals[i] ?? DBNull.Value;
+                    rid.Value = row[0];
+                    try { cmd.ExecuteNonQuery(); }
+                    catch (SqliteException e) when (e.SqliteErrorCode == 19) { throw Constraint(e, table, new object[table.Cols.Count]); }
                     count++;
                 }
                 return count;
             });
-            RowCount = n;
             sink.Done(n, !NoCount);
         }
 
@@ -683,12 +534,10 @@ namespace SqlServerStandIn
             var s = new QScope();
             var (from, src, table) = Target(tr, s, spec.Target, spec.FromClause);
             string where = spec.WhereClause?.SearchCondition != null ? " WHERE " + tr.B(spec.WhereClause.SearchCondition, s) : "";
-            string top = spec.TopRowFilter != null ? " LIMIT " + tr.E(spec.TopRowFilter.Expression, s).Item1 : "";
-            string sql = spec.FromClause == null && where == "" && top == ""
+            string sql = spec.FromClause == null && where == ""
                 ? $"DELETE FROM {Tr.Q(table.SqlName)}"
-                : $"DELETE FROM {Tr.Q(table.SqlName)} WHERE rowid IN (SELECT {Tr.Q(src.Alias)}.rowid FROM {from}{where}{top})";
+                : $"DELETE FROM {Tr.Q(table.SqlName)} WHERE rowid IN (SELECT {Tr.Q(src.Alias)}.rowid FROM {from}{where})";
             int n = Atomic(() => NonQuery(tr, sql));
-            RowCount = n;
             sink.Done(n, !NoCount);
         }
 
@@ -696,50 +545,27 @@ namespace SqlServerStandIn
 
         void Execute(ExecuteSpecification spec, Frame f)
         {
-            switch (spec.ExecutableEntity)
+            var pr = (ExecutableProcedureReference)spec.ExecutableEntity;
+            string name = string.Join(".", pr.ProcedureReference.ProcedureReference.Name.Identifiers.Select(i => i.Value));
+            var args = new List<Arg>();
+            foreach (var p in pr.Parameters)
             {
-                case ExecutableProcedureReference pr:
-                    {
-                        string name;
-                        if (pr.ProcedureReference.ProcedureVariable != null) name = Convert.ToString(Eval(pr.ProcedureReference.ProcedureVariable, f).Item1);
-                        else name = string.Join(".", pr.ProcedureReference.ProcedureReference.Name.Identifiers.Select(i => i.Value));
-                        var args = new List<Arg>();
-                        foreach (var p in pr.Parameters)
-                        {
-                            var a = new Arg { Name = p.Variable?.Name ?? "", Out = p.IsOutput };
-                            if (p.ParameterValue is DefaultLiteral) a.Default = true;
-                            else if (p.ParameterValue is ColumnReferenceExpression c && c.MultiPartIdentifier?.Identifiers.Count == 1) { a.V = c.MultiPartIdentifier.Identifiers[0].Value; a.T = TType.NVarMax; }
-                            else (a.V, a.T) = Eval(p.ParameterValue, f);
-                            if (p.IsOutput && p.ParameterValue is VariableReference vr)
-                            {
-                                string vn = vr.Name;
-                                a.Back = (v, t) => SetVar(f, vn, v, t, AssignmentKind.Equals);
-                            }
-                            args.Add(a);
-                        }
-                        long rc = Call(name, args, false);
-                        if (spec.Variable != null) SetVar(f, spec.Variable.Name, rc, TType.Int, AssignmentKind.Equals);
-                        break;
-                    }
-                case ExecutableStringList sl:
-                    {
-                        var sb = new StringBuilder();
-                        foreach (var v in sl.Strings) sb.Append(Convert.ToString(Eval(v, f).Item1));
-                        var script = Parse(sb.ToString());
-                        depth++;
-                        try { foreach (var b in script.Batches) RunList(b.Statements, new Frame()); }
-                        catch (SqlErr e) when (e.Kind == 1) { }
-                        finally { depth--; }
-                        break;
-                    }
-                default: throw new SqlErr(40000, "Unsupported EXECUTE form.");
+                var a = new Arg { Name = p.Variable?.Name ?? "", Out = p.IsOutput };
+                (a.V, a.T) = Eval(p.ParameterValue, f);
+                if (p.IsOutput && p.ParameterValue is VariableReference vr)
+                {
+                    string vn = vr.Name;
+                    a.Back = (v, t) => SetVar(f, vn, v, t);
+                }
+                args.Add(a);
             }
+            Call(name, args, false);
         }
 
         static readonly Dictionary<string, Module> dynCache = new Dictionary<string, Module>();
 
-        // Runs a procedure (or sp_executesql) by name. Returns the RETURN status.
-        long Call(string procName, List<Arg> args, bool rpc)
+        // Runs a procedure (or sp_executesql) by name.
+        void Call(string procName, List<Arg> args, bool rpc)
         {
             var parts = SplitName(procName);
             string name = parts[^1];
@@ -767,14 +593,15 @@ namespace SqlServerStandIn
                     }
                 }
                 var body = Parse(stmt);
-                return RunModule(m, body.Batches.SelectMany(b => b.Statements).ToList(), args, rpc);
+                RunModule(m, body.Batches.SelectMany(b => b.Statements).ToList(), args, rpc);
+                return;
             }
             if (!Cat.Modules.TryGetValue(name, out m) || m.Type != "P")
                 throw new SqlErr(2812, $"Could not find stored procedure '{name}'.");
-            return RunModule(m, m.Body?.Statements ?? new List<TSqlStatement>(), args, rpc);
+            RunModule(m, m.Body?.Statements ?? new List<TSqlStatement>(), args, rpc);
         }
 
-        long RunModule(Module m, IList<TSqlStatement> body, List<Arg> args, bool rpc)
+        void RunModule(Module m, IList<TSqlStatement> body, List<Arg> args, bool rpc)
         {
             if (depth >= 32) throw new SqlErr(217, "Maximum stored procedure, function, trigger, or view nesting level exceeded (limit 32).", 2);
             var ps = m.Params ?? new List<ProcedureParameter>();
@@ -826,7 +653,6 @@ namespace SqlServerStandIn
                     var v = f.Vars[ps[i].VariableName.Value];
                     bound[i].Back(v.V, v.T);
                 }
-            return f.Ret == null ? 0 : Convert.ToInt64(Val.Conv(f.Ret, f.RetT, TType.Int));
         }
 
         // Called by SQLite (tsql_udf) while a statement runs.
@@ -861,87 +687,34 @@ namespace SqlServerStandIn
             if (Cat.Exists(name)) throw new SqlErr(2714, $"There is already an object named '{name}' in the database.");
             var t = new TableInfo { Name = name, SqlName = name };
             var pk = new List<string>();
-            var uniques = new List<List<string>>();
             foreach (var cd in ct.Definition.ColumnDefinitions)
             {
-                var c = new ColInfo { Name = cd.ColumnIdentifier.Value, Type = (cd.DataType == null ? TType.Parse("sql_variant") : TypeOf(cd.DataType, 1)).Decl };
+                var c = new ColInfo { Name = cd.ColumnIdentifier.Value, Type = TypeOf(cd.DataType, 1).Decl };
                 if (cd.IdentityOptions != null)
                 {
                     c.Identity = true; c.Nullable = false;
                     if (cd.IdentityOptions.IdentitySeed != null) t.IdentSeed = Convert.ToInt64(Eval(cd.IdentityOptions.IdentitySeed, new Frame()).Item1);
                     if (cd.IdentityOptions.IdentityIncrement != null) t.IdentIncr = Convert.ToInt64(Eval(cd.IdentityOptions.IdentityIncrement, new Frame()).Item1);
                 }
-                if (cd.DefaultConstraint != null) c.Default = Text(cd.DefaultConstraint.Expression);
                 foreach (var con in cd.Constraints)
                 {
                     if (con is NullableConstraintDefinition nc) c.Nullable = nc.Nullable;
-                    else if (con is UniqueConstraintDefinition u)
-                    {
-                        if (u.IsPrimaryKey) { pk = new List<string> { c.Name }; t.PkName = u.ConstraintIdentifier?.Value; }
-                        else uniques.Add(new List<string> { c.Name });
-                    }
-                    else if (con is DefaultConstraintDefinition dc) c.Default = Text(dc.Expression);
+                    else if (con is UniqueConstraintDefinition u && u.IsPrimaryKey) { pk.Add(c.Name); c.Nullable = false; t.PkName = u.ConstraintIdentifier?.Value ?? "PK__" + name; }
                 }
                 t.Cols.Add(c);
             }
-            foreach (var con in ct.Definition.TableConstraints)
-            {
-                if (con is UniqueConstraintDefinition u)
-                {
-                    var names = u.Columns.Select(x => x.Column.MultiPartIdentifier.Identifiers[^1].Value).ToList();
-                    if (u.IsPrimaryKey) { pk = names; t.PkName = u.ConstraintIdentifier?.Value; }
-                    else uniques.Add(names);
-                }
-                else if (con is DefaultConstraintDefinition dc && dc.Column != null)
-                {
-                    var c = t.Col(dc.Column.Value);
-                    if (c != null) c.Default = Text(dc.Expression);
-                }
-            }
-            foreach (var p in pk) { var c = t.Col(p); if (c != null) c.Nullable = false; }
-            if (pk.Count > 0 && t.PkName == null) t.PkName = "PK__" + name;
             t.Fix();
             var defs = t.Cols.Select(c => Tr.Q(c.Name) + (c.T.Cat == TK.Str ? " COLLATE TSQL" : "")).ToList();
             if (pk.Count > 0) defs.Add("PRIMARY KEY (" + string.Join(",", pk.Select(Tr.Q)) + ")");
-            foreach (var u in uniques) defs.Add("UNIQUE (" + string.Join(",", u.Select(Tr.Q)) + ")");
             Cat.Exec($"CREATE TABLE {Tr.Q(name)} ({string.Join(", ", defs)})");
             t.ObjectId = Cat.AddObject(name, "U", 0, System.Text.Json.JsonSerializer.Serialize(t));
             Cat.Tables[name] = t;
         }
 
-        void AlterTableAdd(AlterTableAddTableElementStatement at)
-        {
-            var t = Table(at.SchemaObjectName);
-            foreach (var cd in at.Definition.ColumnDefinitions)
-            {
-                var c = new ColInfo { Name = cd.ColumnIdentifier.Value, Type = TypeOf(cd.DataType, 1).Decl };
-                if (cd.DefaultConstraint != null) c.Default = Text(cd.DefaultConstraint.Expression);
-                foreach (var con in cd.Constraints)
-                    if (con is NullableConstraintDefinition nc) c.Nullable = nc.Nullable;
-                c.T = TType.Parse(c.Type);
-                Cat.Exec($"ALTER TABLE {Tr.Q(t.SqlName)} ADD COLUMN {Tr.Q(c.Name)}{(c.T.Cat == TK.Str ? " COLLATE TSQL" : "")}");
-                t.Cols.Add(c);
-                if (c.Default != null) { var v = Val.Conv(EvalDefault(c), TType.Unknown, c.T); Cat.Exec($"UPDATE {Tr.Q(t.SqlName)} SET {Tr.Q(c.Name)} = $1", v); }
-            }
-            foreach (var con in at.Definition.TableConstraints)
-            {
-                if (con is DefaultConstraintDefinition dc && dc.Column != null)
-                {
-                    var c = t.Col(dc.Column.Value) ?? throw new SqlErr(1752, $"Column '{dc.Column.Value}' in table '{t.Name}' is invalid for creating a default constraint.");
-                    c.Default = Text(dc.Expression);
-                    c.DefaultExpr = null;
-                }
-            }
-            Cat.SaveTable(t);
-        }
-
-        void DropTable(string name, bool ifExists)
+        void DropTable(string name)
         {
             if (!Cat.Tables.TryGetValue(name, out var t) || t.IsView)
-            {
-                if (ifExists) return;
                 throw new SqlErr(3701, $"Cannot drop the table '{name}', because it does not exist or you do not have permission.");
-            }
             Cat.Exec($"DROP TABLE {Tr.Q(t.SqlName)}");
             Cat.Exec("DELETE FROM __objects WHERE object_id = $1 OR parent_object_id = $1", t.ObjectId);
             Cat.Tables.Remove(name);
@@ -957,58 +730,37 @@ namespace SqlServerStandIn
             var cols = ci.Columns.Select(c => c.Column.MultiPartIdentifier.Identifiers[^1].Value).ToList();
             foreach (var c in cols) if (t.Col(c) == null) throw new SqlErr(1911, $"Column name '{c}' does not exist in the target table or view.");
             string sqlName = "ix_" + t.ObjectId + "_" + iname;
-            Cat.Exec($"CREATE {(ci.Unique ? "UNIQUE " : "")}INDEX {Tr.Q(sqlName)} ON {Tr.Q(t.SqlName)} ({string.Join(",", cols.Select(Tr.Q))})");
+            Cat.Exec($"CREATE INDEX {Tr.Q(sqlName)} ON {Tr.Q(t.SqlName)} ({string.Join(",", cols.Select(Tr.Q))})");
             Cat.AddObject(iname, "IX", t.ObjectId, sqlName);
         }
 
         void DropIndex(DropIndexStatement di)
         {
-            foreach (var cl in di.DropIndexClauses)
+            foreach (DropIndexClause d in di.DropIndexClauses)
             {
-                string iname, tname;
-                if (cl is DropIndexClause d) { iname = d.Index.Value; tname = d.Object.BaseIdentifier.Value; }
-                else if (cl is BackwardsCompatibleDropIndexClause b) { iname = b.Index.ChildIdentifier?.Value ?? b.Index.BaseIdentifier.Value; tname = b.Index.BaseIdentifier.Value; }
-                else continue;
+                string iname = d.Index.Value, tname = d.Object.BaseIdentifier.Value;
                 Cat.Tables.TryGetValue(tname, out var t);
                 var sqlName = t == null ? null : Cat.Scalar("SELECT def FROM __objects WHERE type = 'IX' AND name = $1 AND parent_object_id = $2", iname, t.ObjectId) as string;
                 if (sqlName == null)
-                {
-                    if (di.IsIfExists) continue;
                     throw new SqlErr(3701, $"Cannot drop the index '{tname}.{iname}', because it does not exist or you do not have permission.");
-                }
                 Cat.Exec($"DROP INDEX IF EXISTS {Tr.Q(sqlName)}");
                 Cat.Exec("DELETE FROM __objects WHERE type = 'IX' AND name = $1 AND parent_object_id = $2", iname, t.ObjectId);
             }
         }
 
-        void CreateModule(TSqlStatement s, bool alter, bool orCreate)
+        void CreateModule(TSqlStatement s)
         {
             string text = Text(s);
             var m = Catalog.ParseModule(text);
-            if (m == null) throw new SqlErr(40000, "Unsupported CREATE statement.");
-            bool exists = Cat.Modules.TryGetValue(m.Name, out var old);
-            if (!alter && Cat.Exists(m.Name)) throw new SqlErr(2714, $"There is already an object named '{m.Name}' in the database.");
-            if (alter && !exists && !orCreate) throw new SqlErr(208, $"Invalid object name '{m.Name}'.");
-            if (exists && alter)
-            {
-                Cat.Exec("UPDATE __objects SET def = $1, type = $2 WHERE object_id = $3", text, m.Type, old.ObjectId);
-                m.ObjectId = old.ObjectId;
-            }
-            else
-            {
-                if (Cat.Tables.ContainsKey(m.Name)) throw new SqlErr(2714, $"There is already an object named '{m.Name}' in the database.");
-                m.ObjectId = Cat.AddObject(m.Name, m.Type, 0, text);
-            }
+            if (Cat.Exists(m.Name)) throw new SqlErr(2714, $"There is already an object named '{m.Name}' in the database.");
+            m.ObjectId = Cat.AddObject(m.Name, m.Type, 0, text);
             Cat.Modules[m.Name] = m;
         }
 
-        void DropModule(string name, string kind, string word, bool ifExists)
+        void DropProcedure(string name)
         {
-            if (!Cat.Modules.TryGetValue(name, out var m) || (kind == "P") != (m.Type == "P"))
-            {
-                if (ifExists) return;
-                throw new SqlErr(3701, $"Cannot drop the {word} '{name}', because it does not exist or you do not have permission.");
-            }
+            if (!Cat.Modules.TryGetValue(name, out var m) || m.Type != "P")
+                throw new SqlErr(3701, $"Cannot drop the procedure '{name}', because it does not exist or you do not have permission.");
             Cat.Exec("DELETE FROM __objects WHERE object_id = $1", m.ObjectId);
             Cat.Modules.Remove(name);
         }

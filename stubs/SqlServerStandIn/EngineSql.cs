@@ -54,7 +54,7 @@ namespace SqlServerStandIn
         public static string TableKey(SchemaObjectName n)
         {
             string schema = n.SchemaIdentifier?.Value;
-            if (schema != null && (schema.Equals("sys", StringComparison.OrdinalIgnoreCase) || schema.Equals("information_schema", StringComparison.OrdinalIgnoreCase)))
+            if (schema != null && schema.Equals("sys", StringComparison.OrdinalIgnoreCase))
                 return schema.ToLowerInvariant() + "." + n.BaseIdentifier.Value;
             return n.BaseIdentifier.Value;
         }
@@ -101,11 +101,8 @@ namespace SqlServerStandIn
                         int scale = dot < 0 ? 0 : n.Value.Length - dot - 1;
                         return (n.Value.StartsWith(".") ? "0" + n.Value : n.Value, TType.Parse($"numeric({Math.Max(n.Value.Length - 1, 1)},{scale})"));
                     }
-                case RealLiteral r: return (r.Value, TType.Float);
-                case MoneyLiteral m: return (m.Value.TrimStart('$'), TType.Parse("money"));
                 case StringLiteral sl: return (Lit(sl.Value), TType.Parse((sl.IsNational ? "nvarchar(" : "varchar(") + Math.Max(1, sl.Value.Length) + ")"));
                 case NullLiteral: return ("NULL", TType.Unknown);
-                case BinaryLiteral bl: return ("X'" + (bl.Value.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? bl.Value.Substring(2) : bl.Value) + "'", TType.Parse("varbinary(max)"));
                 case VariableReference v:
                     {
                         if (bind != null && bind.TryGetValue(v.Name, out var b)) return b;
@@ -115,51 +112,17 @@ namespace SqlServerStandIn
                 case GlobalVariableExpression g: { var (v, t) = S.Global(g.Name); return (P(v), t); }
                 case ColumnReferenceExpression c: return Column(c, s);
                 case ParenthesisExpression p: { var (x, t) = E(p.Expression, s); return ("(" + x + ")", t); }
-                case UnaryExpression u:
-                    {
-                        var (x, t) = E(u.Expression, s);
-                        return u.UnaryExpressionType switch
-                        {
-                            UnaryExpressionType.Negative => ("(-" + x + ")", t),
-                            UnaryExpressionType.BitwiseNot => ("(~" + x + ")", t),
-                            _ => (x, t)
-                        };
-                    }
+                case UnaryExpression u: { var (x, t) = E(u.Expression, s); return ("(-" + x + ")", t); }
                 case BinaryExpression b: return Arith(b.BinaryExpressionType, E(b.FirstExpression, s), E(b.SecondExpression, s));
                 case FunctionCall fc: return Func(fc, s);
-                case LeftFunctionCall lf: { var a = E(lf.Parameters[0], s); return ($"tsql_left({a.Item1},{E(lf.Parameters[1], s).Item1})", a.Item2); }
-                case RightFunctionCall rf: { var a = E(rf.Parameters[0], s); return ($"tsql_right({a.Item1},{E(rf.Parameters[1], s).Item1})", a.Item2); }
                 case ConvertCall cc: return Cast(cc.DataType, cc.Parameter, cc.Style, s);
-                case CastCall ca: return Cast(ca.DataType, ca.Parameter, null, s);
-                case TryConvertCall tc: return Cast(tc.DataType, tc.Parameter, tc.Style, s);
-                case TryCastCall tca: return Cast(tca.DataType, tca.Parameter, null, s);
                 case SearchedCaseExpression sc:
                     return Case(sc.WhenClauses.Select(w => (B(w.WhenExpression, s), E(w.ThenExpression, s))).ToList(), sc.ElseExpression == null ? null : E(sc.ElseExpression, s));
-                case SimpleCaseExpression sx:
-                    {
-                        var input = E(sx.InputExpression, s);
-                        return Case(sx.WhenClauses.Select(w => (Cmp("=", input, E(w.WhenExpression, s)), E(w.ThenExpression, s))).ToList(), sx.ElseExpression == null ? null : E(sx.ElseExpression, s));
-                    }
-                case IIfCall ii: return Case(new List<(string, (string, TType))> { (B(ii.Predicate, s), E(ii.ThenExpression, s)) }, E(ii.ElseExpression, s));
-                case CoalesceExpression co:
-                    {
-                        var xs = co.Expressions.Select(x => E(x, s)).ToList();
-                        var t = xs.Select(x => x.Item2).Aggregate(TType.Unknown, TType.Higher);
-                        return ("coalesce(" + string.Join(",", xs.Select(x => Coerce(x.Item1, x.Item2, t))) + ")", t);
-                    }
-                case NullIfExpression ni:
-                    {
-                        var a = E(ni.FirstExpression, s); var b = E(ni.SecondExpression, s);
-                        return ($"(CASE WHEN {Cmp("=", a, b)} THEN NULL ELSE {a.Item1} END)", a.Item2);
-                    }
                 case ScalarSubquery sq:
                     {
                         var q = Query(sq.QueryExpression, s);
                         return ("(" + q.Sql + ")", q.Cols.Count > 0 ? q.Cols[0].T : TType.Unknown);
                     }
-                case ParameterlessCall pc:
-                    return pc.ParameterlessCallType == ParameterlessCallType.CurrentTimestamp ? ("tsql_getdate()", TType.DateTime) : ("'dbo'", TType.Parse("nvarchar(128)"));
-                case DefaultLiteral: throw new SqlErr(40000, "DEFAULT is not allowed here.");
             }
             throw new SqlErr(40000, $"The SQL Server stand-in does not support the expression {e.GetType().Name}.");
         }
@@ -186,11 +149,7 @@ namespace SqlServerStandIn
             {
                 bool sa = ta.Cat == TK.Str || ta.Cat == TK.Unknown, sb = tb.Cat == TK.Str || tb.Cat == TK.Unknown;
                 if (sa && sb && (ta.Cat == TK.Str || tb.Cat == TK.Str)) return ("(" + a + " || " + b + ")", StrType(ta, tb));
-                if (ta.Cat == TK.Date && Numeric(tb.Cat)) return ($"tsql_dateadd('ms', CAST(({b}) * 86400000.0 AS INTEGER), {a})", ta);
-                if (tb.Cat == TK.Date && Numeric(ta.Cat)) return ($"tsql_dateadd('ms', CAST(({a}) * 86400000.0 AS INTEGER), {b})", tb);
             }
-            if (op == BinaryExpressionType.Subtract && ta.Cat == TK.Date && Numeric(tb.Cat))
-                return ($"tsql_dateadd('ms', CAST(-({b}) * 86400000.0 AS INTEGER), {a})", ta);
             var t = TType.Higher(ta, tb);
             if (t.Cat == TK.Str) t = TType.BigInt;    // e.g. '1' - '2': T-SQL fails; numbers are the best guess
             a = Coerce(a, ta, t); b = Coerce(b, tb, t);
@@ -198,12 +157,6 @@ namespace SqlServerStandIn
             {
                 case BinaryExpressionType.Add: return ($"({a} + {b})", t);
                 case BinaryExpressionType.Subtract: return ($"({a} - {b})", t);
-                case BinaryExpressionType.Multiply: return ($"({a} * {b})", t);
-                case BinaryExpressionType.Divide: return ($"tsql_div({a}, {b})", t);
-                case BinaryExpressionType.Modulo: return ($"({a} % {b})", t);
-                case BinaryExpressionType.BitwiseAnd: return ($"({a} & {b})", t);
-                case BinaryExpressionType.BitwiseOr: return ($"({a} | {b})", t);
-                case BinaryExpressionType.BitwiseXor: return ($"(({a} | {b}) - ({a} & {b}))", t);
             }
             throw new SqlErr(40000, "Unsupported operator " + op);
         }
@@ -249,9 +202,7 @@ namespace SqlServerStandIn
                 return ($"tsql_udf({Lit(m.Name)}{string.Concat(args.Select(a => "," + a))})", m.RetType);
             }
             (string, TType) A(int i) => E(ps[i], s);
-            string D(int i) { var (x, t) = A(i); return Coerce(x, t, TType.DateTime); }
             string Args() => string.Join(",", ps.Select(p => E(p, s).Item1));
-            string distinct = fc.UniqueRowFilter == UniqueRowFilter.Distinct ? "DISTINCT " : "";
             var nv = TType.NVarMax;
             switch (name.ToUpperInvariant())
             {
@@ -261,85 +212,27 @@ namespace SqlServerStandIn
                         var t = ta.Cat == TK.Unknown ? tb : ta;
                         return ($"coalesce({a},{(tb.Decl == t.Decl || tb.Cat == TK.Unknown || (tb.Cat == TK.Str && t.Cat == TK.Str && t.Len < 0) ? b : Conv(b, tb, t))})", t);
                     }
-                case "GETDATE": case "SYSDATETIME": case "CURRENT_TIMESTAMP": return ("tsql_getdate()", TType.DateTime);
-                case "GETUTCDATE": case "SYSUTCDATETIME": return ("tsql_getutcdate()", TType.DateTime);
+                case "GETDATE": return ("tsql_getdate()", TType.DateTime);
                 case "DATEADD":
                     {
                         var (d, td) = A(2);
                         return ($"tsql_dateadd({Lit(Part(ps[0]))},{Coerce(A(1).Item1, A(1).Item2, TType.BigInt)},{Coerce(d, td, TType.DateTime)})", td.Cat == TK.Date ? td : TType.DateTime);
                     }
-                case "DATEDIFF": return ($"tsql_datediff({Lit(Part(ps[0]))},{D(1)},{D(2)})", TType.Int);
-                case "DATEPART": return ($"tsql_datepart({Lit(Part(ps[0]))},{D(1)})", TType.Int);
-                case "YEAR": case "MONTH": case "DAY": return ($"tsql_datepart({Lit(name)},{D(0)})", TType.Int);
                 case "REPLACE":
                     {
                         var (a, ta) = A(0);
                         return ($"tsql_replace({a},{A(1).Item1},{A(2).Item1})", ta.Cat == TK.Str ? TType.Parse(ta.Unicode ? "nvarchar(max)" : "varchar(max)") : nv);
                     }
                 case "SUBSTRING": { var (a, ta) = A(0); return ($"tsql_substring({a},{A(1).Item1},{A(2).Item1})", ta.Cat == TK.Str ? ta : nv); }
-                case "LEFT": case "RIGHT": { var (a, ta) = A(0); return ($"tsql_{name.ToLowerInvariant()}({a},{A(1).Item1})", ta.Cat == TK.Str ? ta : nv); }
-                case "UPPER": case "LOWER": case "LTRIM": case "RTRIM": case "TRIM": case "REVERSE":
-                    { var (a, ta) = A(0); return ($"tsql_{name.ToLowerInvariant()}({a})", ta.Cat == TK.Str ? ta : nv); }
-                case "LEN": return ($"tsql_len({A(0).Item1})", TType.Int);
-                case "DATALENGTH": return ($"tsql_datalength({A(0).Item1})", TType.Int);
-                case "CHARINDEX": return ($"tsql_charindex({Args()})", TType.Int);
-                case "REPLICATE": return ($"tsql_replicate({Args()})", A(0).Item2.Cat == TK.Str ? TType.Parse(A(0).Item2.Unicode ? "nvarchar(max)" : "varchar(max)") : TType.VarMax);
-                case "SPACE": return ($"tsql_space({A(0).Item1})", TType.VarMax);
-                case "CONCAT": return ("(" + string.Join(" || ", ps.Select(p => { var (x, t) = E(p, s); return $"coalesce({Conv(x, t, nv)},'')"; })) + ")", nv);
-                case "ABS": { var (a, ta) = A(0); return ($"abs({a})", ta); }
-                case "CEILING": case "FLOOR": case "ROUND": { var (a, ta) = A(0); return ($"tsql_{name.ToLowerInvariant()}({Args()})", ta); }
-                case "NEWID": return ("tsql_newid()", TType.Parse("uniqueidentifier"));
-                case "ISNUMERIC": return ($"tsql_isnumeric({A(0).Item1})", TType.Int);
-                case "ISDATE": return ($"tsql_isdate({A(0).Item1})", TType.Int);
+                case "UPPER": { var (a, ta) = A(0); return ($"tsql_upper({a})", ta.Cat == TK.Str ? ta : nv); }
                 case "OBJECT_ID": return ($"tsql_objectid({Args()})", TType.Int);
-                case "OBJECT_NAME": return ($"tsql_objectname({A(0).Item1})", TType.Parse("nvarchar(128)"));
-                case "DB_NAME": return (Lit(Cat.Name), TType.Parse("nvarchar(128)"));
-                case "SCHEMA_NAME": case "USER_NAME": case "SUSER_SNAME": case "SUSER_NAME": return ("'dbo'", TType.Parse("nvarchar(128)"));
-                case "SERVERPROPERTY":
-                    {
-                        string prop = Convert.ToString(S.Eval(ps[0], F).Item1) ?? "";
-                        string v = prop.ToLowerInvariant() switch { "productversion" => "15.0.2000.5", "edition" => "Developer Edition (64-bit)", "engineedition" => "3", "servername" or "machinename" => "localhost", "productlevel" => "RTM", "collation" => "SQL_Latin1_General_CP1_CI_AS", _ => null };
-                        return (v == null ? "NULL" : Lit(v), TType.Parse("nvarchar(128)"));
-                    }
-                case "HOST_NAME": return ("'localhost'", TType.Parse("nvarchar(128)"));
-                case "APP_NAME": return ("''", TType.Parse("nvarchar(128)"));
-                case "SCOPE_IDENTITY": return (P(S.Identity), TType.Parse("numeric(38,0)"));
-                case "IDENT_CURRENT":
-                    {
-                        var (n, _) = S.Eval(ps[0], F);
-                        var key = Session.SplitName(Convert.ToString(n) ?? "")[^1];
-                        return (P(Cat.Tables.TryGetValue(key, out var t) ? t.IdentLast : null), TType.Parse("numeric(38,0)"));
-                    }
-                case "ERROR_NUMBER": return (P((long)S.CaughtNum), TType.Int);
-                case "ERROR_MESSAGE": return (P(S.CaughtMsg), TType.Parse("nvarchar(4000)"));
-                case "ERROR_SEVERITY": return ("16", TType.Int);
-                case "ERROR_STATE": return ("1", TType.Int);
+                case "HASHBYTES": return ($"tsql_hashbytes({Args()})", TType.Parse("varbinary(8000)"));
                 case "COUNT":
-                    return (ps.Count == 1 && ps[0] is ColumnReferenceExpression cw && cw.ColumnType == ColumnType.Wildcard ? "count(*)" : $"count({distinct}{A(0).Item1})", TType.Int);
-                case "COUNT_BIG":
-                    return (ps.Count == 1 && ps[0] is ColumnReferenceExpression cb && cb.ColumnType == ColumnType.Wildcard ? "count(*)" : $"count({distinct}{A(0).Item1})", TType.BigInt);
-                case "MAX": case "MIN":
+                    return (ps.Count == 1 && ps[0] is ColumnReferenceExpression cw && cw.ColumnType == ColumnType.Wildcard ? "count(*)" : $"count({A(0).Item1})", TType.Int);
+                case "MAX":
                     {
                         var (a, ta) = A(0);
-                        return ($"{name.ToLowerInvariant()}({distinct}{a}{(ta.Cat == TK.Str ? " COLLATE TSQL" : "")})", ta);
-                    }
-                case "SUM":
-                    {
-                        var (a, ta) = A(0);
-                        return ($"sum({distinct}{a})", ta.Cat == TK.Int ? (ta.Name == "bigint" ? TType.BigInt : TType.Int) : ta);
-                    }
-                case "AVG":
-                    {
-                        var (a, ta) = A(0);
-                        return ta.Cat == TK.Int ? ($"CAST(avg({distinct}{a}) AS INTEGER)", ta.Name == "bigint" ? TType.BigInt : TType.Int) : ($"avg({distinct}{a})", ta);
-                    }
-                case "ROW_NUMBER" when fc.OverClause != null:
-                    {
-                        var oc = fc.OverClause;
-                        string over = "";
-                        if (oc.Partitions.Count > 0) over += "PARTITION BY " + string.Join(",", oc.Partitions.Select(p => E(p, s).Item1));
-                        if (oc.OrderByClause != null) over += " ORDER BY " + OrderBy(oc.OrderByClause, s);
-                        return ($"row_number() OVER ({over})", TType.BigInt);
+                        return ($"max({a}{(ta.Cat == TK.Str ? " COLLATE TSQL" : "")})", ta);
                     }
             }
             throw new SqlErr(195, $"'{name}' is not a recognized built-in function name.", 1);
@@ -374,21 +267,9 @@ namespace SqlServerStandIn
                 case BooleanComparisonExpression c: return Cmp(Op(c.ComparisonType), E(c.FirstExpression, s), E(c.SecondExpression, s));
                 case BooleanBinaryExpression bb:
                     return "(" + B(bb.FirstExpression, s) + (bb.BinaryExpressionType == BooleanBinaryExpressionType.And ? " AND " : " OR ") + B(bb.SecondExpression, s) + ")";
-                case BooleanNotExpression n: return "(NOT " + B(n.Expression, s) + ")";
                 case BooleanParenthesisExpression p: return "(" + B(p.Expression, s) + ")";
                 case BooleanIsNullExpression isn: return "(" + E(isn.Expression, s).Item1 + (isn.IsNot ? " IS NOT NULL)" : " IS NULL)");
                 case ExistsPredicate ex: return "(EXISTS (" + Query(ex.Subquery.QueryExpression, s).Sql + "))";
-                case LikePredicate lp:
-                    {
-                        string esc = lp.EscapeExpression != null ? "," + E(lp.EscapeExpression, s).Item1 : "";
-                        return $"(tsql_like({E(lp.FirstExpression, s).Item1},{E(lp.SecondExpression, s).Item1}{esc}) = {(lp.NotDefined ? 0 : 1)})";
-                    }
-                case BooleanTernaryExpression bt:
-                    {
-                        var a = E(bt.FirstExpression, s);
-                        string r = "(" + Cmp(">=", a, E(bt.SecondExpression, s)) + " AND " + Cmp("<=", a, E(bt.ThirdExpression, s)) + ")";
-                        return bt.TernaryExpressionType == BooleanTernaryExpressionType.NotBetween ? "(NOT " + r + ")" : r;
-                    }
                 case InPredicate ip:
                     {
                         var (x, tx) = E(ip.Expression, s);
@@ -428,22 +309,12 @@ namespace SqlServerStandIn
                     {
                         var l = Query(b.FirstQueryExpression, outer, aliasCols);
                         var rr = Query(b.SecondQueryExpression, outer, aliasCols);
-                        string op = b.BinaryQueryExpressionType switch
-                        {
-                            BinaryQueryExpressionType.Union => b.All ? " UNION ALL " : " UNION ",
-                            BinaryQueryExpressionType.Except => " EXCEPT ",
-                            _ => " INTERSECT "
-                        };
+                        string op = b.All ? " UNION ALL " : " UNION ";
                         r = new QRes { Sql = "SELECT * FROM (" + l.Sql + ")" + op + "SELECT * FROM (" + rr.Sql + ")" };
                         for (int i = 0; i < l.Cols.Count; i++) r.Cols.Add((l.Cols[i].Name, i < rr.Cols.Count ? TType.Higher(l.Cols[i].T, rr.Cols[i].T) : l.Cols[i].T));
                         break;
                     }
                 default: throw new SqlErr(40000, "Unsupported query form " + qe.GetType().Name);
-            }
-            if (qe.OrderByClause != null)
-            {
-                var s = new QScope { Outer = outer, SelectCols = r.Cols };
-                r.Sql = "SELECT * FROM (" + r.Sql + ") ORDER BY " + OrderBy(qe.OrderByClause, s);
             }
             return r;
         }
@@ -502,23 +373,14 @@ namespace SqlServerStandIn
                 }
             }
             if (r.Assign.All(a => a == null)) r.Assign.Clear();
-            string sql = "SELECT " + (qs.UniqueRowFilter == UniqueRowFilter.Distinct ? "DISTINCT " : "") + string.Join(", ", items) + from;
+            string sql = "SELECT " + string.Join(", ", items) + from;
             if (qs.WhereClause?.SearchCondition != null) sql += " WHERE " + B(qs.WhereClause.SearchCondition, s);
-            if (qs.GroupByClause != null)
-                sql += " GROUP BY " + string.Join(", ", qs.GroupByClause.GroupingSpecifications.Select(g => g is ExpressionGroupingSpecification eg ? E(eg.Expression, s).Item1 : throw new SqlErr(40000, "Unsupported GROUP BY form.")));
-            if (qs.HavingClause != null) sql += " HAVING " + B(qs.HavingClause.SearchCondition, s);
             if (qs.OrderByClause != null)
             {
                 s.SelectCols = r.Cols;
                 sql += " ORDER BY " + OrderBy(qs.OrderByClause, s);
             }
             if (qs.TopRowFilter != null) sql += " LIMIT " + E(qs.TopRowFilter.Expression, s).Item1;
-            else if (qs.OffsetClause != null) sql += " LIMIT -1";
-            if (qs.OffsetClause != null)
-            {
-                if (qs.OffsetClause.FetchExpression != null && qs.TopRowFilter == null) sql = sql.Substring(0, sql.Length - " LIMIT -1".Length) + " LIMIT " + E(qs.OffsetClause.FetchExpression, s).Item1;
-                sql += " OFFSET " + E(qs.OffsetClause.OffsetExpression, s).Item1;
-            }
             r.Sql = sql;
             return r;
         }
@@ -540,21 +402,9 @@ namespace SqlServerStandIn
                 case QualifiedJoin j:
                     {
                         string l = From(j.FirstTableReference, s), r = From(j.SecondTableReference, s);
-                        string kind = j.QualifiedJoinType switch
-                        {
-                            QualifiedJoinType.LeftOuter => " LEFT JOIN ",
-                            QualifiedJoinType.RightOuter => " RIGHT JOIN ",
-                            QualifiedJoinType.FullOuter => " FULL JOIN ",
-                            _ => " JOIN "
-                        };
+                        string kind = j.QualifiedJoinType == QualifiedJoinType.LeftOuter ? " LEFT JOIN " : " JOIN ";
                         return l + kind + r + " ON " + B(j.SearchCondition, s);
                     }
-                case UnqualifiedJoin u:
-                    {
-                        if (u.UnqualifiedJoinType != UnqualifiedJoinType.CrossJoin) throw new SqlErr(40000, "APPLY is not supported by the SQL Server stand-in.");
-                        return From(u.FirstTableReference, s) + " CROSS JOIN " + From(u.SecondTableReference, s);
-                    }
-                case JoinParenthesisTableReference jp: return "(" + From(jp.Join, s) + ")";
                 case QueryDerivedTable d:
                     {
                         var q = Query(d.QueryExpression, s.Outer);

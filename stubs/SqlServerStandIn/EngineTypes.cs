@@ -131,10 +131,6 @@ namespace SqlServerStandIn
                 case float f: return (double)f;
                 case double d: return d;
                 case System.DateTime dt: return dt.ToString(DateFmt, Inv);
-                case DateTimeOffset dto: return dto.DateTime.ToString(DateFmt, Inv);
-                case TimeSpan ts: return new System.DateTime(1900, 1, 1).Add(ts).ToString(DateFmt, Inv);
-                case Guid g: return g.ToString().ToUpperInvariant();
-                case char[] cs: return new string(cs);
                 case byte[] bs: return bs;
                 default: return Convert.ToString(v, Inv);
             }
@@ -250,7 +246,7 @@ namespace SqlServerStandIn
                         if (v is string x) s = src.Cat == TK.Date ? DateToStr(ParseDate(x), style) : x;
                         else if (v is long l) s = src.Name == "bit" ? (l != 0 ? "1" : "0") : l.ToString(Inv);
                         else if (v is double d) s = src.Cat == TK.Dec ? d.ToString("F" + Math.Min(15, src.Scale), Inv) : d.ToString("0.###############", Inv);
-                        else s = dst.Unicode ? Encoding.Unicode.GetString((byte[])v) : Encoding.Latin1.GetString((byte[])v);
+                        else s = style == 2 ? Convert.ToHexString((byte[])v) : dst.Unicode ? Encoding.Unicode.GetString((byte[])v) : Encoding.Latin1.GetString((byte[])v);
                         if (!dst.Unicode) s = Ansi(s);
                         if (dst.Len > 0 && s.Length > dst.Len)
                         {
@@ -312,27 +308,8 @@ namespace SqlServerStandIn
         {
             switch (style)
             {
-                case 1: return d.ToString("MM/dd/yy", Inv);
-                case 101: return d.ToString("MM/dd/yyyy", Inv);
-                case 2: return d.ToString("yy.MM.dd", Inv);
-                case 102: return d.ToString("yyyy.MM.dd", Inv);
-                case 3: return d.ToString("dd/MM/yy", Inv);
-                case 103: return d.ToString("dd/MM/yyyy", Inv);
-                case 4: return d.ToString("dd.MM.yy", Inv);
-                case 104: return d.ToString("dd.MM.yyyy", Inv);
-                case 5: return d.ToString("dd-MM-yy", Inv);
-                case 105: return d.ToString("dd-MM-yyyy", Inv);
-                case 108: case 8: return d.ToString("HH:mm:ss", Inv);
-                case 10: return d.ToString("MM-dd-yy", Inv);
-                case 110: return d.ToString("MM-dd-yyyy", Inv);
-                case 11: return d.ToString("yy/MM/dd", Inv);
-                case 111: return d.ToString("yyyy/MM/dd", Inv);
-                case 12: return d.ToString("yyMMdd", Inv);
                 case 112: return d.ToString("yyyyMMdd", Inv);
-                case 20: case 120: return d.ToString("yyyy-MM-dd HH:mm:ss", Inv);
-                case 21: case 121: case 25: return d.ToString("yyyy-MM-dd HH:mm:ss.fff", Inv);
-                case 23: return d.ToString("yyyy-MM-dd", Inv);
-                case 126: case 127: return d.ToString(d.Millisecond == 0 ? "yyyy-MM-ddTHH:mm:ss" : "yyyy-MM-ddTHH:mm:ss.fff", Inv);
+                case 121: return d.ToString("yyyy-MM-dd HH:mm:ss.fff", Inv);
                 default:
                     int h = d.Hour % 12 == 0 ? 12 : d.Hour % 12;
                     return $"{Months[d.Month - 1]} {d.Day,2} {d.Year} {h,2}:{d.Minute:00}{(d.Hour < 12 ? "AM" : "PM")}";

@@ -7,7 +7,7 @@ namespace SqlServerStandIn
 {
     public sealed class TdsConnection
     {
-        const byte PktSqlBatch = 1, PktRpc = 3, PktReply = 4, PktAttention = 6, PktTransMgr = 14, PktLogin7 = 16, PktPrelogin = 18;
+        const byte PktSqlBatch = 1, PktRpc = 3, PktReply = 4, PktAttention = 6, PktLogin7 = 16, PktPrelogin = 18;
         const int PacketSize = 4096;
         public const string ServerName = "SQLSTANDIN";
         static int nextSpid = 51;
@@ -124,7 +124,6 @@ namespace SqlServerStandIn
                 sink.FinishBatch();
             }
             else if (type == PktRpc) Rpc(msg, sink);
-            else if (type == PktTransMgr) { }
             else throw new InvalidDataException("unexpected TDS packet type " + type);
             var reply = new TdsWriter();
             if (session.Database != knownDb) { knownDb = session.Database; EnvChange(reply, 1, knownDb, ""); }
@@ -142,10 +141,6 @@ namespace SqlServerStandIn
             int total = BitConverter.ToInt32(r.Buf, 0);
             if (total >= 4 && total <= r.Buf.Length) r.Pos = total;
         }
-
-        static readonly string[] ProcIds = { "", "sp_cursor", "sp_cursoropen", "sp_cursorprepare", "sp_cursorexecute", "sp_cursorprepexec",
-            "sp_cursorunprepare", "sp_cursorfetch", "sp_cursoroption", "sp_cursorclose", "sp_executesql", "sp_prepare", "sp_execute",
-            "sp_prepexec", "sp_prepexecrpc", "sp_unprepare" };
 
         void Rpc(byte[] msg, TdsSink sink)
         {
@@ -201,7 +196,7 @@ namespace SqlServerStandIn
             }
         }
 
-        static string ProcName(int id) => id > 0 && id < ProcIds.Length ? ProcIds[id] : "sp_proc" + id;
+        static string ProcName(int id) => id == 10 ? "sp_executesql" : "sp_proc" + id;   // 10: the only ProcID SqlClient sends here
 
         byte[] Prelogin()
         {

@@ -777,18 +777,12 @@ BEGIN
 END
 GO
 
--- A one-way transform of a secret: its first 16 characters in reverse order between '#' marks.
--- It stores no plain text; nothing decodes it.
+-- A one-way transform of a secret: its SHA-256 hash in hex. It stores no plain text; nothing decodes it.
 CREATE FUNCTION dbo.fxfn_Encrypt (@xValue nvarchar(50))
 RETURNS nvarchar(255)
 AS
 BEGIN
-    DECLARE @s nvarchar(50);
-    SET @s = ISNULL(@xValue, N'');
-    RETURN N'#' + SUBSTRING(@s, 16, 1) + SUBSTRING(@s, 15, 1) + SUBSTRING(@s, 14, 1) + SUBSTRING(@s, 13, 1)
-        + SUBSTRING(@s, 12, 1) + SUBSTRING(@s, 11, 1) + SUBSTRING(@s, 10, 1) + SUBSTRING(@s, 9, 1)
-        + SUBSTRING(@s, 8, 1) + SUBSTRING(@s, 7, 1) + SUBSTRING(@s, 6, 1) + SUBSTRING(@s, 5, 1)
-        + SUBSTRING(@s, 4, 1) + SUBSTRING(@s, 3, 1) + SUBSTRING(@s, 2, 1) + SUBSTRING(@s, 1, 1) + N'#';
+    RETURN CONVERT(nvarchar(255), HASHBYTES('SHA2_256', ISNULL(@xValue, N'')), 2);
 END
 GO
 
