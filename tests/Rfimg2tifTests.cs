@@ -14,7 +14,6 @@ namespace Tests
     public class Rfimg2tifTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "rfimg2tif-" + Guid.NewGuid().ToString("N"));
-        private string _connectString;
 
         private string ExeDir { get { return Path.Combine(_dir, "bin"); } }
         private string FaxDir { get { return Path.Combine(_dir, "faxes"); } }
@@ -124,21 +123,12 @@ namespace Tests
             XElement cs = doc.Root.Element("connectionStrings").Elements("add").Single(e => (string)e.Attribute("name") == "RightFaxConnectString");
             SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder((string)cs.Attribute("connectionString"));
             builder.DataSource = TestSupport.DataSource;
-            _connectString = builder.ConnectionString;
-            cs.SetAttributeValue("connectionString", _connectString);
+            cs.SetAttributeValue("connectionString", builder.ConnectionString);
             doc.Save(Config);
 
-            using (SqlConnection connection = new SqlConnection(_connectString))
-            {
-                connection.Open();
-                new SqlCommand("DELETE FROM Documents", connection).ExecuteNonQuery();
-                foreach (int handle in handles)
-                {
-                    SqlCommand insert = new SqlCommand("INSERT INTO Documents (handle) VALUES (@handle)", connection);
-                    insert.Parameters.AddWithValue("@handle", handle);
-                    insert.ExecuteNonQuery();
-                }
-            }
+            TestSupport.Scalar(builder.InitialCatalog, "DELETE FROM Documents");
+            foreach (int handle in handles)
+                TestSupport.Scalar(builder.InitialCatalog, "INSERT INTO Documents (handle) VALUES (@p0)", handle);
         }
 
         private static void SetSetting(XDocument doc, string key, string value)

@@ -199,8 +199,6 @@ namespace SqlServerStandIn
             return (long)Scalar("SELECT last_insert_rowid()");
         }
 
-        public void SaveTable(TableInfo t) => Exec("UPDATE __objects SET def = $1, ident = $2 WHERE object_id = $3", JsonSerializer.Serialize(t), t.IdentLast, t.ObjectId);
-
         public void SaveIdent(TableInfo t) => Exec("UPDATE __objects SET ident = $1 WHERE object_id = $2", t.IdentLast, t.ObjectId);
 
         public object ObjectId(string name)

@@ -27,7 +27,7 @@ namespace SqlServerStandIn
         static readonly Regex DeclRx = new Regex(@"^\s*\[?([A-Za-z_][A-Za-z0-9_ ]*?)\]?\s*(?:\(\s*(max|-?\d+)\s*(?:,\s*(\d+)\s*)?\))?\s*$", RegexOptions.IgnoreCase);
 
         public static readonly TType Unknown = new TType();
-        public static readonly TType BigInt = Parse("bigint"), Int = Parse("int"), Bit = Parse("bit"),
+        public static readonly TType BigInt = Parse("bigint"), Int = Parse("int"),
             DateTime = Parse("datetime"), NVarMax = Parse("nvarchar(max)"), VarMax = Parse("varchar(max)"), Float = Parse("float");
 
         static readonly string[] Order = { "binary", "varbinary", "char", "varchar", "nchar", "nvarchar", "sysname", "uniqueidentifier",

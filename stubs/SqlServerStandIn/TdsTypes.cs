@@ -13,9 +13,7 @@ namespace SqlServerStandIn
         public bool AtEnd => Pos >= Buf.Length;
         public byte Byte() => Buf[Pos++];
         public ushort UShort() { ushort v = BitConverter.ToUInt16(Buf, Pos); Pos += 2; return v; }
-        public int Int() { int v = BitConverter.ToInt32(Buf, Pos); Pos += 4; return v; }
         public uint UInt() { uint v = BitConverter.ToUInt32(Buf, Pos); Pos += 4; return v; }
-        public long Long() { long v = BitConverter.ToInt64(Buf, Pos); Pos += 8; return v; }
         public ulong ULong() { ulong v = BitConverter.ToUInt64(Buf, Pos); Pos += 8; return v; }
         public byte[] Bytes(int n)
         {
