@@ -67,12 +67,14 @@ namespace MigrationTool_01
 
         private void welsaRixButton_Click(object sender, EventArgs e)
         {
+            progressBar2.Maximum = 100; // the last stage of an earlier import may have left a Maximum below 5
             new ImportWelsaRix().ImportSourceWelsaRix(xmlFilePath.Text, DataSource.Text, progressBar2, label18, checkBox1.Checked, delTempResources.Checked);
             label18.Text = "Import finished.";
         }
 
         private void rfButton_Click(object sender, EventArgs e)
         {
+            progressBar2.Maximum = 100;
             new ImportRF().ImportSourceRF(xmlFilePath.Text, DataSource.Text, dbName.Text, progressBar2, label18, checkBox1.Checked, delTempResources.Checked, imageSourcePath.Text);
             label18.Text = "Import finished.";
         }
