@@ -75,6 +75,7 @@ namespace Tests
             Assert.Equal(501, N("SELECT l.xOldDomainID FROM dbo.fxtb_Users u INNER JOIN dbo.tb_Imp_Domains_Links l ON l.xNewDomainID = u.xDomainID WHERE u.xUserID = 3001"));
             Assert.Equal("JSMITH", S("SELECT xUserName FROM dbo.fxtb_Users WHERE xUserID = 3001"));
             Assert.Equal(1, N("SELECT xRoleID FROM dbo.fxtb_Users WHERE xUserID = 3002"));
+            Assert.NotEqual(S("SELECT dbo.fxfn_Encrypt(N'JSMITH')"), S("SELECT xUserPwd FROM dbo.fxtb_Users WHERE xUserID = 3001"));
             Assert.Equal("ACME SALES", S("SELECT xValue FROM dbo.fxtb_Users_Cfg WHERE xUserID = 3001 AND xConfigID = N'FAX.SEND.LOCAL.CALLER.ID'"));
             string self = "FROM dbo.fxtb_Contact_Addresses a INNER JOIN dbo.fxtb_Contacts c ON c.xContactID = a.xContactID WHERE c.xIsSelfContact = 1 AND c.xUserID = @p0";
             Assert.Equal(4, N("SELECT COUNT(*) " + self, 3001));
@@ -84,7 +85,9 @@ namespace Tests
 
             string contact = "FROM dbo.fxtb_Contacts c INNER JOIN dbo.tb_Imp_Contacts_Links l ON l.xNewContactID = c.xContactID WHERE l.xOldContactID = @p0";
             Assert.Equal("Alice Ames", S("SELECT c.xDisplayName " + contact, 7001));
-            Assert.Equal(2, N("SELECT COUNT(*) FROM dbo.fxtb_Contact_Addresses a INNER JOIN dbo.tb_Imp_Contacts_Links l ON l.xNewContactID = a.xContactID WHERE l.xOldContactID = 7002"));
+            Assert.Equal(3, N("SELECT COUNT(*) FROM dbo.fxtb_Contact_Addresses a INNER JOIN dbo.tb_Imp_Contacts_Links l ON l.xNewContactID = a.xContactID WHERE l.xOldContactID = 7002"));
+            // No format given: no " FMT=" suffix, whatever the contact before had.
+            Assert.Equal("bob@brown.example", S("SELECT a.xCanonicalAddress FROM dbo.fxtb_Contact_Addresses a INNER JOIN dbo.tb_Imp_Contacts_Links l ON l.xNewContactID = a.xContactID WHERE l.xOldContactID = 7002 AND a.xAddressTypeID = 1"));
             Assert.Equal(2, N("SELECT COUNT(*) FROM dbo.fxtb_Contact_GroupList g INNER JOIN dbo.tb_Imp_Contacts_Links l ON l.xNewContactID = g.xGroupContactID WHERE l.xOldContactID = 7003"));
 
             Assert.Equal(N("SELECT xNewPFolderID FROM dbo.tb_Imp_PFolder_Links WHERE xOldPFolderID = 8001"),
@@ -94,6 +97,9 @@ namespace Tests
             Assert.Equal("3002", Msg(9003, "xUserID", "fxtb_Messages_Owners"));
             Assert.Equal("3001", Msg(9002, "xUserID", "fxtb_Messages_Owners"));
             Assert.Equal("2", Msg(9002, "xMsgTypeID"));
+            // Folder 8002 is both 3001's and 3002's: the message goes into its owner's.
+            Assert.Equal(N("SELECT l.xNewPFolderID FROM dbo.tb_Imp_PFolder_Links l INNER JOIN dbo.fxtb_PersonalFolder p ON p.xFolderID = l.xNewPFolderID WHERE p.xUserID = 3001 AND l.xOldPFolderID = 8002"),
+                Convert.ToInt64(Msg(9002, "xFolderID", "fxtb_Messages_Owners")));
 
             string xsact = "INNER JOIN dbo.tb_Imp_MsgXsact_Links l ON l.xNewXsactID = t.xMsgTransactID";
             Assert.Equal(3, N("SELECT COUNT(*) FROM dbo.fxtb_Messages_Transacts t " + xsact));

@@ -161,6 +161,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ExtraOwnerOfAMessageNotMigratedIsSkippedAndAnAddressNamingNoPrinterIsKept()
+        {
+            TestSupport.UseConfig();
+            string folder = CopyExport();
+            string msg = Path.Combine(folder, "WelsaRix4370_MSG.2.xml");
+            File.WriteAllText(msg, File.ReadAllText(msg).Replace("</WelsaRix4370>", "<msgExtraOwner xMessageID=\"9299\" xUserID=\"2032\" xFolderID=\"0\" xProcessFlags=\"0\"/></WelsaRix4370>"));
+            string contact = Path.Combine(folder, "WelsaRix4370_CONTACT.xml");
+            File.WriteAllText(contact, File.ReadAllText(contact).Replace("</WelsaRix4370>", "<userContactAddr xAddressID=\"655\" xDBCreateDT=\"2007-10-03T08:00:00\" xIsPrimary=\"false\" xAddrTypeID=\"8\" xIsSync=\"false\" xContactID=\"451\" xOwnerID=\"2031\" xUseInInboundNotify=\"false\" xUseInOutboundNotify=\"false\" xCanonicalAddress=\"Lobby Printer\"/></WelsaRix4370>"));
+            Import(folder, false);
+
+            string log = Log(folder);
+            Assert.Contains("[IMPORT MESSAGE.2] : Done", log);
+            Assert.Contains("[IMPORT NETWORK PRINTER] : Done", log);
+            Assert.Equal(1, N("SELECT COUNT(*) FROM dbo.fxtb_Contact_Addresses WHERE xAddressTypeID = 6 AND xCanonicalAddress = N'Lobby Printer'"));
+        }
+
+        [Fact]
         public void StagesSwitchedOffInTheConfigAreNotRun()
         {
             TestSupport.UseConfig("xImportUser", "false", "xImportDomainAddrBook", "false", "xImportUserAddrBook", "false", "xImportContactGrp", "false",

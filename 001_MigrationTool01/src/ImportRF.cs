@@ -227,7 +227,9 @@ namespace MigrationTool_01 {
 								tMyCommand.Parameters.Add("@xNewUserID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
 								tMyCommand.Parameters.Add("@xNewDomainID",System.Data.SqlDbType.BigInt).Value = xNewDomainID;
 								tMyCommand.Parameters.Add("@xNewUserName",System.Data.SqlDbType.NVarChar,100).Value = drUser["xUserName"];
-								tMyCommand.Parameters.Add("@xNewUserPwd",System.Data.SqlDbType.NVarChar,50).Value = drUser["xUserName"];
+								byte[] pwdBytes = new byte[24];
+								System.Security.Cryptography.RandomNumberGenerator.Create().GetBytes(pwdBytes);
+								tMyCommand.Parameters.Add("@xNewUserPwd",System.Data.SqlDbType.NVarChar,50).Value = System.Convert.ToBase64String(pwdBytes);
 								tMyCommand.Parameters.Add("@xNewRoleID",System.Data.SqlDbType.TinyInt).Value = tUserRoleID;
 								tMyCommand.Parameters.Add("@xIsExternalAuth",System.Data.SqlDbType.Int).Value = 0;
 								tMyCommand.Parameters.Add("@xIsUserActive",System.Data.SqlDbType.Int).Value = 1;
@@ -318,6 +320,7 @@ namespace MigrationTool_01 {
 							//email
 							if (drUser["xEmail"].ToString() != string.Empty) {   
 								sysStr = "Create user email address";
+								rfStr = "";
 								if (drUser["xRouteFmt"].ToString() == "2") {
 									rfStr = " FMT=TIF"; 
 								}
@@ -569,6 +572,7 @@ namespace MigrationTool_01 {
 								//email
 								if (drContact["xEmail"].ToString() != string.Empty) {
 									sysStr = "Create user email address";
+									rfStr = "";
 									if (drContact["xRouteFmt"].ToString() == "2") {
 										rfStr = " FMT=TIF"; 
 									}
@@ -655,6 +659,7 @@ namespace MigrationTool_01 {
 								tMyCommand.Parameters["@xResultID"].Direction = System.Data.ParameterDirection.Output;
 								tMyCommand.CommandTimeout = 300;
 								tMyCommand.ExecuteNonQuery();
+								xNewContactID = 0;
 								if (System.Convert.ToInt32(tMyCommand.Parameters["@xResultID"].Value) == 220) {
 									xNewContactID = (long)tMyCommand.Parameters["@xGroupContactID"].Value;													
 								}
@@ -757,7 +762,7 @@ namespace MigrationTool_01 {
 					if(folderDs.Tables.Count > 0) {
 						foreach(DataRow drFolder in folderDs.Tables[0].Rows){              
 							sysStr = "Read User's message parent folder ID";
-							MyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpPFolderLinksSelect(),sourceConnection);
+							MyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpPFolderLinksUserSelect(),sourceConnection);
 							MyCommand2.Parameters.Add("@xOldPFolderID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drFolder["xParentFolderID"]);
 							MyCommand2.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drFolder["xUserID"]);
 							ReturnResult = MyCommand2.ExecuteReader();							
@@ -804,7 +809,7 @@ namespace MigrationTool_01 {
 									tMyCommand.Parameters.Clear() ;	
 									tMyCommand.Dispose();	
 									sysStr = "Insert User's message old & new folder ID into temp table";
-									MyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpPFolderLinksInsert(),sourceConnection);
+									MyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpPFolderLinksUserInsert(),sourceConnection);
 									MyCommand2.Parameters.Add("@xOldPFolderID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
 									MyCommand2.Parameters.Add("@xNewPFolderID",System.Data.SqlDbType.BigInt).Value = xNewDomainID;
 									MyCommand2.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drFolder["xUserID"]);
@@ -1487,7 +1492,7 @@ namespace MigrationTool_01 {
 					progBar.Value = 1;
 					System.Windows.Forms.Application.DoEvents();
 					sysStr = "Deleting fxtb_Route_IB_Rules";
-					MyCommand2 = new SqlCommand("DELETE FROM dbo.fxtb_Route_IB_Rules",sqlConn);
+					MyCommand2 = new SqlCommand("DELETE FROM dbo.fxtb_Route_IB_Rules WHERE xIBRouteID > 1",sqlConn);
 					MyCommand2.CommandTimeout = 300;
 					MyCommand2.ExecuteNonQuery();					
 					MyCommand2.Parameters.Clear() ;					
@@ -1545,35 +1550,35 @@ namespace MigrationTool_01 {
 				SqlCommand MyCommand2 = new SqlCommand();
 				try {
 					sqlConn.Open();
-					MyCommand2 = new SqlCommand("DROP TABLE dbo.tb_Imp_Domains_Links",sqlConn);
+					MyCommand2 = new SqlCommand("IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[tb_Imp_Domains_Links]') AND type in (N'U')) DROP TABLE dbo.tb_Imp_Domains_Links",sqlConn);
 					MyCommand2.CommandTimeout = 300;
 					MyCommand2.ExecuteNonQuery();	
 					MyCommand2.Parameters.Clear();
-					MyCommand2 = new SqlCommand("DROP TABLE dbo.tb_Imp_Contacts_AddrBooks",sqlConn);
+					MyCommand2 = new SqlCommand("IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[tb_Imp_Contacts_AddrBooks]') AND type in (N'U')) DROP TABLE dbo.tb_Imp_Contacts_AddrBooks",sqlConn);
 					MyCommand2.CommandTimeout = 300;
 					MyCommand2.ExecuteNonQuery();	
 					MyCommand2.Parameters.Clear();
-					MyCommand2 = new SqlCommand("DROP TABLE dbo.tb_Imp_Contacts_Links",sqlConn);
+					MyCommand2 = new SqlCommand("IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[tb_Imp_Contacts_Links]') AND type in (N'U')) DROP TABLE dbo.tb_Imp_Contacts_Links",sqlConn);
 					MyCommand2.CommandTimeout = 300;
 					MyCommand2.ExecuteNonQuery();	
 					MyCommand2.Parameters.Clear();
-					MyCommand2 = new SqlCommand("DROP TABLE dbo.tb_Imp_Contacts_AddrBooks_Default",sqlConn);
+					MyCommand2 = new SqlCommand("IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[tb_Imp_Contacts_AddrBooks_Default]') AND type in (N'U')) DROP TABLE dbo.tb_Imp_Contacts_AddrBooks_Default",sqlConn);
 					MyCommand2.CommandTimeout = 300;
 					MyCommand2.ExecuteNonQuery();	
 					MyCommand2.Parameters.Clear();
-					MyCommand2 = new SqlCommand("DROP TABLE dbo.tb_Imp_Msg_Links",sqlConn);
+					MyCommand2 = new SqlCommand("IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[tb_Imp_Msg_Links]') AND type in (N'U')) DROP TABLE dbo.tb_Imp_Msg_Links",sqlConn);
 					MyCommand2.CommandTimeout = 300;
 					MyCommand2.ExecuteNonQuery();	
 					MyCommand2.Parameters.Clear();
-					MyCommand2 = new SqlCommand("DROP TABLE dbo.tb_Imp_MsgXsact_Links",sqlConn);
+					MyCommand2 = new SqlCommand("IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[tb_Imp_MsgXsact_Links]') AND type in (N'U')) DROP TABLE dbo.tb_Imp_MsgXsact_Links",sqlConn);
 					MyCommand2.CommandTimeout = 300;
 					MyCommand2.ExecuteNonQuery();	
 					MyCommand2.Parameters.Clear();
-					MyCommand2 = new SqlCommand("DROP TABLE dbo.tb_Imp_PFolder_Links",sqlConn);
+					MyCommand2 = new SqlCommand("IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[tb_Imp_PFolder_Links]') AND type in (N'U')) DROP TABLE dbo.tb_Imp_PFolder_Links",sqlConn);
 					MyCommand2.CommandTimeout = 300;
 					MyCommand2.ExecuteNonQuery();	
 					MyCommand2.Parameters.Clear();
-					MyCommand2 = new SqlCommand("DROP TABLE dbo.tb_Imp_InActive_Users",sqlConn);
+					MyCommand2 = new SqlCommand("IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[tb_Imp_InActive_Users]') AND type in (N'U')) DROP TABLE dbo.tb_Imp_InActive_Users",sqlConn);
 					MyCommand2.CommandTimeout = 300;
 					MyCommand2.ExecuteNonQuery();	
 					MyCommand2.Parameters.Clear();
@@ -1715,7 +1720,7 @@ namespace MigrationTool_01 {
 					"                            SET @xNewFolderID = 1001;" + "\r\n" + 
 					"                        end" + "\r\n" + 
 					"                        Else begin " + "\r\n" + 
-					"                            SELECT @xNewFolderID = xNewPFolderID FROM dbo.tb_Imp_PFolder_Links WITH (NOLOCK) WHERE xOldPFolderID = @xOldFolderID;" + "\r\n" + 
+					"                            SELECT @xNewFolderID = xNewPFolderID FROM dbo.tb_Imp_PFolder_Links WITH (NOLOCK) WHERE xOldPFolderID = @xOldFolderID AND xUserID = @xCurrOwnUserID;" + "\r\n" + 
 					"                        end" + "\r\n" + 
 					"" + "\r\n" + 
 					"	                    INSERT INTO dbo.fxtb_Messages " + "\r\n" + 
@@ -1858,7 +1863,7 @@ namespace MigrationTool_01 {
 					"                            SET @xNewFolderID = 1003;" + "\r\n" + 
 					"                        end" + "\r\n" + 
 					"                        Else begin " + "\r\n" + 
-					"                            SELECT @xNewFolderID = xNewPFolderID FROM dbo.tb_Imp_PFolder_Links WITH (NOLOCK) WHERE xOldPFolderID = @xOldFolderID;" + "\r\n" + 
+					"                            SELECT @xNewFolderID = xNewPFolderID FROM dbo.tb_Imp_PFolder_Links WITH (NOLOCK) WHERE xOldPFolderID = @xOldFolderID AND xUserID = @xUserID;" + "\r\n" + 
 					"                        end" + "\r\n" + 
 					"                        " + "\r\n" + 
 					"	                    INSERT INTO dbo.fxtb_Messages " + "\r\n" + 
@@ -2396,7 +2401,10 @@ namespace MigrationTool_01 {
 					MyCommand2.Parameters.Clear();
 					MyCommand2.Dispose() ;	
 				}
-				catch (Exception) {
+				catch (Exception te4) {
+					ImportRF.logCreate("[ERROR] ##Update temporary stored procedures## " + te4.Message,xLogPath);
+					System.Windows.Forms.MessageBox.Show("[ERROR] ## Update temporary stored procedures ## " + te4.Message);
+					System.Environment.Exit(1);
 				}				
 				finally {
 					sqlConn.Close();

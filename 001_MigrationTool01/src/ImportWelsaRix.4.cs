@@ -1705,7 +1705,7 @@ namespace MigrationTool_01
 
                                         // The folder control row is written only while the first
                                         // owner still owns the message.
-                                        if (newmsgid != -1 && xmlImp7["xIsInitOwnerStillOwn"] == "1")
+                                        if (newmsgid != -2 && xmlImp7["xIsInitOwnerStillOwn"] == "1")
                                         {
                                             using (SqlConnection myConnLive5 = new SqlConnection(ImportConnString(DataSource)))
                                             {
@@ -1741,6 +1741,12 @@ namespace MigrationTool_01
                                             inMsg5.Parameters.Add("@xMsgTypeID", SqlDbType.Int);
                                             inMsg5.Parameters["@xMsgTypeID"].Direction = ParameterDirection.Output;
                                             inMsg5.ExecuteNonQuery();
+                                            // An extra owner of a message that was not migrated is skipped.
+                                            if (inMsg5.Parameters[1].Value == DBNull.Value)
+                                            {
+                                                inMsg5.Dispose();
+                                                continue;
+                                            }
                                             newmsgid = (long)inMsg5.Parameters[1].Value;
                                             xMsgType = (int)inMsg5.Parameters[2].Value;
                                             inMsg5.Parameters.Clear();
@@ -2089,7 +2095,7 @@ namespace MigrationTool_01
                                                 // A nonzero value at position 25 marks the
                                                 // transmission as status 1.
                                                 if (xmlImp10[25] != "0") { mtMsgStatus = 1; }
-                                                if (strMsgStatus == 7 && xmlImp10["xFaxErrorCode"] != "0") { mtMsgStatus = 1; }
+                                                if (i == 7 && xmlImp10["xFaxErrorCode"] != "0") { mtMsgStatus = 1; }
 
                                                 SqlCommand TransmitAllInsert = new SqlCommand(ImportWelsaRixSQL.fxtbMsgXmitInsert(strMsgStatus.ToString()), myConnLive11);
                                                 TransmitAllInsert.Parameters.Add("@xMsgTransmitID", SqlDbType.BigInt).Value = newmsgtransmitid;
@@ -2380,7 +2386,7 @@ namespace MigrationTool_01
                             SqlCommand updNP = new SqlCommand(@"UPDATE dbo.fxtb_Contact_Addresses 
                                         SET xCanonicalAddress = xCanonicalAddress + '|' + CONVERT(nvarchar(50),p.xPrinterID)
                                         FROM dbo.fxtb_Contact_Addresses a WITH (NOLOCK) 
-                                            LEFT JOIN dbo.fxtb_Printers p WITH (NOLOCK) ON (a.xCanonicalAddress = p.xPrinterLabel)
+                                            INNER JOIN dbo.fxtb_Printers p WITH (NOLOCK) ON (a.xCanonicalAddress = p.xPrinterLabel)
                                         WHERE a.xAddressTypeID = 6", myConnLive20);
                             updNP.ExecuteNonQuery();
                             updNP.Dispose();

@@ -376,6 +376,19 @@ namespace MigrationTool_01
 
             return str;
         }
+        // The RF import's link table keeps the folder's user: RF folder IDs are only unique per user.
+        public static string tbImpPFolderLinksUserInsert()
+        {
+            string str = "INSERT INTO dbo.tb_Imp_PFolder_Links (xOldPFolderID,xNewPFolderID,xUserID) VALUES (@xOldPFolderID,@xNewPFolderID,@xUserID)";
+
+            return str;
+        }
+        public static string tbImpPFolderLinksUserSelect()
+        {
+            string str = "SELECT xNewPFolderID FROM dbo.tb_Imp_PFolder_Links WITH (NOLOCK) WHERE xOldPFolderID = @xOldPFolderID AND xUserID = @xUserID";
+
+            return str;
+        }
         #endregion
 
         #region xDomainID-related entries...
