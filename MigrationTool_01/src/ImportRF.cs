@@ -10,18 +10,21 @@ namespace MigrationTool_01 {
 
 		public int ImportSourceRF(string xmlFilePath,string DataSource,string dbName,System.Windows.Forms.ProgressBar progressBar2,System.Windows.Forms.Label label18,bool checkBox1,bool delTempResources,string imageSourcePath)  {
 			long xNewDomainID = -2;
-			long xOldDomainID = -2;
+			long xGroupDomainID = -2;
 			int iReturn = 1;
 			int xNewAddrBookID = -2;
 			long xNewContactID = -2;
+			long xNewGroupContactID = -2;
+			long xUserID = -2;
+			long xNewFolderID = -2;
 			long xNewPFolderID = -2;
 			long xOldPFolderID = -2;
 			long xOldMessageID = -2;
 			string xsrcPath = "";
-			long totalFiles = 0;                
+			long xRecordCount = 0;                
 			string[] mtCfg;
 			string sysStr = "";
-			string rfStr = "";
+			string xFmtSuffix = "";
 			long xNewMsgID = -2;
 			bool isExistsChk = false;			
 			label18.Text = "Current progress : Connecting to database ...";	
@@ -86,8 +89,8 @@ namespace MigrationTool_01 {
 					label18.Text = "Current importing : RightFax Groups ...";
 					System.Windows.Forms.Application.DoEvents();
 					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_GROUP.xml","group");
-					totalFiles = System.Convert.ToInt64(progressBar2.Maximum) - 1;
-					logCreate("[IMPORT DOMAIN] : Starting... Record Count = " + totalFiles,xsrcPath);						
+					xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;
+					logCreate("[IMPORT DOMAIN] : Starting... Record Count = " + xRecordCount,xsrcPath);						
 					while (TreadGroup.Read()) {                              
 						System.Windows.Forms.Application.DoEvents();
 						if ((TreadGroup.NodeType == XmlNodeType.Element) && (TreadGroup.LocalName.Equals("group"))) {																	
@@ -117,10 +120,10 @@ namespace MigrationTool_01 {
 								dMyCommand.Parameters["@xResultID"].Direction = System.Data.ParameterDirection.Output;						
 								dMyCommand.CommandTimeout = 300;
 								dMyCommand.ExecuteNonQuery();
-								xOldDomainID = System.Convert.ToInt64(dMyCommand.Parameters["@xDomainID"].Value);
+								xGroupDomainID = System.Convert.ToInt64(dMyCommand.Parameters["@xDomainID"].Value);
 								dMyCommand.Dispose();
 								SqlCommand dMyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpDomainsLinksInsert(),sourceConnection);
-								dMyCommand2.Parameters.Add("@xNewDomainID",System.Data.SqlDbType.BigInt).Value = xOldDomainID;
+								dMyCommand2.Parameters.Add("@xNewDomainID",System.Data.SqlDbType.BigInt).Value = xGroupDomainID;
 								dMyCommand2.Parameters.Add("@xOldDomainID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(xOldFxtbDomainID);
 								dMyCommand2.CommandTimeout = 300;
 								dMyCommand2.ExecuteNonQuery();
@@ -128,14 +131,14 @@ namespace MigrationTool_01 {
 								dMyCommand2.Dispose();	
 							}
 							else {
-								xOldDomainID = System.Convert.ToInt64(dReader.GetValue(0));
+								xGroupDomainID = System.Convert.ToInt64(dReader.GetValue(0));
 								dCmd.Parameters.Clear();
 								dCmd.Dispose();
 								dReader.Close();
 								dReader.Dispose();	
 								SqlCommand dMyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxtbDomainNameUpdate(),sourceConnection);
 								dMyCommand2.Parameters.Add("@xDomainName",System.Data.SqlDbType.NVarChar,100).Value = xFxtbDomainName;
-								dMyCommand2.Parameters.Add("@xNewDomainID",System.Data.SqlDbType.BigInt).Value = xOldDomainID;
+								dMyCommand2.Parameters.Add("@xNewDomainID",System.Data.SqlDbType.BigInt).Value = xGroupDomainID;
 								dMyCommand2.CommandTimeout = 300;
 								dMyCommand2.ExecuteNonQuery();
 								dMyCommand2.Parameters.Clear();
@@ -154,8 +157,8 @@ namespace MigrationTool_01 {
 					label18.Text = "Current importing : RightFax Users ...";
 					System.Windows.Forms.Application.DoEvents();
 					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_USER.xml","user");
-					totalFiles = System.Convert.ToInt64(progressBar2.Maximum) - 1;
-					logCreate("[IMPORT USER] : Starting... Record Count = " + totalFiles,xsrcPath);
+					xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;
+					logCreate("[IMPORT USER] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadUser.Close();								
 					sysStr = "System Update User Profile";
 					SqlCommand dMyCmd = new SqlCommand("UPDATE dbo.fxtb_Users SET xIsUserActive = 0 WHERE xUserID > 2114",sourceConnection);
@@ -196,7 +199,7 @@ namespace MigrationTool_01 {
 					if(userDs.Tables.Count > 0) {
 						foreach(DataRow drUser in userDs.Tables[0].Rows){
 							tUserRoleID = 4;
-							xOldPFolderID = System.Convert.ToInt64(drUser["Handle"].ToString());
+							xUserID = System.Convert.ToInt64(drUser["Handle"].ToString());
 							if (drUser["xUserName"].ToString() == "ADMINISTRATOR") {
 								tUserRoleID = 1;
 							}
@@ -212,7 +215,7 @@ namespace MigrationTool_01 {
 							tReader.Close();
 							tReader.Dispose() ;	
 							SqlCommand tMyCommand3 = new SqlCommand("SELECT xUserID FROM dbo.fxtb_Users WHERE xUserID = @xUserID",sourceConnection);
-							tMyCommand3.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
+							tMyCommand3.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xUserID;
 							tMyCommand3.CommandTimeout = 300;
 							tMyCommand3.ExecuteNonQuery();
 							tReader = tMyCommand3.ExecuteReader();		
@@ -223,8 +226,8 @@ namespace MigrationTool_01 {
 							tReader.Close();
 							tReader.Dispose() ;	
 							if (!isExists) {
-								sysStr = "Calling SP to create user. RF UserID : " + System.Convert.ToString(xOldPFolderID);
-								tMyCommand.Parameters.Add("@xNewUserID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
+								sysStr = "Calling SP to create user. RF UserID : " + System.Convert.ToString(xUserID);
+								tMyCommand.Parameters.Add("@xNewUserID",System.Data.SqlDbType.BigInt).Value = xUserID;
 								tMyCommand.Parameters.Add("@xNewDomainID",System.Data.SqlDbType.BigInt).Value = xNewDomainID;
 								tMyCommand.Parameters.Add("@xNewUserName",System.Data.SqlDbType.NVarChar,100).Value = drUser["xUserName"];
 								byte[] pwdBytes = new byte[24];
@@ -252,7 +255,7 @@ namespace MigrationTool_01 {
 								tMyCommand.Dispose();	
 								sysStr = "Insert default Address Book ID into temp table";
 								tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpContactAddrBookDefaultInsert(),sourceConnection);
-								tMyCommand2.Parameters.Add("@xOldUserID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
+								tMyCommand2.Parameters.Add("@xOldUserID",System.Data.SqlDbType.BigInt).Value = xUserID;
 								tMyCommand2.Parameters.Add("@xNewAddrBookID",System.Data.SqlDbType.Int).Value = xNewAddrBookID;
 								tMyCommand2.CommandTimeout = 300;
 								tMyCommand2.ExecuteNonQuery();
@@ -262,7 +265,7 @@ namespace MigrationTool_01 {
 							else {
 								sysStr = "Manage existing User's profile and contacts";
 								SqlCommand dMyCommand = new SqlCommand("UPDATE dbo.fxtb_Users SET xIsUserActive = 1 WHERE xUserID = @xUserID",sourceConnection);
-								dMyCommand.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
+								dMyCommand.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xUserID;
 								dMyCommand.CommandTimeout = 300;
 								dMyCommand.ExecuteNonQuery();
 								dMyCommand.Parameters.Clear();
@@ -275,7 +278,7 @@ namespace MigrationTool_01 {
 							IN_fxsp_User_Cfg_Update.CommandType = CommandType.StoredProcedure;
 							for (int a = 0; a < strConfig.Length; a++) {
 								if (drUser[(string)strConfig.GetValue(a)].ToString() != string.Empty) {
-									IN_fxsp_User_Cfg_Update.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
+									IN_fxsp_User_Cfg_Update.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xUserID;
 									IN_fxsp_User_Cfg_Update.Parameters.Add("@xConfigID",System.Data.SqlDbType.NVarChar,50).Value = (string)strConfig.GetValue(a);
 									IN_fxsp_User_Cfg_Update.Parameters.Add("@xValue",System.Data.SqlDbType.NVarChar,1000).Value = drUser[(string)strConfig.GetValue(a)].ToString();
 									IN_fxsp_User_Cfg_Update.Parameters.Add("@xIsSet",System.Data.SqlDbType.Bit).Value = false;
@@ -286,14 +289,14 @@ namespace MigrationTool_01 {
 							}
 							IN_fxsp_User_Cfg_Update.Dispose();	
 							tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.UpdateUserNotifySetting(),sourceConnection);
-							tMyCommand2.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
+							tMyCommand2.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xUserID;
 							tMyCommand2.ExecuteNonQuery();
 							tMyCommand2.Parameters.Clear();
 							tMyCommand2.Dispose() ;				
 							sysStr = "Create User's self contact profile";
 							tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxspContactCr(),sourceConnection);
 							tMyCommand2.CommandType = CommandType.StoredProcedure;
-							tMyCommand2.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
+							tMyCommand2.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xUserID;
 							tMyCommand2.Parameters.Add("@xAddrBookID",System.Data.SqlDbType.Int).Value = 0;
 							tMyCommand2.Parameters.Add("@xIsSelfContact",System.Data.SqlDbType.Bit).Value = 1;
 							tMyCommand2.Parameters.Add("@xDisplayName",System.Data.SqlDbType.NVarChar,50).Value = drUser["xDisplayName"];
@@ -320,12 +323,12 @@ namespace MigrationTool_01 {
 							//email
 							if (drUser["xEmail"].ToString() != string.Empty) {   
 								sysStr = "Create user email address";
-								rfStr = "";
+								xFmtSuffix = "";
 								if (drUser["xRouteFmt"].ToString() == "2") {
-									rfStr = " FMT=TIF"; 
+									xFmtSuffix = " FMT=TIF"; 
 								}
 								if (drUser["xRouteFmt"].ToString() == "5") {
-									rfStr = " FMT=PDF"; 
+									xFmtSuffix = " FMT=PDF"; 
 								}
 								tMyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxspContactAddressCr(),sourceConnection);
 								tMyCommand2.CommandType = CommandType.StoredProcedure;
@@ -335,7 +338,7 @@ namespace MigrationTool_01 {
 								tMyCommand2.Parameters.Add("@xUseInInboundNotify",System.Data.SqlDbType.Bit).Value = 1;
 								tMyCommand2.Parameters.Add("@xUseInOutboundNotify",System.Data.SqlDbType.Bit).Value = 1;
 								tMyCommand2.Parameters.Add("@xDisplayAddress",System.Data.SqlDbType.NVarChar,255).Value = drUser["xEmail"];
-								tMyCommand2.Parameters.Add("@xCanonicalAddress",System.Data.SqlDbType.NVarChar,255).Value = drUser["xEmail"] + rfStr;
+								tMyCommand2.Parameters.Add("@xCanonicalAddress",System.Data.SqlDbType.NVarChar,255).Value = drUser["xEmail"] + xFmtSuffix;
 								tMyCommand2.Parameters.Add("@xIsSync",System.Data.SqlDbType.Bit).Value = 0;
 								tMyCommand2.Parameters.Add("@xAddressID",System.Data.SqlDbType.BigInt);
 								tMyCommand2.Parameters["@xAddressID"].Direction = System.Data.ParameterDirection.Output;
@@ -420,7 +423,7 @@ namespace MigrationTool_01 {
 								tMyCommand2.Parameters.Add("@xIsActive",System.Data.SqlDbType.Bit).Value = 1 ;
 								tMyCommand2.Parameters.Add("@xPriority",System.Data.SqlDbType.Int).Value = 100 ;
 								tMyCommand2.Parameters.Add("@xDestTypeID",System.Data.SqlDbType.Int).Value = 11 ;
-								tMyCommand2.Parameters.Add("@xDestExpr",System.Data.SqlDbType.NVarChar,255).Value = xOldPFolderID;
+								tMyCommand2.Parameters.Add("@xDestExpr",System.Data.SqlDbType.NVarChar,255).Value = xUserID;
 								tMyCommand2.Parameters.Add("@xRouteByString",System.Data.SqlDbType.NVarChar,1000).Value = "$$MESSAGE.XSACT.XMIT.ROUTE_DIGITS$$ = " + drUser["xRouteDigit"];
 								tMyCommand2.Parameters.Add("@xIsRestrict",System.Data.SqlDbType.Bit).Value = 0;
 								tMyCommand2.Parameters.Add("@xSyncObjectID",System.Data.SqlDbType.NVarChar,255).Value = ""  ;
@@ -501,8 +504,8 @@ namespace MigrationTool_01 {
 					label18.Text = "Current importing : RightFax Users Contacts ...";
 					System.Windows.Forms.Application.DoEvents();
 					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_CONTACT.xml","userContact");
-					totalFiles = System.Convert.ToInt64(progressBar2.Maximum) - 1;
-					logCreate("[IMPORT USER CONTACT] : Starting... Record Count = " + totalFiles,xsrcPath);
+					xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;
+					logCreate("[IMPORT USER CONTACT] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadContact.Close();	
 					string contactFileName = xsrcPath + "\\RF_CONTACT.xml";            
 					DataSet contactDs =new DataSet();
@@ -572,12 +575,12 @@ namespace MigrationTool_01 {
 								//email
 								if (drContact["xEmail"].ToString() != string.Empty) {
 									sysStr = "Create user email address";
-									rfStr = "";
+									xFmtSuffix = "";
 									if (drContact["xRouteFmt"].ToString() == "2") {
-										rfStr = " FMT=TIF"; 
+										xFmtSuffix = " FMT=TIF"; 
 									}
 									if (drContact["xRouteFmt"].ToString() == "5") {
-										rfStr = " FMT=PDF"; 
+										xFmtSuffix = " FMT=PDF"; 
 									}
 									tMyCommand = new SqlCommand(ImportWelsaRixSQL.fxspContactAddressCr(),sourceConnection);
 									tMyCommand.CommandType = CommandType.StoredProcedure;
@@ -587,7 +590,7 @@ namespace MigrationTool_01 {
 									tMyCommand.Parameters.Add("@xUseInInboundNotify",System.Data.SqlDbType.Bit).Value = 1;
 									tMyCommand.Parameters.Add("@xUseInOutboundNotify",System.Data.SqlDbType.Bit).Value = 1;
 									tMyCommand.Parameters.Add("@xDisplayAddress",System.Data.SqlDbType.NVarChar,255).Value = drContact["xEmail"];
-									tMyCommand.Parameters.Add("@xCanonicalAddress",System.Data.SqlDbType.NVarChar,255).Value = drContact["xEmail"] + rfStr;
+									tMyCommand.Parameters.Add("@xCanonicalAddress",System.Data.SqlDbType.NVarChar,255).Value = drContact["xEmail"] + xFmtSuffix;
 									tMyCommand.Parameters.Add("@xIsSync",System.Data.SqlDbType.Bit).Value = 0;
 									tMyCommand.Parameters.Add("@xAddressID",System.Data.SqlDbType.BigInt);
 									tMyCommand.Parameters["@xAddressID"].Direction = System.Data.ParameterDirection.Output;
@@ -688,8 +691,8 @@ namespace MigrationTool_01 {
 					label18.Text = "Current importing : RightFax Contact Groups List ...";
 					System.Windows.Forms.Application.DoEvents();
 					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_CONTACT_GROUP.xml","groupContactList");
-					totalFiles = System.Convert.ToInt64(progressBar2.Maximum) - 1;
-					logCreate("[IMPORT CONTACT GROUP LIST] : Starting... Record Count = " + totalFiles,xsrcPath);
+					xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;
+					logCreate("[IMPORT CONTACT GROUP LIST] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadContactList.Close();	
 					string contactFileName = xsrcPath + "\\RF_CONTACT_GROUP.xml";          
 					DataSet contactDs =new DataSet();
@@ -704,10 +707,10 @@ namespace MigrationTool_01 {
 							ReturnResult.Read();
 							isExistsChk = ReturnResult.HasRows;
 							if (!isExistsChk) {
-								xNewMsgID = 0;	
+								xNewGroupContactID = 0;	
 							}
 							else {
-								xNewMsgID = System.Convert.ToInt64(ReturnResult.GetValue(0));
+								xNewGroupContactID = System.Convert.ToInt64(ReturnResult.GetValue(0));
 							}
 							MyCommand2.Parameters.Clear() ;
 							MyCommand2.Dispose();
@@ -729,10 +732,10 @@ namespace MigrationTool_01 {
 							MyCommand2.Dispose();
 							ReturnResult.Close();
 							ReturnResult.Dispose();						
-							if ((xNewMsgID != 0) && (xNewContactID != 0)) {
+							if ((xNewGroupContactID != 0) && (xNewContactID != 0)) {
 								sysStr = "Create User's Contact Group Entry";
 								MyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxtbContactGroupListInsert(),sourceConnection);
-								MyCommand2.Parameters.Add("@xNewGroupContactID",System.Data.SqlDbType.BigInt).Value = xNewMsgID;
+								MyCommand2.Parameters.Add("@xNewGroupContactID",System.Data.SqlDbType.BigInt).Value = xNewGroupContactID;
 								MyCommand2.Parameters.Add("@xNewContactID",System.Data.SqlDbType.BigInt).Value = xNewContactID;
 								MyCommand2.ExecuteNonQuery();
 								MyCommand2.Dispose() ;	
@@ -751,8 +754,8 @@ namespace MigrationTool_01 {
 					label18.Text = "Current importing : RightFax Users Folders ...";
 					System.Windows.Forms.Application.DoEvents();
 					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_USER_MSG_FOLDER.xml","userFolder");
-					totalFiles = System.Convert.ToInt64(progressBar2.Maximum) - 1;
-					logCreate("[IMPORT PERSONAL FOLDER] : Starting... Record Count = " + totalFiles,xsrcPath);
+					xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;
+					logCreate("[IMPORT PERSONAL FOLDER] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadUFolder.Close();	
 					bool isExistsP = false;
 					string ufolderFileName = xsrcPath + "\\RF_USER_MSG_FOLDER.xml";            
@@ -805,13 +808,13 @@ namespace MigrationTool_01 {
 								tMyCommand.ExecuteNonQuery();
 								string test = tMyCommand.Parameters["@xNewFolderID"].Value.ToString();
 								if (System.Convert.ToInt32(tMyCommand.Parameters["@xResultID"].Value) == 30) {
-									xNewDomainID = System.Convert.ToInt64(tMyCommand.Parameters["@xNewFolderID"].Value);
+									xNewFolderID = System.Convert.ToInt64(tMyCommand.Parameters["@xNewFolderID"].Value);
 									tMyCommand.Parameters.Clear() ;	
 									tMyCommand.Dispose();	
 									sysStr = "Insert User's message old & new folder ID into temp table";
 									MyCommand2 = new SqlCommand(ImportWelsaRixSQL.tbImpPFolderLinksUserInsert(),sourceConnection);
 									MyCommand2.Parameters.Add("@xOldPFolderID",System.Data.SqlDbType.BigInt).Value = xOldPFolderID;
-									MyCommand2.Parameters.Add("@xNewPFolderID",System.Data.SqlDbType.BigInt).Value = xNewDomainID;
+									MyCommand2.Parameters.Add("@xNewPFolderID",System.Data.SqlDbType.BigInt).Value = xNewFolderID;
 									MyCommand2.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drFolder["xUserID"]);
 									MyCommand2.ExecuteNonQuery();
 								}
@@ -831,21 +834,21 @@ namespace MigrationTool_01 {
 				if (System.Convert.ToBoolean(mtCfg[8])) {
 					progressBar2.Value = 1;
 					System.Windows.Forms.Application.DoEvents();
-					int RFCounter2 = 1;
+					int xMsgFileNo = 1;
 					if (System.Convert.ToInt32(mtCfg[17]) > 1) {
-						RFCounter2 = System.Convert.ToInt32(mtCfg[17]);
+						xMsgFileNo = System.Convert.ToInt32(mtCfg[17]);
 					}
-					while (System.IO.File.Exists(xsrcPath + "\\RF_MSG." + (RFCounter2) + ".xml")) {
+					while (System.IO.File.Exists(xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml")) {
 						DateTime xCrDTFirstMsg = System.DateTime.Now;  
-						XmlTextReader TreadMsg = new XmlTextReader(xsrcPath + "\\RF_MSG." + (RFCounter2) + ".xml");
+						XmlTextReader TreadMsg = new XmlTextReader(xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml");
 						System.Windows.Forms.Application.DoEvents();
 						progressBar2.Value = 1;
-						label18.Text = "Current importing : RightFax Messages Part 1." + RFCounter2 + " ...";
-						progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG." + (RFCounter2) + ".xml","msg");
-						totalFiles = System.Convert.ToInt64(progressBar2.Maximum) - 1;						
-						logCreate("[IMPORT MESSAGE." + RFCounter2 + "] : Starting... Record Count = " + totalFiles,xsrcPath);
+						label18.Text = "Current importing : RightFax Messages Part 1." + xMsgFileNo + " ...";
+						progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml","msg");
+						xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;						
+						logCreate("[IMPORT MESSAGE." + xMsgFileNo + "] : Starting... Record Count = " + xRecordCount,xsrcPath);
 						TreadMsg.Close();
-						string msgFileName = xsrcPath + "\\RF_MSG." + (RFCounter2) + ".xml";            
+						string msgFileName = xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml";            
 						DataSet msgDs =new DataSet();
 						msgDs.ReadXml(msgFileName); 
 						if(msgDs.Tables.Count > 0) {
@@ -943,34 +946,34 @@ namespace MigrationTool_01 {
 						msgDs.Clear();
 						msgDs.Dispose();
 	
-						logCreate("[IMPORT MESSAGE." + RFCounter2 + "] : Done\r\n",xsrcPath);
-						RFCounter2 += 1;
+						logCreate("[IMPORT MESSAGE." + xMsgFileNo + "] : Done\r\n",xsrcPath);
+						xMsgFileNo += 1;
 					}
 				}
 				if (System.Convert.ToBoolean(mtCfg[10])) {
 					progressBar2.Value = 1;
 					System.Windows.Forms.Application.DoEvents();
-					int RFCounter2 = 1;	
+					int xXsactFileNo = 1;	
 					if (System.Convert.ToInt32(mtCfg[18]) > 1) {
-						RFCounter2 = System.Convert.ToInt32(mtCfg[18]);
+						xXsactFileNo = System.Convert.ToInt32(mtCfg[18]);
 					}			
-					while (System.IO.File.Exists(xsrcPath + "\\RF_MSG_XSACT." + (RFCounter2) + ".xml")) {
-						XmlTextReader TreadMsgXsact = new XmlTextReader(xsrcPath + "\\RF_MSG_XSACT." + (RFCounter2) + ".xml");
+					while (System.IO.File.Exists(xsrcPath + "\\RF_MSG_XSACT." + (xXsactFileNo) + ".xml")) {
+						XmlTextReader TreadMsgXsact = new XmlTextReader(xsrcPath + "\\RF_MSG_XSACT." + (xXsactFileNo) + ".xml");
 						progressBar2.Value = 1;
-						label18.Text = "Current importing : RightFax Messages Part 3." + RFCounter2 + " ...";
-						progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG_XSACT." + (RFCounter2) + ".xml","msgXsact");
-						totalFiles = System.Convert.ToInt64(progressBar2.Maximum) - 1;						
-						logCreate("[IMPORT MESSAGE TRANSACTION." + RFCounter2 + "] : Starting... Record Count = " + totalFiles,xsrcPath);
+						label18.Text = "Current importing : RightFax Messages Part 3." + xXsactFileNo + " ...";
+						progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG_XSACT." + (xXsactFileNo) + ".xml","msgXsact");
+						xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;						
+						logCreate("[IMPORT MESSAGE TRANSACTION." + xXsactFileNo + "] : Starting... Record Count = " + xRecordCount,xsrcPath);
 						TreadMsgXsact.Close();	
 						System.Windows.Forms.Application.DoEvents();
-						string msgXsactFileName = xsrcPath + "\\RF_MSG_XSACT." + (RFCounter2) + ".xml"; 		
+						string msgXsactFileName = xsrcPath + "\\RF_MSG_XSACT." + (xXsactFileNo) + ".xml"; 		
 						DataSet msgXsactDs =new DataSet();
 						msgXsactDs.ReadXml(msgXsactFileName); 
 						//Load the data and convert into Datatable
 						if(msgXsactDs.Tables.Count > 0) {
 							foreach(DataRow drXsact in msgXsactDs.Tables[0].Rows){
-								int IN_ADDR_ID = -1;
-								long OldMsgID = -1;
+								int xMsgTypeID = -1;
+								long xMessageID = -1;
 								string path = "";
 								System.Windows.Forms.Application.DoEvents();
 								string fileName = "";
@@ -989,17 +992,17 @@ namespace MigrationTool_01 {
 									sysStr = "Is Message ID exists";
 									if (MyCommand.Parameters["@xNewMsgID"].Value.ToString() != string.Empty) {
 										sysStr = "Get Message ID and Message Type ID";
-										OldMsgID = (long)MyCommand.Parameters["@xNewMsgID"].Value;
-										IN_ADDR_ID = (int)MyCommand.Parameters["@xMsgTypeID"].Value;												
+										xMessageID = (long)MyCommand.Parameters["@xNewMsgID"].Value;
+										xMsgTypeID = (int)MyCommand.Parameters["@xMsgTypeID"].Value;												
 									}											
 									MyCommand.Parameters.Clear();
 									MyCommand.Dispose();
 									try {
-										if (IN_ADDR_ID == 1) {
+										if (xMsgTypeID == 1) {
 											sysStr = "Create ob transaction record";
 											SqlCommand MyCommand1 = new SqlCommand(ImportWelsaRixSQL.tmpspMsgOBXsactCr(),myConnection);
 											MyCommand1.CommandType = CommandType.StoredProcedure;
-											MyCommand1.Parameters.Add("@xMessageID",System.Data.SqlDbType.BigInt).Value = OldMsgID;
+											MyCommand1.Parameters.Add("@xMessageID",System.Data.SqlDbType.BigInt).Value = xMessageID;
 											MyCommand1.Parameters.Add("@xOldMsgID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drXsact["xMsgID"]);
 											MyCommand1.Parameters.Add("@xTransactStatus",System.Data.SqlDbType.Int).Value = statusReplace(drXsact["xStatID"].ToString());
 											MyCommand1.Parameters.Add("@xTransactAsTypeID",System.Data.SqlDbType.Int).Value = 301;
@@ -1025,11 +1028,11 @@ namespace MigrationTool_01 {
 											MyCommand1.Parameters.Clear();
 											MyCommand1.Dispose();
 										}
-										else if (IN_ADDR_ID == 2) {
+										else if (xMsgTypeID == 2) {
 											sysStr = "Create ib transaction record";
 											SqlCommand MyCommand3 = new SqlCommand(ImportWelsaRixSQL.tmpspMsgIBXsactCr(),myConnection);
 											MyCommand3.CommandType = CommandType.StoredProcedure;
-											MyCommand3.Parameters.Add("@xMessageID",System.Data.SqlDbType.BigInt).Value = OldMsgID;
+											MyCommand3.Parameters.Add("@xMessageID",System.Data.SqlDbType.BigInt).Value = xMessageID;
 											MyCommand3.Parameters.Add("@xOldMsgID",System.Data.SqlDbType.BigInt).Value = System.Convert.ToInt64(drXsact["xMsgID"]);
 											MyCommand3.Parameters.Add("@xMsgDisplayAddr",System.Data.SqlDbType.NVarChar,255).Value = drXsact["xDispAddr"];
 											MyCommand3.Parameters.Add("@xAddressTypeID",System.Data.SqlDbType.Int).Value = 2;
@@ -1082,8 +1085,8 @@ namespace MigrationTool_01 {
 						msgXsactDs.Clear();
 						msgXsactDs.Dispose();
 						System.Windows.Forms.Application.DoEvents();
-						logCreate("[IMPORT MESSAGE TRANSACTION." + RFCounter2 + "] : Done\r\n",xsrcPath);
-						RFCounter2  += 1;
+						logCreate("[IMPORT MESSAGE TRANSACTION." + xXsactFileNo + "] : Done\r\n",xsrcPath);
+						xXsactFileNo  += 1;
 					}
 				}	
 				sysStr = "Reading config component[12]";
@@ -1091,28 +1094,28 @@ namespace MigrationTool_01 {
 					progressBar2.Value = 1;
 					label18.Text = "Current importing : RightFax Messages Part 5 ...";
 					System.Windows.Forms.Application.DoEvents();
-					int RFCounter3 = 1;	
+					int xXmitFileNo = 1;	
 					if (System.Convert.ToInt32(mtCfg[19]) > 1) {
-						RFCounter3 = System.Convert.ToInt32(mtCfg[19]);
+						xXmitFileNo = System.Convert.ToInt32(mtCfg[19]);
 					}						
 					XmlTextReader TreadMsgXmit = new XmlTextReader(xsrcPath + "\\RF_MSG_XMIT.1.xml");
-					while (System.IO.File.Exists(xsrcPath + "\\RF_MSG_XMIT." + (RFCounter3) + ".xml")) {
+					while (System.IO.File.Exists(xsrcPath + "\\RF_MSG_XMIT." + (xXmitFileNo) + ".xml")) {
 						progressBar2.Value = 1;
-						label18.Text = "Current importing : RightFax Messages Part 5." + RFCounter3 + " ...";
-						TreadMsgXmit = new XmlTextReader(xsrcPath + "\\RF_MSG_XMIT." + (RFCounter3) + ".xml");
-						progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG_XMIT." + (RFCounter3) + ".xml","msgXmit");
-						totalFiles = System.Convert.ToInt64(progressBar2.Maximum) - 1;						
-						logCreate("[IMPORT MESSAGE TRANSMISSION." + RFCounter3 + "] : Starting... Record Count = " + totalFiles,xsrcPath);
+						label18.Text = "Current importing : RightFax Messages Part 5." + xXmitFileNo + " ...";
+						TreadMsgXmit = new XmlTextReader(xsrcPath + "\\RF_MSG_XMIT." + (xXmitFileNo) + ".xml");
+						progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG_XMIT." + (xXmitFileNo) + ".xml","msgXmit");
+						xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;						
+						logCreate("[IMPORT MESSAGE TRANSMISSION." + xXmitFileNo + "] : Starting... Record Count = " + xRecordCount,xsrcPath);
 						TreadMsgXmit.Close();	
 						System.Windows.Forms.Application.DoEvents();
-						string msgXmitFileName = xsrcPath + "\\RF_MSG_XMIT." + (RFCounter3) + ".xml";            
+						string msgXmitFileName = xsrcPath + "\\RF_MSG_XMIT." + (xXmitFileNo) + ".xml";            
 						DataSet msgXmitDs =new DataSet();
 						msgXmitDs.ReadXml(msgXmitFileName);      
 						//Load the data and convert into Datatable
 						if(msgXmitDs.Tables.Count > 0) {
 							foreach(DataRow drXmit in msgXmitDs.Tables[0].Rows){
 								System.Windows.Forms.Application.DoEvents();
-								int IN_ADDR_ID = NewAddressTypeIDGet(drXmit["xAddrID"].ToString());
+								int xAddrTypeID = NewAddressTypeIDGet(drXmit["xAddrID"].ToString());
 								sysStr = "Create Transmission record";
 								using (SqlConnection myConnection = new SqlConnection(ImportRF.ImportConnString(DataSource,dbName))) {
 									myConnection.Open();
@@ -1150,8 +1153,8 @@ namespace MigrationTool_01 {
 						msgXmitDs.Clear();
 						msgXmitDs.Dispose();				
 						System.Windows.Forms.Application.DoEvents();
-						logCreate("[IMPORT MESSAGE TRANSMISSION." + RFCounter3 + "] : Done\r\n",xsrcPath);
-						RFCounter3  += 1;
+						logCreate("[IMPORT MESSAGE TRANSMISSION." + xXmitFileNo + "] : Done\r\n",xsrcPath);
+						xXmitFileNo  += 1;
 					}	
 				}
 				if (System.Convert.ToBoolean(mtCfg[16])) {					
@@ -1160,8 +1163,8 @@ namespace MigrationTool_01 {
 					label18.Text = "Current importing : RightFax Network Printer ...";
 					System.Windows.Forms.Application.DoEvents();
 					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_NETWORK_PRINTER.xml","netPrinter");
-					totalFiles = System.Convert.ToInt64(progressBar2.Maximum) - 1;
-					logCreate("[IMPORT NETWORK PRINTER] : Starting... Record Count = " + totalFiles,xsrcPath);
+					xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;
+					logCreate("[IMPORT NETWORK PRINTER] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadNetPrinter.Close();	
 					string netPrinterFileName = xsrcPath + "\\RF_NETWORK_PRINTER.xml";           
 					DataSet netPrinterDs =new DataSet();
