@@ -39,8 +39,8 @@ namespace MigrationTool_01
             int newaddrbookid = -2;
             int gcount = 0;
             int xMsgType = -2;
-            int xMigToDomainID = -2;
-            long updcount = 0;
+            int xMigToFolderID = -2;
+            long xMappedDomainID = 0;
             string logFileDest = "";
             long docid = 0;
             string[] iConfig = null;
@@ -172,13 +172,13 @@ namespace MigrationTool_01
                                         // A placeholder that is overwritten right away by the
                                         // mapped parent ID. Parents must be imported before their
                                         // children for this lookup to find a row.
-                                        updcount = -3;
+                                        xMappedDomainID = -3;
 
                                         SqlCommand IEDomain7 = new SqlCommand(ImportWelsaRixSQL.tbImpDomainsLinksSelect(), welsarix2007);
                                         IEDomain7.Parameters.Add("@xOldParentDomainID", SqlDbType.BigInt).Value = Convert.ToInt64(vxParentDomainID);
                                         SqlDataReader IEDomain7Reader = IEDomain7.ExecuteReader();
                                         IEDomain7Reader.Read();
-                                        updcount = Convert.ToInt64(IEDomain7Reader.GetValue(0));
+                                        xMappedDomainID = Convert.ToInt64(IEDomain7Reader.GetValue(0));
 
                                         IEDomain7.Dispose();
                                         IEDomain7Reader.Close();
@@ -186,7 +186,7 @@ namespace MigrationTool_01
 
                                         SqlCommand IEDomain = new SqlCommand(ImportWelsaRixSQL.fxspDomainCr(), welsarix2007);
                                         IEDomain.CommandType = CommandType.StoredProcedure;
-                                        IEDomain.Parameters.Add("@xParentDomainID", SqlDbType.BigInt).Value = updcount;
+                                        IEDomain.Parameters.Add("@xParentDomainID", SqlDbType.BigInt).Value = xMappedDomainID;
                                         IEDomain.Parameters.Add("@xDomainName", SqlDbType.NVarChar, 100).Value = vxName;
                                         IEDomain.Parameters.Add("@xDomainDesc", SqlDbType.NVarChar, 100).Value = vxDesc;
                                         IEDomain.Parameters.Add("@xSyncObjectID", SqlDbType.NVarChar, 255).Value = vxSyncObjectID;
@@ -583,7 +583,7 @@ namespace MigrationTool_01
                                     IEUser2.Parameters.Add("@xOldParentDomainID", SqlDbType.BigInt).Value = xmlImp_user["xOwnerID"];
                                     SqlDataReader IEUser2Reader = IEUser2.ExecuteReader();
                                     IEUser2Reader.Read();
-                                    updcount = Convert.ToInt64(IEUser2Reader.GetValue(0));
+                                    xMappedDomainID = Convert.ToInt64(IEUser2Reader.GetValue(0));
                                     IEUser2.Parameters.Clear();
                                     IEUser2.Dispose();
                                     IEUser2Reader.Close();
@@ -591,7 +591,7 @@ namespace MigrationTool_01
 
                                     SqlCommand IEUser = new SqlCommand(ImportWelsaRixSQL.fxspUserCr(), welsarix2007);
                                     IEUser.CommandType = CommandType.StoredProcedure;
-                                    IEUser.Parameters.Add("@xNewDomainID", SqlDbType.BigInt).Value = updcount;
+                                    IEUser.Parameters.Add("@xNewDomainID", SqlDbType.BigInt).Value = xMappedDomainID;
                                     IEUser.Parameters.Add("@xNewUserName", SqlDbType.NVarChar, 100).Value = xmlImp_user["xUserName"];
                                     IEUser.Parameters.Add("@xNewUserPwd", SqlDbType.NVarChar, 50).Value = xmlImp_user["xPassword"];
                                     IEUser.Parameters.Add("@xNewRoleID", SqlDbType.TinyInt).Value = newroleid;
@@ -864,16 +864,14 @@ namespace MigrationTool_01
                     }
 
                     // Update Admin Doc 
-                    SqlCommand inUser5 = new SqlCommand(ImportWelsaRixSQL.fxtbAdminDocUpd(), welsarix2007);
-                    inUser5.ExecuteNonQuery();
-                    inUser5.Dispose();
+                    SqlCommand updAdminDoc = new SqlCommand(ImportWelsaRixSQL.fxtbAdminDocUpd(), welsarix2007);
+                    updAdminDoc.ExecuteNonQuery();
+                    updAdminDoc.Dispose();
 
-                    //Synchronize Guid to domain
-                    SqlCommand syncGuidUser = new SqlCommand(ImportWelsaRixSQL.UpdateMaxUserID(), welsarix2007);
-                    syncGuidUser.ExecuteNonQuery();
-                    syncGuidUser.Dispose();
-
-                    //Sync Guid - End
+                    // Move the user ID sequence past the highest user ID
+                    SqlCommand updMaxUserID = new SqlCommand(ImportWelsaRixSQL.UpdateMaxUserID(), welsarix2007);
+                    updMaxUserID.ExecuteNonQuery();
+                    updMaxUserID.Dispose();
 
                     //==========================================================================
                     // 3. PROCESS Domain Address Books() - INFORMATION(addressBook, addressContact, addressBookAddr)
@@ -911,7 +909,7 @@ namespace MigrationTool_01
                                         IEDomAddrBook8.Parameters.Add("@xOldParentDomainID", SqlDbType.BigInt).Value = xmlImp_domaddr[4];
                                         SqlDataReader IEDomAddrBook8Reader = IEDomAddrBook8.ExecuteReader();
                                         IEDomAddrBook8Reader.Read();
-                                        updcount = Convert.ToInt64(IEDomAddrBook8Reader.GetValue(0));
+                                        xMappedDomainID = Convert.ToInt64(IEDomAddrBook8Reader.GetValue(0));
                                         IEDomAddrBook8.Parameters.Clear();
                                         IEDomAddrBook8.Dispose();
                                         IEDomAddrBook8Reader.Close();
@@ -919,10 +917,10 @@ namespace MigrationTool_01
 
                                         SqlCommand IEDomAddrBook = new SqlCommand(ImportWelsaRixSQL.fxsp_Contact_AddrBook_Dm_cr(), welsarix2007);
                                         IEDomAddrBook.CommandType = CommandType.StoredProcedure;
-                                        IEDomAddrBook.Parameters.Add("@xDomainID", SqlDbType.BigInt).Value = updcount;
+                                        IEDomAddrBook.Parameters.Add("@xDomainID", SqlDbType.BigInt).Value = xMappedDomainID;
                                         // The mapped domain ID is also passed as the owner user
                                         // ID.
-                                        IEDomAddrBook.Parameters.Add("@xUserID", SqlDbType.BigInt).Value = updcount;
+                                        IEDomAddrBook.Parameters.Add("@xUserID", SqlDbType.BigInt).Value = xMappedDomainID;
                                         IEDomAddrBook.Parameters.Add("@xAddrBookName", SqlDbType.NVarChar, 100).Value = xmlImp_domaddr[5];
                                         IEDomAddrBook.Parameters.Add("@xAddrBookDesc", SqlDbType.NVarChar, 100).Value = xmlImp_domaddr[6];
                                         IEDomAddrBook.Parameters.Add("@xVisibilityID", SqlDbType.Int).Value = VisibilityGet(Convert.ToInt32(xmlImp_domaddr[2]));
@@ -971,18 +969,18 @@ namespace MigrationTool_01
                                 }
                                 else if (xmlImp_domaddr.LocalName.Equals("domainContact"))
                                 {
-                                    int iUsageType = -2;
-                                    Boolean bIsGroupContact = false;
+                                    int iContactType = -2;
+                                    Boolean bIsViewOnlyGrpCnt = false;
                                     // Contact type "2" is stored as an ordinary contact (type 0)
                                     // marked view-only for groups. Type 1 becomes a contact group.
                                     if (xmlImp_domaddr[3] == "2")
                                     {
-                                        iUsageType = 0;
-                                        bIsGroupContact = true;
+                                        iContactType = 0;
+                                        bIsViewOnlyGrpCnt = true;
                                     }
                                     else
                                     {
-                                        iUsageType = Convert.ToInt32(xmlImp_domaddr[3]);
+                                        iContactType = Convert.ToInt32(xmlImp_domaddr[3]);
                                     }
 
                                     // Book "0" means the owner's default book, looked up through
@@ -1012,7 +1010,7 @@ namespace MigrationTool_01
                                         ieContactAB5Reader.Dispose();
                                     }
 
-                                    if (iUsageType == 1)
+                                    if (iContactType == 1)
                                     {
                                         SqlCommand IECont4 = new SqlCommand(ImportWelsaRixSQL.fxspContactGroupCr(), welsarix2007);
                                         IECont4.CommandType = CommandType.StoredProcedure;
@@ -1045,7 +1043,7 @@ namespace MigrationTool_01
                                         IECont5.Parameters.Add("@xMiddleName", SqlDbType.NVarChar, 50).Value = xmlImp_domaddr[10];
                                         IECont5.Parameters.Add("@xLastName", SqlDbType.NVarChar, 50).Value = xmlImp_domaddr[8];
                                         IECont5.Parameters.Add("@xCompName", SqlDbType.NVarChar, 200).Value = xmlImp_domaddr[11];
-                                        IECont5.Parameters.Add("@xIsContactGrpViewOnly", SqlDbType.Bit).Value = bIsGroupContact;
+                                        IECont5.Parameters.Add("@xIsContactGrpViewOnly", SqlDbType.Bit).Value = bIsViewOnlyGrpCnt;
                                         IECont5.Parameters.Add("@xVisibilityID", SqlDbType.Int).Value = 1;
                                         IECont5.Parameters.Add("@xPreferAddressTypeID", SqlDbType.Int).Value = NewAddressTypeIDGet(xmlImp_domaddr[4]);
                                         IECont5.Parameters.Add("@xSyncObjectID", SqlDbType.NVarChar, 255).Value = "";
@@ -1072,7 +1070,7 @@ namespace MigrationTool_01
                                 }
                                 else if (xmlImp_domaddr.LocalName.Equals("domainContactAddr"))
                                 {
-                                    long newaddrtypeid = -2;
+                                    long xNewAddrID = -2;
                                     SqlCommand inAddr1 = new SqlCommand(ImportWelsaRixSQL.tbImpContactsLinksSelect(), welsarix2007);
                                     inAddr1.Parameters.Add("@xOldContactID", SqlDbType.BigInt).Value = Convert.ToInt64(xmlImp_domaddr[5]);
                                     SqlDataReader inAddrReader = inAddr1.ExecuteReader();
@@ -1103,13 +1101,13 @@ namespace MigrationTool_01
                                     inCont7.ExecuteNonQuery();
                                     // Index 8 is @xAddressID. The value is the new address ID,
                                     // stored as the link to the old one.
-                                    newaddrtypeid = (long)inCont7.Parameters[8].Value;
+                                    xNewAddrID = (long)inCont7.Parameters[8].Value;
                                     inCont7.Parameters.Clear();
                                     inCont7.Dispose();
 
                                     SqlCommand inCont6 = new SqlCommand(ImportWelsaRixSQL.tbImpContactsAddrLinksInsert(), welsarix2007);
                                     inCont6.Parameters.Add("@xOldAddrID", SqlDbType.BigInt).Value = Convert.ToInt64(xmlImp_domaddr[0]);
-                                    inCont6.Parameters.Add("@xNewAddrID", SqlDbType.BigInt).Value = (newaddrtypeid);
+                                    inCont6.Parameters.Add("@xNewAddrID", SqlDbType.BigInt).Value = (xNewAddrID);
                                     inCont6.ExecuteNonQuery();
                                     inCont6.Parameters.Clear();
                                     inCont6.Dispose();
@@ -1275,7 +1273,7 @@ namespace MigrationTool_01
                                 }
                                 else if (xmlImp_useraddr.LocalName.Equals("userContactAddr"))
                                 {
-                                    Int64 newaddrtypeid = -2;
+                                    Int64 xNewAddrID = -2;
                                     SqlCommand inAddr1 = new SqlCommand(ImportWelsaRixSQL.tbImpContactsLinksSelect(), welsarix2007);
                                     inAddr1.Parameters.Add("@xOldContactID", SqlDbType.BigInt).Value = Convert.ToInt64(xmlImp_useraddr[5]);
                                     SqlDataReader inAddrReader = inAddr1.ExecuteReader();
@@ -1301,13 +1299,13 @@ namespace MigrationTool_01
 
                                     inCont7.ExecuteNonQuery();
                                     // Index 8 is @xAddressID.
-                                    newaddrtypeid = (long)inCont7.Parameters[8].Value;
+                                    xNewAddrID = (long)inCont7.Parameters[8].Value;
                                     inCont7.Parameters.Clear();
                                     inCont7.Dispose();
 
                                     SqlCommand inCont6 = new SqlCommand(ImportWelsaRixSQL.tbImpContactsAddrLinksInsert(), welsarix2007);
                                     inCont6.Parameters.Add("@xOldAddrID", SqlDbType.BigInt).Value = Convert.ToInt64(xmlImp_useraddr[0]);
-                                    inCont6.Parameters.Add("@xNewAddrID", SqlDbType.BigInt).Value = (newaddrtypeid);
+                                    inCont6.Parameters.Add("@xNewAddrID", SqlDbType.BigInt).Value = (xNewAddrID);
                                     inCont6.ExecuteNonQuery();
                                     inCont6.Parameters.Clear();
                                     inCont6.Dispose();
@@ -1337,7 +1335,7 @@ namespace MigrationTool_01
                             {
                                 long groupcontactid = -2;
                                 long toContactid = -2;
-                                long newaddrtypeid = -2;
+                                long xNewAddrID = -2;
                                 Boolean dataFound = false;
 
                                 SqlCommand inGrpCont1 = new SqlCommand(ImportWelsaRixSQL.tbImpContactsLinksSelect(), welsarix2007);
@@ -1389,22 +1387,22 @@ namespace MigrationTool_01
                                 // group list row is skipped.
                                 if (inGrpCont3.Parameters[1].Value.ToString() == String.Empty)
                                 {
-                                    newaddrtypeid = -1;
+                                    xNewAddrID = -1;
                                 }
                                 else
                                 {
-                                    newaddrtypeid = (long)inGrpCont3.Parameters[1].Value;
+                                    xNewAddrID = (long)inGrpCont3.Parameters[1].Value;
                                 }
                                 inGrpCont3.Parameters.Clear();
                                 inGrpCont3.Dispose();
 
-                                if (newaddrtypeid != -1)
+                                if (xNewAddrID != -1)
                                 {
                                     SqlCommand inGrpCont6 = new SqlCommand(ImportWelsaRixSQL.fxspContactGroupListCr(), welsarix2007);
                                     inGrpCont6.CommandType = CommandType.StoredProcedure;
                                     inGrpCont6.Parameters.Add("@xGroupContactID", SqlDbType.BigInt).Value = groupcontactid;
                                     inGrpCont6.Parameters.Add("@xContactID", SqlDbType.BigInt).Value = toContactid;
-                                    inGrpCont6.Parameters.Add("@xAddressID", SqlDbType.BigInt).Value = newaddrtypeid;
+                                    inGrpCont6.Parameters.Add("@xAddressID", SqlDbType.BigInt).Value = xNewAddrID;
 
                                     inGrpCont6.ExecuteNonQuery();
                                     inGrpCont6.Parameters.Clear();
@@ -1568,20 +1566,20 @@ namespace MigrationTool_01
                     {
                         progressBar2.Value = 1;
                         Application.DoEvents();
-                        int lgindex = 1;
+                        int fileNo = 1;
 
                         // Message files are numbered from 1 in steps of one. The loop stops at the
                         // first missing number, so a gap hides all later files.
-                        while (new FileInfo(logFileDest + @"\WelsaRix4370_MSG." + lgindex + @".xml").Exists)
+                        while (new FileInfo(logFileDest + @"\WelsaRix4370_MSG." + fileNo + @".xml").Exists)
                         {
-                            XmlTextReader xmlImp7 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG." + lgindex + @".xml");
+                            XmlTextReader xmlImp7 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG." + fileNo + @".xml");
 
                             progressBar2.Value = 1;
-                            label18.Text = "Current importing : WelsaRix 4370 Messages Part 1." + lgindex.ToString() + " ...";
-                            progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG." + lgindex + @".xml", "msg"); //Counting total element
+                            label18.Text = "Current importing : WelsaRix 4370 Messages Part 1." + fileNo.ToString() + " ...";
+                            progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG." + fileNo + @".xml", "msg"); //Counting total element
                             gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
 
-                            logCreate("[IMPORT MESSAGE." + lgindex + "] : Starting... Record Count = " + gcount, logFileDest);
+                            logCreate("[IMPORT MESSAGE." + fileNo + "] : Starting... Record Count = " + gcount, logFileDest);
 
                             while (xmlImp7.Read())
                             {
@@ -1756,7 +1754,7 @@ namespace MigrationTool_01
                                             // and process flags. When the XML gives a personal
                                             // folder, the lookup below replaces it with that
                                             // folder's new ID.
-                                            xMigToDomainID = (int)SystemFolderIDGet(xMsgType.ToString(), xmlImp7["xProcessFlags"]);
+                                            xMigToFolderID = (int)SystemFolderIDGet(xMsgType.ToString(), xmlImp7["xProcessFlags"]);
 
                                             // "0" means no personal folder, so the system folder
                                             // stays.
@@ -1766,7 +1764,7 @@ namespace MigrationTool_01
                                                 inMsg6.Parameters.Add("@xOldPFolderID", SqlDbType.BigInt).Value = Convert.ToInt64(xmlImp7["xFolderID"]);
                                                 SqlDataReader inMsg6Reader = inMsg6.ExecuteReader();
                                                 inMsg6Reader.Read();
-                                                xMigToDomainID = Convert.ToInt32(inMsg6Reader.GetValue(0));
+                                                xMigToFolderID = Convert.ToInt32(inMsg6Reader.GetValue(0));
                                                 inMsg6.Parameters.Clear();
                                                 inMsg6.Dispose();
                                                 inMsg6Reader.Close();
@@ -1778,7 +1776,7 @@ namespace MigrationTool_01
                                             inMsgRecp.Parameters.Add("@xUserID", SqlDbType.BigInt).Value = Convert.ToInt64(xmlImp7["xUserID"]);
                                             inMsgRecp.Parameters.Add("@xMessageID", SqlDbType.BigInt).Value = newmsgid;
                                             inMsgRecp.Parameters.Add("@xGrantOwnerType", SqlDbType.Int).Value = 1;
-                                            inMsgRecp.Parameters.Add("@xFolderID", SqlDbType.Int).Value = xMigToDomainID;
+                                            inMsgRecp.Parameters.Add("@xFolderID", SqlDbType.Int).Value = xMigToFolderID;
 
                                             inMsgRecp.ExecuteNonQuery();
                                             inMsgRecp.Parameters.Clear();
@@ -1797,8 +1795,8 @@ namespace MigrationTool_01
                                 }
                             }
                             xmlImp7.Close();
-                            logCreate("[IMPORT MESSAGE." + lgindex + "] : Done" + "\r\n", logFileDest);
-                            lgindex++;
+                            logCreate("[IMPORT MESSAGE." + fileNo + "] : Done" + "\r\n", logFileDest);
+                            fileNo++;
                         }
 
                         using (SqlConnection myConnLive1 = new SqlConnection(ImportConnString(DataSource)))
@@ -1806,9 +1804,9 @@ namespace MigrationTool_01
                             myConnLive1.Open();
                             // Runs after all message files, so the stored maximum message number
                             // covers every imported message.
-                            SqlCommand updMaxMst = new SqlCommand(ImportWelsaRixSQL.UpdateMaxMsgNo(), myConnLive1);
-                            updMaxMst.ExecuteNonQuery();
-                            updMaxMst.Dispose();
+                            SqlCommand updMaxMsgNo = new SqlCommand(ImportWelsaRixSQL.UpdateMaxMsgNo(), myConnLive1);
+                            updMaxMsgNo.ExecuteNonQuery();
+                            updMaxMsgNo.Dispose();
                         }
                     }
 
@@ -1816,9 +1814,9 @@ namespace MigrationTool_01
                     {
                         myConnLive1.Open();
                         // Runs even when the message stage is off.
-                        SqlCommand updDocIB = new SqlCommand(ImportWelsaRixSQL.UpdateMaxDocID01(), myConnLive1);
-                        updDocIB.ExecuteNonQuery();
-                        updDocIB.Dispose();
+                        SqlCommand updMaxDocID = new SqlCommand(ImportWelsaRixSQL.UpdateMaxDocID01(), myConnLive1);
+                        updMaxDocID.ExecuteNonQuery();
+                        updMaxDocID.Dispose();
                     }
                     //=====================================
                     // 7.5 Message Document - Information (msgDoc)
@@ -1828,16 +1826,16 @@ namespace MigrationTool_01
                         progressBar2.Value = 1;
                         Application.DoEvents();
 
-                        int lgindex = 1;
+                        int fileNo = 1;
 
-                        while (System.IO.File.Exists(logFileDest + @"\WelsaRix4370_MSG_DOC." + lgindex + @".xml"))
+                        while (System.IO.File.Exists(logFileDest + @"\WelsaRix4370_MSG_DOC." + fileNo + @".xml"))
                         {
-                            XmlTextReader xmlImp8 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_DOC." + lgindex + @".xml");
+                            XmlTextReader xmlImp8 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_DOC." + fileNo + @".xml");
                             progressBar2.Value = 1;
-                            label18.Text = "Current importing : WelsaRix 4370 Messages Part 2." + lgindex.ToString() + " ...";
-                            progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_DOC." + lgindex + @".xml", "msgDoc"); //Counting total element
+                            label18.Text = "Current importing : WelsaRix 4370 Messages Part 2." + fileNo.ToString() + " ...";
+                            progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_DOC." + fileNo + @".xml", "msgDoc"); //Counting total element
                             gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
-                            logCreate("[IMPORT MESSAGE ATTACHMENT DOC." + lgindex + "] : Starting... Record Count = " + gcount, logFileDest);
+                            logCreate("[IMPORT MESSAGE ATTACHMENT DOC." + fileNo + "] : Starting... Record Count = " + gcount, logFileDest);
 
                             while (xmlImp8.Read())
                             {
@@ -1895,8 +1893,8 @@ namespace MigrationTool_01
                                 }
                             }
                             xmlImp8.Close();
-                            logCreate("[IMPORT MESSAGE ATTACHMENT DOC." + lgindex + "] : Done" + "\r\n", logFileDest);
-                            lgindex++;
+                            logCreate("[IMPORT MESSAGE ATTACHMENT DOC." + fileNo + "] : Done" + "\r\n", logFileDest);
+                            fileNo++;
                         }
                     }
                     //===================================================
@@ -1907,21 +1905,21 @@ namespace MigrationTool_01
                         progressBar2.Value = 1;
                         Application.DoEvents();
 
-                        int lgindex = 1;
-                        while (System.IO.File.Exists(logFileDest + @"\WelsaRix4370_MSG_XSACT." + lgindex + @".xml"))
+                        int fileNo = 1;
+                        while (System.IO.File.Exists(logFileDest + @"\WelsaRix4370_MSG_XSACT." + fileNo + @".xml"))
                         {
-                            XmlTextReader xmlImp9 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_XSACT." + lgindex + @".xml");
+                            XmlTextReader xmlImp9 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_XSACT." + fileNo + @".xml");
                             progressBar2.Value = 1;
-                            label18.Text = "Current importing : WelsaRix 4370 Messages Part 3." + lgindex.ToString() + " ...";
-                            progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_XSACT." + lgindex + @".xml", "msgXsact"); //Counting total element
+                            label18.Text = "Current importing : WelsaRix 4370 Messages Part 3." + fileNo.ToString() + " ...";
+                            progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_XSACT." + fileNo + @".xml", "msgXsact"); //Counting total element
                             gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
-                            logCreate("[IMPORT MESSAGE TRANSACTION." + lgindex + "] : Starting... Record Count = " + gcount, logFileDest);
+                            logCreate("[IMPORT MESSAGE TRANSACTION." + fileNo + "] : Starting... Record Count = " + gcount, logFileDest);
 
                             while (xmlImp9.Read())
                             {
                                 int xXsactType = -1;
                                 long xXsactMsgID = -1;
-                                long xSeqno = -1;
+                                long xNewXsactID = -1;
                                 if (xmlImp9.NodeType == XmlNodeType.Element && xmlImp9.LocalName.Equals("msgXsact"))
                                 {
                                     using (SqlConnection myConnLive10 = new SqlConnection(ImportConnString(DataSource)))
@@ -1985,7 +1983,7 @@ namespace MigrationTool_01
                                             inMsgXsactOut1.Parameters.Add("@xTemplateID", SqlDbType.BigInt);
                                             inMsgXsactOut1.Parameters["@xTemplateID"].Direction = ParameterDirection.Output;
                                             inMsgXsactOut1.ExecuteNonQuery();
-                                            xSeqno = (long)inMsgXsactOut1.Parameters["@xMsgTransactID"].Value;
+                                            xNewXsactID = (long)inMsgXsactOut1.Parameters["@xMsgTransactID"].Value;
                                             inMsgXsactOut1.Parameters.Clear();
                                             inMsgXsactOut1.Dispose();
                                         }
@@ -2006,7 +2004,7 @@ namespace MigrationTool_01
                                             inMsgIn1.Parameters.Add("@xMsgTransactID", SqlDbType.BigInt);
                                             inMsgIn1.Parameters["@xMsgTransactID"].Direction = ParameterDirection.Output;
                                             inMsgIn1.ExecuteNonQuery();
-                                            xSeqno = (long)inMsgIn1.Parameters["@xMsgTransactID"].Value;
+                                            xNewXsactID = (long)inMsgIn1.Parameters["@xMsgTransactID"].Value;
                                         }
                                     }
 
@@ -2016,8 +2014,8 @@ namespace MigrationTool_01
                             }
                             xmlImp9.Close();
                             System.Windows.Forms.Application.DoEvents();
-                            logCreate("[IMPORT MESSAGE TRANSACTION." + lgindex + "] : Done" + "\r\n", logFileDest);
-                            lgindex++;
+                            logCreate("[IMPORT MESSAGE TRANSACTION." + fileNo + "] : Done" + "\r\n", logFileDest);
+                            fileNo++;
                         }
                     }
                     //===================================================
@@ -2027,37 +2025,37 @@ namespace MigrationTool_01
                         progressBar2.Value = 1;
                         Application.DoEvents();
 
-                        int intloop = 1;
-                        int strMsgStatus = -1;
-                        long newMsgID = -1;
+                        int fileNo = 1;
+                        int xBaseAddrTypeID = -1;
+                        long xXmitMsgID = -1;
 
                         // Starts at the transmit type held in iConfig[13] and runs up to type 7.
                         // This lets an interrupted run start again at a later type. Each type i
                         // reads the files WelsaRix4370_MSG_XMIT_DEL{i}.1.xml, .2.xml and so on.
                         for (int i = Convert.ToInt32(iConfig[13]); i < 8; i++)
                         {
-                            intloop = 1;
-                            strMsgStatus = i;
-                            // Type 7 is written with status 2, so type-7 files land in the same
+                            fileNo = 1;
+                            xBaseAddrTypeID = i;
+                            // Type 7 is written as type 2, so type-7 files land in the same
                             // tables as type 2. The SQL text and @xBaseAddrTypeID both come from
-                            // strMsgStatus, not from i.
-                            if (strMsgStatus == 7) { strMsgStatus = 2; }
+                            // xBaseAddrTypeID, not from i.
+                            if (xBaseAddrTypeID == 7) { xBaseAddrTypeID = 2; }
 
                             progressBar2.Value = 1;
                             Application.DoEvents();
 
                             // This reader is replaced inside the loop for each numbered file.
-                            XmlTextReader xmlImp10 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + (intloop) + @".xml");
+                            XmlTextReader xmlImp10 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + (fileNo) + @".xml");
 
-                            while (File.Exists(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + (intloop) + @".xml"))
+                            while (File.Exists(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + (fileNo) + @".xml"))
                             {
                                 progressBar2.Value = 1;
-                                label18.Text = "Current importing : WelsaRix 4370 Messages Part 5." + i.ToString() + "." + intloop.ToString() + " ...";
-                                xmlImp10 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + intloop + @".xml");
+                                label18.Text = "Current importing : WelsaRix 4370 Messages Part 5." + i.ToString() + "." + fileNo.ToString() + " ...";
+                                xmlImp10 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + fileNo + @".xml");
 
-                                progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + intloop + @".xml", "msgXmit"); //Counting total element
+                                progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + fileNo + @".xml", "msgXmit"); //Counting total element
                                 gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
-                                logCreate("[IMPORT XMIT Type " + i + "." + intloop + "] : Starting... Record Count = " + gcount, logFileDest);
+                                logCreate("[IMPORT XMIT Type " + i + "." + fileNo + "] : Starting... Record Count = " + gcount, logFileDest);
 
                                 while (xmlImp10.Read())
                                 {
@@ -2091,13 +2089,13 @@ namespace MigrationTool_01
                                             {
                                                 // Transmit IDs come from sequence 12.
                                                 newmsgtransmitid = sysSeqGet(12, 1, DataSource);
-                                                int mtMsgStatus = 0;
+                                                int xTransmitStatus = 0;
                                                 // A nonzero value at position 25 marks the
                                                 // transmission as status 1.
-                                                if (xmlImp10[25] != "0") { mtMsgStatus = 1; }
-                                                if (i == 7 && xmlImp10["xFaxErrorCode"] != "0") { mtMsgStatus = 1; }
+                                                if (xmlImp10[25] != "0") { xTransmitStatus = 1; }
+                                                if (i == 7 && xmlImp10["xFaxErrorCode"] != "0") { xTransmitStatus = 1; }
 
-                                                SqlCommand TransmitAllInsert = new SqlCommand(ImportWelsaRixSQL.fxtbMsgXmitInsert(strMsgStatus.ToString()), myConnLive11);
+                                                SqlCommand TransmitAllInsert = new SqlCommand(ImportWelsaRixSQL.fxtbMsgXmitInsert(xBaseAddrTypeID.ToString()), myConnLive11);
                                                 TransmitAllInsert.Parameters.Add("@xMsgTransmitID", SqlDbType.BigInt).Value = newmsgtransmitid;
                                                 TransmitAllInsert.Parameters.Add("@xMsgTransactID", SqlDbType.BigInt).Value = newxsactid;
                                                 TransmitAllInsert.Parameters.Add("@xCrDate", SqlDbType.DateTime).Value = Convert.ToDateTime(xmlImp10[1]);
@@ -2119,7 +2117,7 @@ namespace MigrationTool_01
                                                 // pages (position 40).
                                                 TransmitAllInsert.Parameters.Add("@xPageCountInit", SqlDbType.Int).Value = Convert.ToInt32(xmlImp10[40]);
                                                 TransmitAllInsert.Parameters.Add("@xPageCountSent", SqlDbType.Int).Value = Convert.ToInt32(xmlImp10[40]);
-                                                TransmitAllInsert.Parameters.Add("@xTransmitStatus", SqlDbType.Int).Value = mtMsgStatus;
+                                                TransmitAllInsert.Parameters.Add("@xTransmitStatus", SqlDbType.Int).Value = xTransmitStatus;
                                                 if (xmlImp10[24] == string.Empty)
                                                 {
                                                     TransmitAllInsert.Parameters.Add("@xCompleteDate", SqlDbType.DateTime).Value = System.DBNull.Value;
@@ -2141,33 +2139,33 @@ namespace MigrationTool_01
                                                 TransmitAllInsert.ExecuteNonQuery();
                                                 TransmitAllInsert.Dispose();
 
-                                                SqlCommand TransmitMaxAttemptUpdate = new SqlCommand(ImportWelsaRixSQL.fxtbMsgXmitMaxAttemptUpdate(strMsgStatus.ToString()), myConnLive11);
+                                                SqlCommand TransmitMaxAttemptUpdate = new SqlCommand(ImportWelsaRixSQL.fxtbMsgXmitMaxAttemptUpdate(xBaseAddrTypeID.ToString()), myConnLive11);
                                                 TransmitMaxAttemptUpdate.Parameters.Add("@xAttemptMaxNo", SqlDbType.Int).Value = Convert.ToInt32(xmlImp10[11]);
                                                 TransmitMaxAttemptUpdate.Parameters.Add("@xMsgTransactID", SqlDbType.BigInt).Value = newxsactid;
                                                 TransmitMaxAttemptUpdate.ExecuteNonQuery();
                                                 TransmitMaxAttemptUpdate.Parameters.Clear();
                                                 TransmitMaxAttemptUpdate.Dispose();
 
-                                                SqlCommand xmlMsgIDGet = new SqlCommand(ImportWelsaRixSQL.tbMsgIDGetByXsactIDSelect(), myConnLive11);
-                                                xmlMsgIDGet.Parameters.Add("@xMsgTransactID", SqlDbType.BigInt).Value = newxsactid;
-                                                xmlMsgIDGet.Parameters.Add("@xMsgID", SqlDbType.BigInt);
-                                                xmlMsgIDGet.Parameters["@xMsgID"].Direction = ParameterDirection.Output;
-                                                xmlMsgIDGet.ExecuteNonQuery();
-                                                // If no message matches the transaction, newMsgID
+                                                SqlCommand msgIDGetByXsact = new SqlCommand(ImportWelsaRixSQL.tbMsgIDGetByXsactIDSelect(), myConnLive11);
+                                                msgIDGetByXsact.Parameters.Add("@xMsgTransactID", SqlDbType.BigInt).Value = newxsactid;
+                                                msgIDGetByXsact.Parameters.Add("@xMsgID", SqlDbType.BigInt);
+                                                msgIDGetByXsact.Parameters["@xMsgID"].Direction = ParameterDirection.Output;
+                                                msgIDGetByXsact.ExecuteNonQuery();
+                                                // If no message matches the transaction, xXmitMsgID
                                                 // keeps the value from the previous row.
-                                                if (xmlMsgIDGet.Parameters["@xMsgID"].Value.ToString() != string.Empty)
+                                                if (msgIDGetByXsact.Parameters["@xMsgID"].Value.ToString() != string.Empty)
                                                 {
-                                                    newMsgID = (long)xmlMsgIDGet.Parameters["@xMsgID"].Value;
+                                                    xXmitMsgID = (long)msgIDGetByXsact.Parameters["@xMsgID"].Value;
                                                 }
-                                                xmlMsgIDGet.Parameters.Clear();
-                                                xmlMsgIDGet.Dispose();
+                                                msgIDGetByXsact.Parameters.Clear();
+                                                msgIDGetByXsact.Dispose();
 
                                                 SqlCommand TransmitAllUpdate = new SqlCommand(ImportWelsaRixSQL.fxspMsgTransmitAllCr(), myConnLive11);
                                                 TransmitAllUpdate.CommandType = CommandType.StoredProcedure;
                                                 TransmitAllUpdate.Parameters.Add("@xMsgTransmitID", SqlDbType.BigInt).Value = newmsgtransmitid;
                                                 TransmitAllUpdate.Parameters.Add("@xMsgTransactID", SqlDbType.BigInt).Value = newxsactid;
-                                                TransmitAllUpdate.Parameters.Add("@xBaseAddrTypeID", SqlDbType.Int).Value = strMsgStatus;
-                                                TransmitAllUpdate.Parameters.Add("@xMessageID", SqlDbType.BigInt).Value = newMsgID;
+                                                TransmitAllUpdate.Parameters.Add("@xBaseAddrTypeID", SqlDbType.Int).Value = xBaseAddrTypeID;
+                                                TransmitAllUpdate.Parameters.Add("@xMessageID", SqlDbType.BigInt).Value = xXmitMsgID;
                                                 TransmitAllUpdate.ExecuteNonQuery();
                                                 TransmitAllUpdate.Parameters.Clear();
                                                 TransmitAllUpdate.Dispose();
@@ -2181,8 +2179,8 @@ namespace MigrationTool_01
                                 xmlImp10.Close();
                                 System.Windows.Forms.Application.DoEvents();
 
-                                logCreate("[IMPORT XMIT Type " + i + "." + intloop + "] : Done" + "\r\n", logFileDest);
-                                intloop++;
+                                logCreate("[IMPORT XMIT Type " + i + "." + fileNo + "] : Done" + "\r\n", logFileDest);
+                                fileNo++;
                             }
 
 
