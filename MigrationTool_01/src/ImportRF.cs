@@ -19,7 +19,6 @@ namespace MigrationTool_01 {
 			long xNewFolderID = -2;
 			long xNewPFolderID = -2;
 			long xOldPFolderID = -2;
-			long xOldMessageID = -2;
 			string xsrcPath = "";
 			long xRecordCount = 0;                
 			string[] mtCfg;
@@ -42,8 +41,7 @@ namespace MigrationTool_01 {
 					this.dbSQLTableCreate(DataSource,dbName,progressBar2,xsrcPath);
 				}
 				catch (Exception ex) {
-					string xLogPath = xsrcPath;
-					ImportRF.logCreate("[ERROR] ##" + sysStr + "## "  + ex.Message,xLogPath) ;
+					ImportRF.logCreate("[ERROR] ##" + sysStr + "## "  + ex.Message,xsrcPath) ;
 					System.Windows.Forms.MessageBox.Show("[ERROR] ## " + sysStr + " ## " + ex.Message);
 					System.Environment.Exit(1);
 				}
@@ -56,7 +54,6 @@ namespace MigrationTool_01 {
 			System.Windows.Forms.Application.DoEvents();			
 			label18.Text = "Current progress : Load xml files ...";
 			System.Windows.Forms.Application.DoEvents();
-			ImportWelsaRixSQL fDAL = new ImportWelsaRixSQL();
 			using (SqlConnection sourceConnection = new  SqlConnection(ImportRF.ImportConnString(DataSource,dbName))) {
 			try {
 				sourceConnection.Open();
@@ -89,7 +86,7 @@ namespace MigrationTool_01 {
 					label18.Text = "Current importing : RightFax Groups ...";
 					System.Windows.Forms.Application.DoEvents();
 					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_GROUP.xml","group");
-					xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;
+					xRecordCount = progressBar2.Maximum - 1;
 					logCreate("[IMPORT DOMAIN] : Starting... Record Count = " + xRecordCount,xsrcPath);						
 					while (TreadGroup.Read()) {                              
 						System.Windows.Forms.Application.DoEvents();
@@ -157,7 +154,7 @@ namespace MigrationTool_01 {
 					label18.Text = "Current importing : RightFax Users ...";
 					System.Windows.Forms.Application.DoEvents();
 					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_USER.xml","user");
-					xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;
+					xRecordCount = progressBar2.Maximum - 1;
 					logCreate("[IMPORT USER] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadUser.Close();								
 					sysStr = "System Update User Profile";
@@ -277,10 +274,10 @@ namespace MigrationTool_01 {
 							SqlCommand IN_fxsp_User_Cfg_Update = new SqlCommand(ImportWelsaRixSQL.fxspUserCfgUpd(),sourceConnection);
 							IN_fxsp_User_Cfg_Update.CommandType = CommandType.StoredProcedure;
 							for (int a = 0; a < strConfig.Length; a++) {
-								if (drUser[(string)strConfig.GetValue(a)].ToString() != string.Empty) {
+								if (drUser[strConfig[a]].ToString() != string.Empty) {
 									IN_fxsp_User_Cfg_Update.Parameters.Add("@xUserID",System.Data.SqlDbType.BigInt).Value = xUserID;
-									IN_fxsp_User_Cfg_Update.Parameters.Add("@xConfigID",System.Data.SqlDbType.NVarChar,50).Value = (string)strConfig.GetValue(a);
-									IN_fxsp_User_Cfg_Update.Parameters.Add("@xValue",System.Data.SqlDbType.NVarChar,1000).Value = drUser[(string)strConfig.GetValue(a)].ToString();
+									IN_fxsp_User_Cfg_Update.Parameters.Add("@xConfigID",System.Data.SqlDbType.NVarChar,50).Value = strConfig[a];
+									IN_fxsp_User_Cfg_Update.Parameters.Add("@xValue",System.Data.SqlDbType.NVarChar,1000).Value = drUser[strConfig[a]].ToString();
 									IN_fxsp_User_Cfg_Update.Parameters.Add("@xIsSet",System.Data.SqlDbType.Bit).Value = false;
 									IN_fxsp_User_Cfg_Update.CommandTimeout = 300;
 									IN_fxsp_User_Cfg_Update.ExecuteNonQuery();
@@ -504,7 +501,7 @@ namespace MigrationTool_01 {
 					label18.Text = "Current importing : RightFax Users Contacts ...";
 					System.Windows.Forms.Application.DoEvents();
 					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_CONTACT.xml","userContact");
-					xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;
+					xRecordCount = progressBar2.Maximum - 1;
 					logCreate("[IMPORT USER CONTACT] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadContact.Close();	
 					string contactFileName = xsrcPath + "\\RF_CONTACT.xml";            
@@ -691,7 +688,7 @@ namespace MigrationTool_01 {
 					label18.Text = "Current importing : RightFax Contact Groups List ...";
 					System.Windows.Forms.Application.DoEvents();
 					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_CONTACT_GROUP.xml","groupContactList");
-					xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;
+					xRecordCount = progressBar2.Maximum - 1;
 					logCreate("[IMPORT CONTACT GROUP LIST] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadContactList.Close();	
 					string contactFileName = xsrcPath + "\\RF_CONTACT_GROUP.xml";          
@@ -754,7 +751,7 @@ namespace MigrationTool_01 {
 					label18.Text = "Current importing : RightFax Users Folders ...";
 					System.Windows.Forms.Application.DoEvents();
 					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_USER_MSG_FOLDER.xml","userFolder");
-					xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;
+					xRecordCount = progressBar2.Maximum - 1;
 					logCreate("[IMPORT PERSONAL FOLDER] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadUFolder.Close();	
 					bool isExistsP = false;
@@ -806,7 +803,6 @@ namespace MigrationTool_01 {
 								tMyCommand.Parameters.Add("@xResultID",System.Data.SqlDbType.Int);
 								tMyCommand.Parameters["@xResultID"].Direction = System.Data.ParameterDirection.Output;
 								tMyCommand.ExecuteNonQuery();
-								string test = tMyCommand.Parameters["@xNewFolderID"].Value.ToString();
 								if (System.Convert.ToInt32(tMyCommand.Parameters["@xResultID"].Value) == 30) {
 									xNewFolderID = System.Convert.ToInt64(tMyCommand.Parameters["@xNewFolderID"].Value);
 									tMyCommand.Parameters.Clear() ;	
@@ -839,13 +835,12 @@ namespace MigrationTool_01 {
 						xMsgFileNo = System.Convert.ToInt32(mtCfg[17]);
 					}
 					while (System.IO.File.Exists(xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml")) {
-						DateTime xCrDTFirstMsg = System.DateTime.Now;  
 						XmlTextReader TreadMsg = new XmlTextReader(xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml");
 						System.Windows.Forms.Application.DoEvents();
 						progressBar2.Value = 1;
 						label18.Text = "Current importing : RightFax Messages Part 1." + xMsgFileNo + " ...";
 						progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml","msg");
-						xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;						
+						xRecordCount = progressBar2.Maximum - 1;						
 						logCreate("[IMPORT MESSAGE." + xMsgFileNo + "] : Starting... Record Count = " + xRecordCount,xsrcPath);
 						TreadMsg.Close();
 						string msgFileName = xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml";            
@@ -891,7 +886,6 @@ namespace MigrationTool_01 {
 										MyCommand.ExecuteNonQuery();
 										string xIBStoragePath = (string)MyCommand.Parameters["@xIBStoragePath"].Value;
 										xNewMsgID = (long)MyCommand.Parameters["@xNewMessageID"].Value;
-										xOldMessageID = System.Convert.ToInt64(drMsg["xMsgID"]);
 										MyCommand.Parameters.Clear();
 										MyCommand.Dispose();	
 										myConnection.Close();
@@ -932,7 +926,6 @@ namespace MigrationTool_01 {
 										MyCommand.ExecuteNonQuery();
 										xNewMsgID = (long)MyCommand.Parameters["@xMessageID"].Value;											
 										string xAttachStoragePath = (string)MyCommand.Parameters["@xAttachStoragePath"].Value;
-										xOldMessageID = System.Convert.ToInt64(drMsg["xMsgID"]);
 										MyCommand.Parameters.Clear();
 										MyCommand.Dispose();
 										myConnection.Close();
@@ -962,7 +955,7 @@ namespace MigrationTool_01 {
 						progressBar2.Value = 1;
 						label18.Text = "Current importing : RightFax Messages Part 3." + xXsactFileNo + " ...";
 						progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG_XSACT." + (xXsactFileNo) + ".xml","msgXsact");
-						xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;						
+						xRecordCount = progressBar2.Maximum - 1;						
 						logCreate("[IMPORT MESSAGE TRANSACTION." + xXsactFileNo + "] : Starting... Record Count = " + xRecordCount,xsrcPath);
 						TreadMsgXsact.Close();	
 						System.Windows.Forms.Application.DoEvents();
@@ -1072,8 +1065,7 @@ namespace MigrationTool_01 {
 										}
 									}
 									catch (Exception te4) {
-										string xLogPath = xsrcPath;
-										ImportRF.logCreate("[ERROR] ##" + sysStr + "## "  + te4.Message,xLogPath);
+										ImportRF.logCreate("[ERROR] ##" + sysStr + "## "  + te4.Message,xsrcPath);
 									}	
 									myConnection.Close();
 									myConnection.Dispose();
@@ -1104,7 +1096,7 @@ namespace MigrationTool_01 {
 						label18.Text = "Current importing : RightFax Messages Part 5." + xXmitFileNo + " ...";
 						TreadMsgXmit = new XmlTextReader(xsrcPath + "\\RF_MSG_XMIT." + (xXmitFileNo) + ".xml");
 						progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG_XMIT." + (xXmitFileNo) + ".xml","msgXmit");
-						xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;						
+						xRecordCount = progressBar2.Maximum - 1;						
 						logCreate("[IMPORT MESSAGE TRANSMISSION." + xXmitFileNo + "] : Starting... Record Count = " + xRecordCount,xsrcPath);
 						TreadMsgXmit.Close();	
 						System.Windows.Forms.Application.DoEvents();
@@ -1140,8 +1132,7 @@ namespace MigrationTool_01 {
 										MyCommand.Dispose() ;	
 									}
 									catch (Exception te5) {
-										string xLogPath = xsrcPath;
-										ImportRF.logCreate("[ERROR] ##" + sysStr + "## "  + te5.Message,xLogPath);
+										ImportRF.logCreate("[ERROR] ##" + sysStr + "## "  + te5.Message,xsrcPath);
 									}
 									myConnection.Close();
 									myConnection.Dispose();
@@ -1163,7 +1154,7 @@ namespace MigrationTool_01 {
 					label18.Text = "Current importing : RightFax Network Printer ...";
 					System.Windows.Forms.Application.DoEvents();
 					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_NETWORK_PRINTER.xml","netPrinter");
-					xRecordCount = System.Convert.ToInt64(progressBar2.Maximum) - 1;
+					xRecordCount = progressBar2.Maximum - 1;
 					logCreate("[IMPORT NETWORK PRINTER] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadNetPrinter.Close();	
 					string netPrinterFileName = xsrcPath + "\\RF_NETWORK_PRINTER.xml";           
@@ -1185,11 +1176,11 @@ namespace MigrationTool_01 {
 								MyCommand2.Parameters.Add("@xPrinterName",System.Data.SqlDbType.NVarChar,256).Value = drPrinter["xPrinterName"];
 								MyCommand2.Parameters.Add("@xPageSize",System.Data.SqlDbType.NVarChar,25).Value = drPrinter["xPageSize"];
 								MyCommand2.Parameters.Add("@xFontName",System.Data.SqlDbType.NVarChar,50).Value = "Arial";
-								MyCommand2.Parameters.Add("@xFontSize",System.Data.SqlDbType.Int).Value = System.Convert.ToInt32(10);
+								MyCommand2.Parameters.Add("@xFontSize",System.Data.SqlDbType.Int).Value = 10;
 								MyCommand2.Parameters.Add("@xFontWeight",System.Data.SqlDbType.Int).Value = 1;
 								MyCommand2.Parameters.Add("@xHorizontalMargin",System.Data.SqlDbType.NVarChar,10).Value = "";
 								MyCommand2.Parameters.Add("@xVerticalMargin",System.Data.SqlDbType.NVarChar,10).Value = "";
-								MyCommand2.Parameters.Add("@xPrintDuplex",System.Data.SqlDbType.Int).Value = System.Convert.ToInt32(3);
+								MyCommand2.Parameters.Add("@xPrintDuplex",System.Data.SqlDbType.Int).Value = 3;
 								MyCommand2.Parameters.Add("@xNetDomainName",System.Data.SqlDbType.NVarChar,256).Value = "";
 								MyCommand2.Parameters.Add("@xNetUserName",System.Data.SqlDbType.NVarChar,100).Value = "";
 								MyCommand2.Parameters.Add("@xNetUserPwd",System.Data.SqlDbType.NVarChar,50).Value = "";
@@ -1203,8 +1194,7 @@ namespace MigrationTool_01 {
 								MyCommand2.Dispose();
 							}		
 							catch (Exception te6) {
-								string xLogPath = xsrcPath;
-								ImportRF.logCreate("[ERROR] ##" + sysStr + "## "  + te6.Message,xLogPath);
+								ImportRF.logCreate("[ERROR] ##" + sysStr + "## "  + te6.Message,xsrcPath);
 							}
 							progressBar2.Value += 1;
 							System.Windows.Forms.Application.DoEvents();
@@ -1220,8 +1210,7 @@ namespace MigrationTool_01 {
 			}
 			catch(Exception ex) {
 				iReturn = -1;
-				string xLogPath = xsrcPath;
-				ImportRF.logCreate("[ERROR] ##" + sysStr + "## "  + ex.Message,xLogPath) ;
+				ImportRF.logCreate("[ERROR] ##" + sysStr + "## "  + ex.Message,xsrcPath) ;
 				System.Windows.Forms.MessageBox.Show("[ERROR] ## " + sysStr + " ## " + ex.Message);
 				System.Environment.Exit(1);											
 			}
@@ -1233,8 +1222,7 @@ namespace MigrationTool_01 {
 			XmlDocument doc = new XmlDocument();
 			doc.Load(xFullPath);
 			XmlNodeList elementList = doc.GetElementsByTagName(xElementTagName);
-			int elementCount = elementList.Count + 1;
-			return elementCount;
+			return elementList.Count + 1;
 		}
 
 		public static bool logCreate(string logStr,string xSourcePath) {
@@ -1260,7 +1248,6 @@ namespace MigrationTool_01 {
 		}			
 
 		public string[] mtConfigReader() {
-			string[] nSetting = null;
 			string configPath = System.IO.Directory.GetCurrentDirectory();
 			string ImportGroup = "false";
 			string ImportUser = "false";
@@ -1313,8 +1300,7 @@ namespace MigrationTool_01 {
 				System.Windows.Forms.MessageBox.Show(te1.Message);
 				System.Environment.Exit(1);
 			}
-			nSetting = new string[]{ImportGroup,ImportUser,ImportDomainAddrBook,ImportUserAddrBook,ImportContactGrp,ImportUserGrp,ImportUserGrpList,ImportMsgFolder,ImportMsg,ImportMsgDoc,ImportXsact,ImportReserved,ImportXmit,ImportXmitStartAt,ImportIBRoute,ImportDomainEmailMap,ImportNetworkPrinter,ImportMsgFileNo,ImportXsactFileNo,ImportXmitFileNo};
-			return nSetting;
+			return new string[]{ImportGroup,ImportUser,ImportDomainAddrBook,ImportUserAddrBook,ImportContactGrp,ImportUserGrp,ImportUserGrpList,ImportMsgFolder,ImportMsg,ImportMsgDoc,ImportXsact,ImportReserved,ImportXmit,ImportXmitStartAt,ImportIBRoute,ImportDomainEmailMap,ImportNetworkPrinter,ImportMsgFileNo,ImportXsactFileNo,ImportXmitFileNo};
 		} 
 
 		public static int statusReplace(string xStatusStr) {
@@ -1550,7 +1536,7 @@ namespace MigrationTool_01 {
 
 		public void dbSQLTableDrop(string DataSource,string dbName,string xLogPath) {
 			using (SqlConnection sqlConn = new SqlConnection(ImportRF.ImportConnString(DataSource,dbName))) {
-				SqlCommand MyCommand2 = new SqlCommand();
+				SqlCommand MyCommand2;
 				try {
 					sqlConn.Open();
 					MyCommand2 = new SqlCommand("IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[tb_Imp_Domains_Links]') AND type in (N'U')) DROP TABLE dbo.tb_Imp_Domains_Links",sqlConn);
@@ -1628,7 +1614,7 @@ namespace MigrationTool_01 {
 
 		public void dbSQLSPUpdate(string DataSource,string dbName,string xLogPath) {
 			using (SqlConnection sqlConn = new SqlConnection(ImportRF.ImportConnString(DataSource,dbName))) {
-				SqlCommand MyCommand2 = new SqlCommand();
+				SqlCommand MyCommand2;
 				try {
 					sqlConn.Open();
 					MyCommand2 = new SqlCommand("IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[tmpsp_Msg_OB_cr]') AND type in (N'P', N'PC'))" + "\r\n" + 

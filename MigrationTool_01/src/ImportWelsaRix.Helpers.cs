@@ -338,7 +338,7 @@ namespace MigrationTool_01
         }
 
 
-        public static string strReplace1(string xCanonicalAddress)
+        public static string DisplayAddressGet(string xCanonicalAddress)
         {
             string xReturn = "";
 

@@ -27,7 +27,6 @@ namespace MigrationTool_01
             long newuserid = -2;
             long olduserid = -2;
             long newmsgid = -2;
-            long oldmsgid = -2;
             long newcontactid = -2;
             long newxsactid = -2;
             long newmsgtransmitid = -2;
@@ -74,8 +73,6 @@ namespace MigrationTool_01
             Application.DoEvents();
             logFileDest = xmlFilePath;
             logCreate("[MIGRATION TOOL VERSION] : MT_20090612_[web.090611]\r\n", logFileDest);
-
-            new ImportWelsaRixSQL();
 
             using (SqlConnection welsarix2007 = new SqlConnection(ImportConnString(DataSource)))
             {
@@ -126,7 +123,7 @@ namespace MigrationTool_01
                         Application.DoEvents();
                         progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_DOMAIN.xml", "domain");
                         // The bar starts at 1, so the logged count is the maximum minus one.
-                        gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                        gcount = progressBar2.Maximum - 1;
                         logCreate("[IMPORT DOMAIN] : Starting... Record Count = " + gcount, logFileDest);
                         while (xmlImp_domain.Read())
                         {
@@ -322,13 +319,13 @@ namespace MigrationTool_01
                                     for (int i = 0; i < domainSP.Length; i++)
                                     {
                                         xDomConfigInsert.Parameters.Add("@xDomainID", SqlDbType.BigInt).Value = (newdomainid);
-                                        xDomConfigInsert.Parameters.Add("@xConfigID", SqlDbType.NVarChar, 50).Value = (domainSP.GetValue(i)).ToString();
+                                        xDomConfigInsert.Parameters.Add("@xConfigID", SqlDbType.NVarChar, 50).Value = domainSP[i];
                                         // The value is taken by attribute position, not by name.
                                         // Attribute i of the domConfig element must hold the
                                         // setting named by domainSP[i]. Adding, removing or
                                         // reordering entries in domainSP shifts every setting
                                         // after that point.
-                                        xDomConfigInsert.Parameters.Add("@xValue", SqlDbType.NVarChar, 2000).Value = xmlImp_domain[i].ToString();
+                                        xDomConfigInsert.Parameters.Add("@xValue", SqlDbType.NVarChar, 2000).Value = xmlImp_domain[i];
                                         xDomConfigInsert.ExecuteNonQuery();
                                         xDomConfigInsert.Parameters.Clear();
                                     }
@@ -546,7 +543,7 @@ namespace MigrationTool_01
                         label18.Text = "Current importing : WelsaRix 4370 Users ...";
                         Application.DoEvents();
                         progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_USER.xml", "user");
-                        gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                        gcount = progressBar2.Maximum - 1;
                         logCreate("[IMPORT USER] : Starting... Record Count = " + gcount, logFileDest);
                         while (xmlImp_user.Read())
                         {
@@ -735,12 +732,12 @@ namespace MigrationTool_01
                                         // Same positional rule as for domains: attribute i must
                                         // line up with userSP[i]. Empty values are skipped, so the
                                         // setting is left as the new database already has it.
-                                        if (xmlImp_user[i].ToString() != string.Empty)
+                                        if (xmlImp_user[i] != string.Empty)
                                         {
                                             // The old user ID is passed here, not the new one.
                                             inUser9.Parameters.Add("@xUserID", SqlDbType.BigInt).Value = (olduserid);
-                                            inUser9.Parameters.Add("@xConfigID", SqlDbType.NVarChar, 50).Value = (userSP.GetValue(i)).ToString();
-                                            inUser9.Parameters.Add("@xValue", SqlDbType.NVarChar, 1000).Value = xmlImp_user[i].ToString();
+                                            inUser9.Parameters.Add("@xConfigID", SqlDbType.NVarChar, 50).Value = userSP[i];
+                                            inUser9.Parameters.Add("@xValue", SqlDbType.NVarChar, 1000).Value = xmlImp_user[i];
                                             inUser9.ExecuteNonQuery();
                                             inUser9.Parameters.Clear();
                                         }
@@ -884,7 +881,7 @@ namespace MigrationTool_01
                         label18.Text = "Current importing : WelsaRix 4370 Domains Address Books ...";
                         Application.DoEvents();
                         progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_DOMAIN_ADDRBOOKS.xml", "domainAddrBook");
-                        gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                        gcount = progressBar2.Maximum - 1;
                         logCreate("[IMPORT DOMAIN ADDRESS BOOKS] : Starting... Record Count = " + gcount, logFileDest);
 
                         while (xmlImp_domaddr.Read())
@@ -1090,9 +1087,9 @@ namespace MigrationTool_01
                                     inCont7.Parameters.Add("@xIsPrimary", SqlDbType.Bit).Value = Convert.ToBoolean(xmlImp_domaddr["xIsPrimary"]);
                                     inCont7.Parameters.Add("@xUseInInboundNotify", SqlDbType.Bit).Value = Convert.ToBoolean(xmlImp_domaddr[7]);
                                     inCont7.Parameters.Add("@xUseInOutboundNotify", SqlDbType.Bit).Value = Convert.ToBoolean(xmlImp_domaddr[8]);
-                                    // The display form comes from strReplace1, while the canonical
+                                    // The display form comes from DisplayAddressGet, while the canonical
                                     // form keeps the raw value.
-                                    inCont7.Parameters.Add("@xDisplayAddress", SqlDbType.NVarChar, 255).Value = strReplace1(xmlImp_domaddr[9]);
+                                    inCont7.Parameters.Add("@xDisplayAddress", SqlDbType.NVarChar, 255).Value = DisplayAddressGet(xmlImp_domaddr[9]);
                                     inCont7.Parameters.Add("@xCanonicalAddress", SqlDbType.NVarChar, 255).Value = xmlImp_domaddr[9];
                                     inCont7.Parameters.Add("@xIsSync", SqlDbType.Bit).Value = false;
                                     inCont7.Parameters.Add("@xAddressID", SqlDbType.BigInt);
@@ -1126,7 +1123,7 @@ namespace MigrationTool_01
                         label18.Text = "Current importing : WelsaRix 4370 Users Address Books ...";
                         Application.DoEvents();
                         progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_CONTACT.xml", "userAddrBookFolder");
-                        gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                        gcount = progressBar2.Maximum - 1;
                         logCreate("[IMPORT USER ADDRESS BOOK] : Starting... Record Count = " + gcount, logFileDest);
 
                         while (xmlImp_useraddr.Read())
@@ -1291,7 +1288,7 @@ namespace MigrationTool_01
                                     inCont7.Parameters.Add("@xIsPrimary", SqlDbType.Bit).Value = Convert.ToBoolean(xmlImp_useraddr["xIsPrimary"]);
                                     inCont7.Parameters.Add("@xUseInInboundNotify", SqlDbType.Bit).Value = Convert.ToBoolean(xmlImp_useraddr[7]);
                                     inCont7.Parameters.Add("@xUseInOutboundNotify", SqlDbType.Bit).Value = Convert.ToBoolean(xmlImp_useraddr[8]);
-                                    inCont7.Parameters.Add("@xDisplayAddress", SqlDbType.NVarChar, 255).Value = strReplace1(xmlImp_useraddr[9]);
+                                    inCont7.Parameters.Add("@xDisplayAddress", SqlDbType.NVarChar, 255).Value = DisplayAddressGet(xmlImp_useraddr[9]);
                                     inCont7.Parameters.Add("@xCanonicalAddress", SqlDbType.NVarChar, 255).Value = xmlImp_useraddr[9];
                                     inCont7.Parameters.Add("@xIsSync", SqlDbType.Bit).Value = Convert.ToBoolean(xmlImp_useraddr["xIsSync"]);
                                     inCont7.Parameters.Add("@xAddressID", SqlDbType.BigInt);
@@ -1326,7 +1323,7 @@ namespace MigrationTool_01
                         label18.Text = "Current importing : WelsaRix 4370 Group Contacts ...";
                         Application.DoEvents();
                         progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_CONTACT_GROUP.xml", "groupContactList"); //Counting total element
-                        gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                        gcount = progressBar2.Maximum - 1;
                         logCreate("[IMPORT GROUP CONTACT] : Starting... Record Count = " + gcount, logFileDest);
                         while (xmlImp_groupconv.Read())
                         {
@@ -1426,7 +1423,7 @@ namespace MigrationTool_01
                         label18.Text = "Current importing : WelsaRix 4370 Group Users ...";
                         Application.DoEvents();
                         progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_USER_GROUP.xml", "userGroup"); //Counting total element
-                        gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                        gcount = progressBar2.Maximum - 1;
                         logCreate("[IMPORT GROUP USER] : Starting... Record Count = " + gcount, logFileDest);
                         while (xmlImp_groupuser.Read())
                         {
@@ -1484,7 +1481,7 @@ namespace MigrationTool_01
                         label18.Text = "Current importing : WelsaRix 4370 Group Users List ...";
                         Application.DoEvents();
                         progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_USER_GROUP_LIST.xml", "userGroupList");
-                        gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                        gcount = progressBar2.Maximum - 1;
                         logCreate("[IMPORT GROUP USER LIST] : Starting... Record Count = " + gcount, logFileDest);
                         while (xmlImp_groupuserlist.Read())
                         {
@@ -1516,7 +1513,7 @@ namespace MigrationTool_01
                         label18.Text = "Current importing : WelsaRix 4370 Users Folders ...";
                         Application.DoEvents();
                         progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_PFOLDERS.xml", "msgFolder");
-                        gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                        gcount = progressBar2.Maximum - 1;
                         logCreate("[IMPORT PERSONAL FOLDER] : Starting... Record Count = " + gcount, logFileDest);
 
                         while (xmlImp_userfolder.Read())
@@ -1577,7 +1574,7 @@ namespace MigrationTool_01
                             progressBar2.Value = 1;
                             label18.Text = "Current importing : WelsaRix 4370 Messages Part 1." + fileNo.ToString() + " ...";
                             progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG." + fileNo + @".xml", "msg"); //Counting total element
-                            gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                            gcount = progressBar2.Maximum - 1;
 
                             logCreate("[IMPORT MESSAGE." + fileNo + "] : Starting... Record Count = " + gcount, logFileDest);
 
@@ -1631,7 +1628,6 @@ namespace MigrationTool_01
                                                 inMsgTemp2.ExecuteNonQuery();
                                                 string strIBStorageDir = (string)inMsgTemp2.Parameters["@xIBStoragePath"].Value;
                                                 newmsgid = (long)inMsgTemp2.Parameters["@xNewMessageID"].Value;
-                                                oldmsgid = Convert.ToInt64(xmlImp7["xMessageID"]);
                                                 xMsgType = 0;
                                                 inMsgTemp2.Parameters.Clear();
                                                 inMsgTemp2.Dispose();
@@ -1694,7 +1690,6 @@ namespace MigrationTool_01
 
                                                 newmsgid = (long)inMsgTemp1.Parameters["@xMessageID"].Value;
                                                 string strAttachStorageDir = (string)inMsgTemp1.Parameters["@xAttachStoragePath"].Value;
-                                                oldmsgid = Convert.ToInt64(xmlImp7["xMessageID"]);
                                                 xMsgType = 1;
                                                 inMsgTemp1.Parameters.Clear();
                                                 inMsgTemp1.Dispose();
@@ -1814,7 +1809,7 @@ namespace MigrationTool_01
                     {
                         myConnLive1.Open();
                         // Runs even when the message stage is off.
-                        SqlCommand updMaxDocID = new SqlCommand(ImportWelsaRixSQL.UpdateMaxDocID01(), myConnLive1);
+                        SqlCommand updMaxDocID = new SqlCommand(ImportWelsaRixSQL.UpdateMaxDocID(), myConnLive1);
                         updMaxDocID.ExecuteNonQuery();
                         updMaxDocID.Dispose();
                     }
@@ -1834,7 +1829,7 @@ namespace MigrationTool_01
                             progressBar2.Value = 1;
                             label18.Text = "Current importing : WelsaRix 4370 Messages Part 2." + fileNo.ToString() + " ...";
                             progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_DOC." + fileNo + @".xml", "msgDoc"); //Counting total element
-                            gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                            gcount = progressBar2.Maximum - 1;
                             logCreate("[IMPORT MESSAGE ATTACHMENT DOC." + fileNo + "] : Starting... Record Count = " + gcount, logFileDest);
 
                             while (xmlImp8.Read())
@@ -1912,7 +1907,7 @@ namespace MigrationTool_01
                             progressBar2.Value = 1;
                             label18.Text = "Current importing : WelsaRix 4370 Messages Part 3." + fileNo.ToString() + " ...";
                             progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_XSACT." + fileNo + @".xml", "msgXsact"); //Counting total element
-                            gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                            gcount = progressBar2.Maximum - 1;
                             logCreate("[IMPORT MESSAGE TRANSACTION." + fileNo + "] : Starting... Record Count = " + gcount, logFileDest);
 
                             while (xmlImp9.Read())
@@ -2054,7 +2049,7 @@ namespace MigrationTool_01
                                 xmlImp10 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + fileNo + @".xml");
 
                                 progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + fileNo + @".xml", "msgXmit"); //Counting total element
-                                gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                                gcount = progressBar2.Maximum - 1;
                                 logCreate("[IMPORT XMIT Type " + i + "." + fileNo + "] : Starting... Record Count = " + gcount, logFileDest);
 
                                 while (xmlImp10.Read())
@@ -2198,7 +2193,7 @@ namespace MigrationTool_01
                         label18.Text = "Current importing : WelsaRix 4370 Routing Rules ...";
                         Application.DoEvents();
                         progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_ROUTE_IB.xml", "ibRoute"); //Record Count = rows
-                        gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                        gcount = progressBar2.Maximum - 1;
                         logCreate("[IMPORT ROUTE IB] : Starting... Record Count = " + gcount, logFileDest);
                         while (xmlImp16.Read())
                         {
@@ -2254,7 +2249,7 @@ namespace MigrationTool_01
                         label18.Text = "Current importing : WelsaRix 4370 Domains Email Mapping ...";
                         Application.DoEvents();
                         progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_EMAIL_MAPS.xml", "domainEmailMap");
-                        gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                        gcount = progressBar2.Maximum - 1;
                         logCreate("[IMPORT DOMAIN EMAIL MAPS] : Starting... Record Count = " + gcount, logFileDest);
 
                         while (xmlImp21.Read())
@@ -2314,7 +2309,7 @@ namespace MigrationTool_01
                         label18.Text = "Current importing : WelsaRix 4370 Network Printer ...";
                         Application.DoEvents();
                         progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_NETWORK_PRINTER.xml", "netPrinter");
-                        gcount = Convert.ToInt32(progressBar2.Maximum) - 1;
+                        gcount = progressBar2.Maximum - 1;
                         logCreate("[IMPORT NETWORK PRINTER] : Starting... Record Count = " + gcount, logFileDest);
 
 

@@ -39,9 +39,8 @@ namespace MigrationTool_01
         {
 
             //reading the import metadata so we know what user wants to do!
-            string[] xMtUserOptions = null;
             //strat reading the ext config
-            string AppPath = System.IO.Directory.GetCurrentDirectory();
+            string xWorkDir = System.IO.Directory.GetCurrentDirectory();
             //reading user options from the program config file!
             string xImportDomain="false";
             string xImportUser = "false";
@@ -66,39 +65,39 @@ namespace MigrationTool_01
                 XmlDocument xConfiguration = new XmlDocument();
                 // Resolved against the current working directory, not the executable's folder, so
                 // launching from elsewhere fails to find the file.
-                xConfiguration.Load(AppPath + "\\MT.exe.prog.config");
+                xConfiguration.Load(xWorkDir + "\\MT.exe.prog.config");
                 XmlElement xRoot = xConfiguration.DocumentElement;
                 // Every xImport element in the document is visited, and each one overwrites all
                 // values, so the last element wins. With no xImport element the defaults below are
                 // returned unchanged.
-                XmlNodeList xAddresses = xRoot.SelectNodes("//xImport");
-                foreach (XmlNode xAddress in xAddresses)
+                XmlNodeList xImportNodes = xRoot.SelectNodes("//xImport");
+                foreach (XmlNode xImportNode in xImportNodes)
                 {
                     // A missing child element makes the indexer return null, and InnerText then
                     // throws; the catch below turns that into a message box and process exit.
-                    xImportDomain = xAddress["xImportDomain"].InnerText;
-                    xImportUser = xAddress["xImportUser"].InnerText;
-                    xImportDomainAddrBook = xAddress["xImportDomainAddrBook"].InnerText;
-                    xImportUserAddrBook = xAddress["xImportUserAddrBook"].InnerText;
-                    xImportContactGrp = xAddress["xImportContactGrp"].InnerText;
-                    xImportUserGrp = xAddress["xImportUserGrp"].InnerText;
-                    xImportUserGrpList = xAddress["xImportUserGrpList"].InnerText;
-                    xImportMsgFolder = xAddress["xImportMsgFolder"].InnerText;
-                    xImportMsg = xAddress["xImportMsg"].InnerText;
-                    xImportMsgDoc = xAddress["xImportMsgDoc"].InnerText;
-                    xImportXsact = xAddress["xImportXsact"].InnerText;
-                    xImportXmit = xAddress["xImportXmit"].InnerText;
-                    xImportXmitStartAt = xAddress["xImportXmitStartAt"].InnerText;
-                    xImportIBRoute = xAddress["xImportIBRoute"].InnerText;
-                    xImportDomainEmailMap = xAddress["xImportDomainEmailMap"].InnerText;
-                    xImportNetworkPrinter = xAddress["xImportNetworkPrinter"].InnerText;
+                    xImportDomain = xImportNode["xImportDomain"].InnerText;
+                    xImportUser = xImportNode["xImportUser"].InnerText;
+                    xImportDomainAddrBook = xImportNode["xImportDomainAddrBook"].InnerText;
+                    xImportUserAddrBook = xImportNode["xImportUserAddrBook"].InnerText;
+                    xImportContactGrp = xImportNode["xImportContactGrp"].InnerText;
+                    xImportUserGrp = xImportNode["xImportUserGrp"].InnerText;
+                    xImportUserGrpList = xImportNode["xImportUserGrpList"].InnerText;
+                    xImportMsgFolder = xImportNode["xImportMsgFolder"].InnerText;
+                    xImportMsg = xImportNode["xImportMsg"].InnerText;
+                    xImportMsgDoc = xImportNode["xImportMsgDoc"].InnerText;
+                    xImportXsact = xImportNode["xImportXsact"].InnerText;
+                    xImportXmit = xImportNode["xImportXmit"].InnerText;
+                    xImportXmitStartAt = xImportNode["xImportXmitStartAt"].InnerText;
+                    xImportIBRoute = xImportNode["xImportIBRoute"].InnerText;
+                    xImportDomainEmailMap = xImportNode["xImportDomainEmailMap"].InnerText;
+                    xImportNetworkPrinter = xImportNode["xImportNetworkPrinter"].InnerText;
 
                 }
             }
             catch (Exception exceptionObject)
             {
                 //show the error message to the user and then exit
-                MessageBox.Show((exceptionObject.Message).ToString());
+                MessageBox.Show(exceptionObject.Message);
                 // Exit code 1 ends the whole process here, so callers never see a partial or
                 // default array after a load or parse failure.
                 Environment.Exit(1);
@@ -126,8 +125,7 @@ namespace MigrationTool_01
                                          xImportDomainEmailMap,
                                          xImportNetworkPrinter
                                          };
-            xMtUserOptions = xImportUserOptions;
-            return xMtUserOptions;
+            return xImportUserOptions;
         }
 
     }//eof 

@@ -23,17 +23,17 @@ namespace MigrationTool_01
 
             // These three tables are keyed by the new ID. Each new domain, document or folder maps
             // to one old ID, and one old ID may appear more than once.
-            SqlCommand docLinksCrt = new SqlCommand("CREATE TABLE dbo.tb_Imp_Domains_Links (xNewDomainID bigint CONSTRAINT DomainID_PK PRIMARY KEY ,xOldDomainID bigint NOT NULL)", conn);
-            SqlCommand docLinksDocCrt = new SqlCommand("CREATE TABLE dbo.tb_Imp_Domains_Docs (xNewDocID bigint CONSTRAINT DocID_PK PRIMARY KEY ,xOldDocID bigint NOT NULL)", conn);
-            SqlCommand usrDocLinksCrt = new SqlCommand("CREATE TABLE dbo.tb_Imp_Users_Docs_Folders (xNewDocFolderID bigint CONSTRAINT UserNewDocFolderID_PK PRIMARY KEY ,xOldDocFolderID bigint NOT NULL)", conn);
+            SqlCommand domLinksCrt = new SqlCommand("CREATE TABLE dbo.tb_Imp_Domains_Links (xNewDomainID bigint CONSTRAINT DomainID_PK PRIMARY KEY ,xOldDomainID bigint NOT NULL)", conn);
+            SqlCommand domDocLinksCrt = new SqlCommand("CREATE TABLE dbo.tb_Imp_Domains_Docs (xNewDocID bigint CONSTRAINT DocID_PK PRIMARY KEY ,xOldDocID bigint NOT NULL)", conn);
+            SqlCommand usrDocFolderLinksCrt = new SqlCommand("CREATE TABLE dbo.tb_Imp_Users_Docs_Folders (xNewDocFolderID bigint CONSTRAINT UserNewDocFolderID_PK PRIMARY KEY ,xOldDocFolderID bigint NOT NULL)", conn);
             // These tables are keyed by the old ID, so each old row maps to exactly one new row. A
             // second insert of the same old ID fails on the primary key.
             SqlCommand cntABLnkCrt = new SqlCommand("CREATE TABLE dbo.tb_Imp_Contacts_AddrBooks (xOldAddrBookID bigint CONSTRAINT OldAddrBookID_PK PRIMARY KEY ,xNewAddrBookID bigint NOT NULL)", conn);
             // There is one default address book per old user.
             SqlCommand cntDefABLnkCrt = new SqlCommand("CREATE TABLE dbo.tb_Imp_Contacts_AddrBooks_Default (xOldUserID bigint CONSTRAINT OldUserID_PK PRIMARY KEY ,xNewAddrBookID bigint NOT NULL)", conn);
 
-            SqlCommand docLinksCrt02 = new SqlCommand("CREATE TABLE dbo.tb_Imp_Users_Docs(xOldDocID bigint CONSTRAINT OldDocID_PK PRIMARY KEY ,xNewDocID bigint NOT NULL)", conn);
-            SqlCommand cntCompLinksCrt = new SqlCommand("CREATE TABLE dbo.tb_Imp_Contacts_Links(xOldContactID bigint CONSTRAINT OldContactID_PK PRIMARY KEY ,xNewContactID bigint NOT NULL)", conn);
+            SqlCommand usrDocLinksCrt = new SqlCommand("CREATE TABLE dbo.tb_Imp_Users_Docs(xOldDocID bigint CONSTRAINT OldDocID_PK PRIMARY KEY ,xNewDocID bigint NOT NULL)", conn);
+            SqlCommand cntLinksCrt = new SqlCommand("CREATE TABLE dbo.tb_Imp_Contacts_Links(xOldContactID bigint CONSTRAINT OldContactID_PK PRIMARY KEY ,xNewContactID bigint NOT NULL)", conn);
             SqlCommand cntAddrLinksCrt = new SqlCommand("CREATE TABLE dbo.tb_Imp_Contacts_Addr_Links(xOldAddrID bigint CONSTRAINT OldAddrID_PK PRIMARY KEY ,xNewAddrID bigint NOT NULL)", conn);
             // The type and storage path are stored with each old-to-new message pair, so later
             // steps can find where a migrated message's files belong without going back to
@@ -745,13 +745,13 @@ namespace MigrationTool_01
             try
             {
                 conn.Open();
-                docLinksCrt.ExecuteNonQuery();
-                docLinksDocCrt.ExecuteNonQuery();
-                usrDocLinksCrt.ExecuteNonQuery();
+                domLinksCrt.ExecuteNonQuery();
+                domDocLinksCrt.ExecuteNonQuery();
+                usrDocFolderLinksCrt.ExecuteNonQuery();
                 cntABLnkCrt.ExecuteNonQuery();
                 cntDefABLnkCrt.ExecuteNonQuery();
-                docLinksCrt02.ExecuteNonQuery();
-                cntCompLinksCrt.ExecuteNonQuery();
+                usrDocLinksCrt.ExecuteNonQuery();
+                cntLinksCrt.ExecuteNonQuery();
                 cntAddrLinksCrt.ExecuteNonQuery();
                 msgLinksCrt.ExecuteNonQuery();
                 pfLinksCrt.ExecuteNonQuery();
@@ -815,13 +815,13 @@ namespace MigrationTool_01
             {
                 // The finally block runs on success and on failure, so every command and the
                 // connection are released either way.
-                docLinksCrt.Parameters.Clear();
-                docLinksDocCrt.Parameters.Clear();
-                usrDocLinksCrt.Parameters.Clear();
+                domLinksCrt.Parameters.Clear();
+                domDocLinksCrt.Parameters.Clear();
+                usrDocFolderLinksCrt.Parameters.Clear();
                 cntABLnkCrt.Parameters.Clear();
                 cntDefABLnkCrt.Parameters.Clear();
-                docLinksCrt02.Parameters.Clear();
-                cntCompLinksCrt.Parameters.Clear();
+                usrDocLinksCrt.Parameters.Clear();
+                cntLinksCrt.Parameters.Clear();
                 cntAddrLinksCrt.Parameters.Clear();
                 msgLinksCrt.Parameters.Clear();
                 pfLinksCrt.Parameters.Clear();
@@ -869,13 +869,13 @@ namespace MigrationTool_01
                 createMsgOwnTempIdx.Parameters.Clear();
                 cmdSprocMsgDocCr.Parameters.Clear();
 
-                docLinksCrt.Dispose();
-                docLinksDocCrt.Dispose();
-                usrDocLinksCrt.Dispose();
+                domLinksCrt.Dispose();
+                domDocLinksCrt.Dispose();
+                usrDocFolderLinksCrt.Dispose();
                 cntABLnkCrt.Dispose();
                 cntDefABLnkCrt.Dispose();
-                docLinksCrt02.Dispose();
-                cntCompLinksCrt.Dispose();
+                usrDocLinksCrt.Dispose();
+                cntLinksCrt.Dispose();
                 cntAddrLinksCrt.Dispose();
                 msgLinksCrt.Dispose();
                 pfLinksCrt.Dispose();

@@ -455,30 +455,30 @@ namespace MigrationTool_01
         /// Doubles each closing bracket so the suffix stays inside the bracketed table name. For
         /// example, "a]b" becomes "a]]b". A null suffix is treated as empty instead of throwing.
         /// </summary>
-        private static string QuoteTableSuffix(string i)
+        private static string QuoteTableSuffix(string tableSuffix)
         {
-            return (i ?? string.Empty).Replace("]", "]]");
+            return (tableSuffix ?? string.Empty).Replace("]", "]]");
         }
-        public static string fxtbMsgXmitInsert(string i)
+        public static string fxtbMsgXmitInsert(string tableSuffix)
         {
             // The value for the xTransmitDuration column comes from @xTransmitDuraction. The
             // caller's parameter must use exactly that name.
-            string str = "INSERT INTO dbo.[fxtb_Messages_Transmits_" + QuoteTableSuffix(i) + "] (xMsgTransmitID,xMsgTransactID,xCrDate,xScheduleDate,xPriority,xAttemptMaxNo,xAttemptNo,xPageCountInit,xPageCountSent,xTransmitStatus,xCompleteDate,xFaxProtocol,xTransmitSpeed,xCallDuration,xTransmitDuration,xFaxResolution,xRemoteCSID,xRoutingInfo,xCompressionMode,xErrorID,xErrorInfo) VALUES (@xMsgTransmitID,@xMsgTransactID,@xCrDate,@xScheduleDate,@xPriority,@xAttemptMaxNo,@xAttemptNo,@xPageCountInit,@xPageCountSent,@xTransmitStatus,@xCompleteDate,@xFaxProtocol,@xTransmitSpeed,@xCallDuration,@xTransmitDuraction,@xFaxResolution,@xRemoteCSID,@xRoutingInfo,@xCompressionMode,@xErrorID,@xErrorInfo)";
+            string str = "INSERT INTO dbo.[fxtb_Messages_Transmits_" + QuoteTableSuffix(tableSuffix) + "] (xMsgTransmitID,xMsgTransactID,xCrDate,xScheduleDate,xPriority,xAttemptMaxNo,xAttemptNo,xPageCountInit,xPageCountSent,xTransmitStatus,xCompleteDate,xFaxProtocol,xTransmitSpeed,xCallDuration,xTransmitDuration,xFaxResolution,xRemoteCSID,xRoutingInfo,xCompressionMode,xErrorID,xErrorInfo) VALUES (@xMsgTransmitID,@xMsgTransactID,@xCrDate,@xScheduleDate,@xPriority,@xAttemptMaxNo,@xAttemptNo,@xPageCountInit,@xPageCountSent,@xTransmitStatus,@xCompleteDate,@xFaxProtocol,@xTransmitSpeed,@xCallDuration,@xTransmitDuraction,@xFaxResolution,@xRemoteCSID,@xRoutingInfo,@xCompressionMode,@xErrorID,@xErrorInfo)";
 
             return str;
         }
-        public static string fxtbMsgXmitMaxAttemptUpdate(string i)
+        public static string fxtbMsgXmitMaxAttemptUpdate(string tableSuffix)
         {
             // Changes every transmit row of the transaction in that suffixed table, not a single
             // attempt.
-            string str = "UPDATE dbo.[fxtb_Messages_Transmits_" + QuoteTableSuffix(i) + "] WITH (ROWLOCK) SET xAttemptMaxNo = @xAttemptMaxNo WHERE xMsgTransactID = @xMsgTransactID";
+            string str = "UPDATE dbo.[fxtb_Messages_Transmits_" + QuoteTableSuffix(tableSuffix) + "] WITH (ROWLOCK) SET xAttemptMaxNo = @xAttemptMaxNo WHERE xMsgTransactID = @xMsgTransactID";
 
             return str;
         }
         #endregion
 
         #region fxtb_System_Seq-related entries...
-        public static string UpdateMaxDocID01()
+        public static string UpdateMaxDocID()
         {
             // Sets sequence 8 to 1000 above the highest document ID. With no documents it is
             // 3268000932100000 + 1000 = 3268000932101000.

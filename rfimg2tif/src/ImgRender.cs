@@ -102,13 +102,13 @@ namespace rfimg2tif
                     Log(Path.GetFileName(RenderDocument(server, faxId)));
                     // LastFaxId is saved only after a successful move, so a crash mid-batch
                     // resumes after the last file moved.
-                    UpdateAppSetting("LastFaxId", faxId.ToString());
+                    UpdateAppSetting("LastFaxId", faxId);
                 }
                 catch (Exception ex)
                 {
                     // A failed fax is logged and skipped, and the checkpoint stays put; a later
                     // success still moves it past this id.
-                    Log(faxId.ToString() + " - " + ex.Message);
+                    Log(faxId + " - " + ex.Message);
                 }
                 
             }
@@ -132,8 +132,7 @@ namespace rfimg2tif
 
         public static void Process()
         {
-            ImgRender rdr = new ImgRender();
-            rdr.InternalProcess();
+            new ImgRender().InternalProcess();
             
         }
 
@@ -192,7 +191,7 @@ namespace rfimg2tif
             // Update configuration file
             oConfiguration.Save(ConfigurationSaveMode.Modified);
 
-            // Refresh ConfigurationManger
+            // Refresh ConfigurationManager
             ConfigurationManager.RefreshSection("appSettings");
         }
 
