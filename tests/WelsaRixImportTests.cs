@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
     // Runs ImportWelsaRix.ImportSourceWelsaRix on the sample export in data/welsarix against the
-    // SQL Server stand-in. Every run clears the database first (checkBox1), so the tests do not
+    // SQL Server stand-in. Every run clears the database first (clearDatabase), so the tests do not
     // depend on each other's order. A failing import shows a message box and ends the process.
     public class WelsaRixImportTests
     {

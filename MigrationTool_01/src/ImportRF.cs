@@ -8,7 +8,7 @@ using System.Xml;
 namespace MigrationTool_01 {
 	internal class ImportRF{
 
-		public int ImportSourceRF(string xmlFilePath,string DataSource,string dbName,System.Windows.Forms.ProgressBar progressBar2,System.Windows.Forms.Label label18,bool checkBox1,bool delTempResources,string imageSourcePath)  {
+		public int ImportSourceRF(string xmlFilePath,string DataSource,string dbName,System.Windows.Forms.ProgressBar progressBar,System.Windows.Forms.Label progressLabel,bool clearDatabase,bool delTempResources,string imageSourcePath)  {
 			long xNewDomainID = -2;
 			long xGroupDomainID = -2;
 			int iReturn = 1;
@@ -26,19 +26,19 @@ namespace MigrationTool_01 {
 			string xFmtSuffix = "";
 			long xNewMsgID = -2;
 			bool isExistsChk = false;			
-			label18.Text = "Current progress : Connecting to database ...";	
+			progressLabel.Text = "Current progress : Connecting to database ...";	
 			System.Windows.Forms.Application.DoEvents();
 			xsrcPath = xmlFilePath;
-			if (checkBox1) {
+			if (clearDatabase) {
 				try {
-					label18.Text = "Current progress : Clear database ...";
+					progressLabel.Text = "Current progress : Clear database ...";
 					System.Windows.Forms.Application.DoEvents();
 					sysStr = "Calling method to clear all existing data in gartevio database";
 					this.dbSQLTableDrop(DataSource,dbName,xsrcPath);
-					label18.Text = "Current progress : Create temporary resources ...";
+					progressLabel.Text = "Current progress : Create temporary resources ...";
 					System.Windows.Forms.Application.DoEvents();
 					sysStr = "Calling method to create temporary TB,FN,SP and etc";
-					this.dbSQLTableCreate(DataSource,dbName,progressBar2,xsrcPath);
+					this.dbSQLTableCreate(DataSource,dbName,progressBar,xsrcPath);
 				}
 				catch (Exception ex) {
 					ImportRF.logCreate("[ERROR] ##" + sysStr + "## "  + ex.Message,xsrcPath) ;
@@ -50,9 +50,9 @@ namespace MigrationTool_01 {
 				this.dbSQLSPUpdate(DataSource,dbName,xsrcPath);
 			}
 			System.Windows.Forms.Application.DoEvents();
-			progressBar2.Value = 5;
+			progressBar.Value = 5;
 			System.Windows.Forms.Application.DoEvents();			
-			label18.Text = "Current progress : Load xml files ...";
+			progressLabel.Text = "Current progress : Load xml files ...";
 			System.Windows.Forms.Application.DoEvents();
 			using (SqlConnection sourceConnection = new  SqlConnection(ImportRF.ImportConnString(DataSource,dbName))) {
 			try {
@@ -67,8 +67,8 @@ namespace MigrationTool_01 {
 				ReturnResult.Close();
 				ReturnResult.Dispose();
 				logCreate("[WELSARIX 2007 DB PATCH VERSION] : " + gartevioVer + "\r\n",xsrcPath);
-				label18.Text = "Current progress : Importing process started ...";
-				sysStr = label18.Text;
+				progressLabel.Text = "Current progress : Importing process started ...";
+				sysStr = progressLabel.Text;
 				System.Windows.Forms.Application.DoEvents();				
 				SqlCommand MyCommand = new SqlCommand(ImportWelsaRixSQL.ImpAddrRootPathGet(),sourceConnection);
 				MyCommand.Parameters.Add("@xStorageID",System.Data.SqlDbType.Int).Value = 101;					        
@@ -82,11 +82,11 @@ namespace MigrationTool_01 {
 				mtCfg = mtConfigReader();
 				if (System.Convert.ToBoolean(mtCfg[0])) {	        
 					XmlTextReader TreadGroup = new XmlTextReader(xsrcPath + "\\RF_GROUP.xml");
-					progressBar2.Value = 1;
-					label18.Text = "Current importing : RightFax Groups ...";
+					progressBar.Value = 1;
+					progressLabel.Text = "Current importing : RightFax Groups ...";
 					System.Windows.Forms.Application.DoEvents();
-					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_GROUP.xml","group");
-					xRecordCount = progressBar2.Maximum - 1;
+					progressBar.Maximum  = elementCountGet(xsrcPath + "\\RF_GROUP.xml","group");
+					xRecordCount = progressBar.Maximum - 1;
 					logCreate("[IMPORT DOMAIN] : Starting... Record Count = " + xRecordCount,xsrcPath);						
 					while (TreadGroup.Read()) {                              
 						System.Windows.Forms.Application.DoEvents();
@@ -141,7 +141,7 @@ namespace MigrationTool_01 {
 								dMyCommand2.Parameters.Clear();
 								dMyCommand2.Dispose();								
 							}
-							progressBar2.Value += 1;
+							progressBar.Value += 1;
 							System.Windows.Forms.Application.DoEvents();
 						}
 					}	
@@ -150,11 +150,11 @@ namespace MigrationTool_01 {
 				}					
 				if (System.Convert.ToBoolean(mtCfg[1])) {
 					XmlTextReader TreadUser = new XmlTextReader(xsrcPath + "\\RF_USER.xml");
-					progressBar2.Value = 1;
-					label18.Text = "Current importing : RightFax Users ...";
+					progressBar.Value = 1;
+					progressLabel.Text = "Current importing : RightFax Users ...";
 					System.Windows.Forms.Application.DoEvents();
-					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_USER.xml","user");
-					xRecordCount = progressBar2.Maximum - 1;
+					progressBar.Maximum  = elementCountGet(xsrcPath + "\\RF_USER.xml","user");
+					xRecordCount = progressBar.Maximum - 1;
 					logCreate("[IMPORT USER] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadUser.Close();								
 					sysStr = "System Update User Profile";
@@ -243,7 +243,7 @@ namespace MigrationTool_01 {
 								if (tMyCommand.Parameters["@xResultID"].Value == System.DBNull.Value) {
 									tMyCommand.Parameters.Clear();
 									tMyCommand.Dispose();
-									progressBar2.Value += 1;
+									progressBar.Value += 1;
 									System.Windows.Forms.Application.DoEvents();
 									continue;
 								}
@@ -435,7 +435,7 @@ namespace MigrationTool_01 {
 								tMyCommand2.Parameters.Clear();
 								tMyCommand2.Dispose(); 
 							}
-							progressBar2.Value += 1;
+							progressBar.Value += 1;
 							System.Windows.Forms.Application.DoEvents();
 						}
 					}						
@@ -497,11 +497,11 @@ namespace MigrationTool_01 {
 				}					
 				if (System.Convert.ToBoolean(mtCfg[3])) {
 					XmlTextReader TreadContact = new XmlTextReader(xsrcPath + "\\RF_CONTACT.xml");
-					progressBar2.Value = 1;
-					label18.Text = "Current importing : RightFax Users Contacts ...";
+					progressBar.Value = 1;
+					progressLabel.Text = "Current importing : RightFax Users Contacts ...";
 					System.Windows.Forms.Application.DoEvents();
-					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_CONTACT.xml","userContact");
-					xRecordCount = progressBar2.Maximum - 1;
+					progressBar.Maximum  = elementCountGet(xsrcPath + "\\RF_CONTACT.xml","userContact");
+					xRecordCount = progressBar.Maximum - 1;
 					logCreate("[IMPORT USER CONTACT] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadContact.Close();	
 					string contactFileName = xsrcPath + "\\RF_CONTACT.xml";            
@@ -673,7 +673,7 @@ namespace MigrationTool_01 {
 							MyCommand2.ExecuteNonQuery();
 							MyCommand2.Parameters.Clear() ;
 							MyCommand2.Dispose() ;									
-							progressBar2.Value += 1;
+							progressBar.Value += 1;
 							System.Windows.Forms.Application.DoEvents();
 						}
 					}									
@@ -684,11 +684,11 @@ namespace MigrationTool_01 {
 				}
 				if (System.Convert.ToBoolean(mtCfg[4])) {
 					XmlTextReader TreadContactList = new XmlTextReader(xsrcPath + "\\RF_CONTACT_GROUP.xml");
-					progressBar2.Value = 1;
-					label18.Text = "Current importing : RightFax Contact Groups List ...";
+					progressBar.Value = 1;
+					progressLabel.Text = "Current importing : RightFax Contact Groups List ...";
 					System.Windows.Forms.Application.DoEvents();
-					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_CONTACT_GROUP.xml","groupContactList");
-					xRecordCount = progressBar2.Maximum - 1;
+					progressBar.Maximum  = elementCountGet(xsrcPath + "\\RF_CONTACT_GROUP.xml","groupContactList");
+					xRecordCount = progressBar.Maximum - 1;
 					logCreate("[IMPORT CONTACT GROUP LIST] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadContactList.Close();	
 					string contactFileName = xsrcPath + "\\RF_CONTACT_GROUP.xml";          
@@ -736,7 +736,7 @@ namespace MigrationTool_01 {
 								MyCommand2.Parameters.Add("@xNewContactID",System.Data.SqlDbType.BigInt).Value = xNewContactID;
 								MyCommand2.ExecuteNonQuery();
 								MyCommand2.Dispose() ;	
-								progressBar2.Value += 1;
+								progressBar.Value += 1;
 								System.Windows.Forms.Application.DoEvents();
 							}
 						}
@@ -747,11 +747,11 @@ namespace MigrationTool_01 {
 				}				
 				if (System.Convert.ToBoolean(mtCfg[7])) {
 					XmlTextReader TreadUFolder = new XmlTextReader(xsrcPath + "\\RF_USER_MSG_FOLDER.xml");
-					progressBar2.Value = 1;
-					label18.Text = "Current importing : RightFax Users Folders ...";
+					progressBar.Value = 1;
+					progressLabel.Text = "Current importing : RightFax Users Folders ...";
 					System.Windows.Forms.Application.DoEvents();
-					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_USER_MSG_FOLDER.xml","userFolder");
-					xRecordCount = progressBar2.Maximum - 1;
+					progressBar.Maximum  = elementCountGet(xsrcPath + "\\RF_USER_MSG_FOLDER.xml","userFolder");
+					xRecordCount = progressBar.Maximum - 1;
 					logCreate("[IMPORT PERSONAL FOLDER] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadUFolder.Close();	
 					bool isExistsP = false;
@@ -817,7 +817,7 @@ namespace MigrationTool_01 {
 								MyCommand2.Parameters.Clear() ;
 								MyCommand2.Dispose();
 							}	
-							progressBar2.Value += 1;
+							progressBar.Value += 1;
 							System.Windows.Forms.Application.DoEvents();
 						}
 					}					
@@ -828,7 +828,7 @@ namespace MigrationTool_01 {
 				sourceConnection.Close();
 				sourceConnection.Dispose();
 				if (System.Convert.ToBoolean(mtCfg[8])) {
-					progressBar2.Value = 1;
+					progressBar.Value = 1;
 					System.Windows.Forms.Application.DoEvents();
 					int xMsgFileNo = 1;
 					if (System.Convert.ToInt32(mtCfg[17]) > 1) {
@@ -837,10 +837,10 @@ namespace MigrationTool_01 {
 					while (System.IO.File.Exists(xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml")) {
 						XmlTextReader TreadMsg = new XmlTextReader(xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml");
 						System.Windows.Forms.Application.DoEvents();
-						progressBar2.Value = 1;
-						label18.Text = "Current importing : RightFax Messages Part 1." + xMsgFileNo + " ...";
-						progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml","msg");
-						xRecordCount = progressBar2.Maximum - 1;						
+						progressBar.Value = 1;
+						progressLabel.Text = "Current importing : RightFax Messages Part 1." + xMsgFileNo + " ...";
+						progressBar.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml","msg");
+						xRecordCount = progressBar.Maximum - 1;						
 						logCreate("[IMPORT MESSAGE." + xMsgFileNo + "] : Starting... Record Count = " + xRecordCount,xsrcPath);
 						TreadMsg.Close();
 						string msgFileName = xsrcPath + "\\RF_MSG." + (xMsgFileNo) + ".xml";            
@@ -932,7 +932,7 @@ namespace MigrationTool_01 {
 										myConnection.Dispose();
 									}
 								}
-								progressBar2.Value += 1;
+								progressBar.Value += 1;
 								System.Windows.Forms.Application.DoEvents();
 							}
 						}		
@@ -944,7 +944,7 @@ namespace MigrationTool_01 {
 					}
 				}
 				if (System.Convert.ToBoolean(mtCfg[10])) {
-					progressBar2.Value = 1;
+					progressBar.Value = 1;
 					System.Windows.Forms.Application.DoEvents();
 					int xXsactFileNo = 1;	
 					if (System.Convert.ToInt32(mtCfg[18]) > 1) {
@@ -952,10 +952,10 @@ namespace MigrationTool_01 {
 					}			
 					while (System.IO.File.Exists(xsrcPath + "\\RF_MSG_XSACT." + (xXsactFileNo) + ".xml")) {
 						XmlTextReader TreadMsgXsact = new XmlTextReader(xsrcPath + "\\RF_MSG_XSACT." + (xXsactFileNo) + ".xml");
-						progressBar2.Value = 1;
-						label18.Text = "Current importing : RightFax Messages Part 3." + xXsactFileNo + " ...";
-						progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG_XSACT." + (xXsactFileNo) + ".xml","msgXsact");
-						xRecordCount = progressBar2.Maximum - 1;						
+						progressBar.Value = 1;
+						progressLabel.Text = "Current importing : RightFax Messages Part 3." + xXsactFileNo + " ...";
+						progressBar.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG_XSACT." + (xXsactFileNo) + ".xml","msgXsact");
+						xRecordCount = progressBar.Maximum - 1;						
 						logCreate("[IMPORT MESSAGE TRANSACTION." + xXsactFileNo + "] : Starting... Record Count = " + xRecordCount,xsrcPath);
 						TreadMsgXsact.Close();	
 						System.Windows.Forms.Application.DoEvents();
@@ -1070,7 +1070,7 @@ namespace MigrationTool_01 {
 									myConnection.Close();
 									myConnection.Dispose();
 								}
-								progressBar2.Value += 1;
+								progressBar.Value += 1;
 								System.Windows.Forms.Application.DoEvents();
 							}
 						}			
@@ -1083,8 +1083,8 @@ namespace MigrationTool_01 {
 				}	
 				sysStr = "Reading config component[12]";
 				if (System.Convert.ToBoolean(mtCfg[12])) {
-					progressBar2.Value = 1;
-					label18.Text = "Current importing : RightFax Messages Part 5 ...";
+					progressBar.Value = 1;
+					progressLabel.Text = "Current importing : RightFax Messages Part 5 ...";
 					System.Windows.Forms.Application.DoEvents();
 					int xXmitFileNo = 1;	
 					if (System.Convert.ToInt32(mtCfg[19]) > 1) {
@@ -1092,11 +1092,11 @@ namespace MigrationTool_01 {
 					}						
 					XmlTextReader TreadMsgXmit = new XmlTextReader(xsrcPath + "\\RF_MSG_XMIT.1.xml");
 					while (System.IO.File.Exists(xsrcPath + "\\RF_MSG_XMIT." + (xXmitFileNo) + ".xml")) {
-						progressBar2.Value = 1;
-						label18.Text = "Current importing : RightFax Messages Part 5." + xXmitFileNo + " ...";
+						progressBar.Value = 1;
+						progressLabel.Text = "Current importing : RightFax Messages Part 5." + xXmitFileNo + " ...";
 						TreadMsgXmit = new XmlTextReader(xsrcPath + "\\RF_MSG_XMIT." + (xXmitFileNo) + ".xml");
-						progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG_XMIT." + (xXmitFileNo) + ".xml","msgXmit");
-						xRecordCount = progressBar2.Maximum - 1;						
+						progressBar.Maximum  = elementCountGet(xsrcPath + "\\RF_MSG_XMIT." + (xXmitFileNo) + ".xml","msgXmit");
+						xRecordCount = progressBar.Maximum - 1;						
 						logCreate("[IMPORT MESSAGE TRANSMISSION." + xXmitFileNo + "] : Starting... Record Count = " + xRecordCount,xsrcPath);
 						TreadMsgXmit.Close();	
 						System.Windows.Forms.Application.DoEvents();
@@ -1137,7 +1137,7 @@ namespace MigrationTool_01 {
 									myConnection.Close();
 									myConnection.Dispose();
 								}
-								progressBar2.Value += 1;
+								progressBar.Value += 1;
 								System.Windows.Forms.Application.DoEvents();												
 							}
 						}				
@@ -1150,11 +1150,11 @@ namespace MigrationTool_01 {
 				}
 				if (System.Convert.ToBoolean(mtCfg[16])) {					
 					XmlTextReader TreadNetPrinter = new XmlTextReader(xsrcPath + "\\RF_NETWORK_PRINTER.xml");
-					progressBar2.Value = 1;
-					label18.Text = "Current importing : RightFax Network Printer ...";
+					progressBar.Value = 1;
+					progressLabel.Text = "Current importing : RightFax Network Printer ...";
 					System.Windows.Forms.Application.DoEvents();
-					progressBar2.Maximum  = elementCountGet(xsrcPath + "\\RF_NETWORK_PRINTER.xml","netPrinter");
-					xRecordCount = progressBar2.Maximum - 1;
+					progressBar.Maximum  = elementCountGet(xsrcPath + "\\RF_NETWORK_PRINTER.xml","netPrinter");
+					xRecordCount = progressBar.Maximum - 1;
 					logCreate("[IMPORT NETWORK PRINTER] : Starting... Record Count = " + xRecordCount,xsrcPath);
 					TreadNetPrinter.Close();	
 					string netPrinterFileName = xsrcPath + "\\RF_NETWORK_PRINTER.xml";           
@@ -1196,7 +1196,7 @@ namespace MigrationTool_01 {
 							catch (Exception te6) {
 								ImportRF.logCreate("[ERROR] ##" + sysStr + "## "  + te6.Message,xsrcPath);
 							}
-							progressBar2.Value += 1;
+							progressBar.Value += 1;
 							System.Windows.Forms.Application.DoEvents();
 						}
 					}		

@@ -21,7 +21,7 @@ namespace MigrationTool_01
         /// stage runs only if its flag in the config array is true. On any exception the error is
         /// logged and shown, and then the process ends.
         /// </summary>
-        public int ImportSourceWelsaRix(string xmlFilePath, string DataSource, System.Windows.Forms.ProgressBar progressBar2, System.Windows.Forms.Label label18, Boolean checkBox1, Boolean delTempResources)
+        public int ImportSourceWelsaRix(string xmlFilePath, string DataSource, System.Windows.Forms.ProgressBar progressBar, System.Windows.Forms.Label progressLabel, Boolean clearDatabase, Boolean delTempResources)
         {
             long newdomainid = -2;
             long newuserid = -2;
@@ -44,20 +44,20 @@ namespace MigrationTool_01
             long docid = 0;
             string[] iConfig = null;
 
-            label18.Text = "Current progress : Connecting to database ...";
+            progressLabel.Text = "Current progress : Connecting to database ...";
             Application.DoEvents();
             //=================================================
             // 1. CREATE()
             //=================================================
-            if (checkBox1)
+            if (clearDatabase)
             {
-                label18.Text = "Current progress : Clear database ...";
+                progressLabel.Text = "Current progress : Clear database ...";
                 Application.DoEvents();
                 // Dropping and then creating the staging tables gives an empty staging area before
                 // the import starts.
                 dbSQLTableDrop(DataSource);
 
-                label18.Text = "Current progress : Create temporary resources ...";
+                progressLabel.Text = "Current progress : Create temporary resources ...";
                 Application.DoEvents();
                 dbSQLTableCreate(DataSource);
             }
@@ -66,10 +66,10 @@ namespace MigrationTool_01
             // 2. PROCESS Domain and User() - INITIALIZATION
             //=================================================
             Application.DoEvents();
-            progressBar2.Value = 5;
+            progressBar.Value = 5;
             Application.DoEvents();
 
-            label18.Text = "Current progress : Load xml files ...";
+            progressLabel.Text = "Current progress : Load xml files ...";
             Application.DoEvents();
             logFileDest = xmlFilePath;
             logCreate("[MIGRATION TOOL VERSION] : MT_20090612_[web.090611]\r\n", logFileDest);
@@ -96,7 +96,7 @@ namespace MigrationTool_01
 
                     logCreate("[WELSARIX 2007 DB PATCH VERSION] : " + dbPatch + "\r\n", logFileDest);
 
-                    label18.Text = "Current progress : Importing process started ...";
+                    progressLabel.Text = "Current progress : Importing process started ...";
                     Application.DoEvents();
                     SqlCommand sqlCmdRoot = new SqlCommand(ImportWelsaRixSQL.ImpAddrRootPathGet(), welsarix2007);
                     sqlCmdRoot.Parameters.Add("@xStorageID", SqlDbType.Int).Value = 101;
@@ -118,12 +118,12 @@ namespace MigrationTool_01
                     if (Convert.ToBoolean(iConfig[0]))
                     {
                         XmlTextReader xmlImp_domain = new XmlTextReader(logFileDest + @"\WelsaRix4370_DOMAIN.xml");
-                        progressBar2.Value = 1;
-                        label18.Text = "Current importing : WelsaRix 4370 Domains ...";
+                        progressBar.Value = 1;
+                        progressLabel.Text = "Current importing : WelsaRix 4370 Domains ...";
                         Application.DoEvents();
-                        progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_DOMAIN.xml", "domain");
+                        progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_DOMAIN.xml", "domain");
                         // The bar starts at 1, so the logged count is the maximum minus one.
-                        gcount = progressBar2.Maximum - 1;
+                        gcount = progressBar.Maximum - 1;
                         logCreate("[IMPORT DOMAIN] : Starting... Record Count = " + gcount, logFileDest);
                         while (xmlImp_domain.Read())
                         {
@@ -216,7 +216,7 @@ namespace MigrationTool_01
                                     AddDmLink.Dispose();
                                     //end domainLink
 
-                                    progressBar2.Value = progressBar2.Value + 1;
+                                    progressBar.Value = progressBar.Value + 1;
                                     Application.DoEvents();
                                 }
                                 if (xmlImp_domain.LocalName.Equals("domConfig"))
@@ -539,11 +539,11 @@ namespace MigrationTool_01
                         delUserTemp.ExecuteNonQuery();
                         delUserTemp.Dispose();
 
-                        progressBar2.Value = 1;
-                        label18.Text = "Current importing : WelsaRix 4370 Users ...";
+                        progressBar.Value = 1;
+                        progressLabel.Text = "Current importing : WelsaRix 4370 Users ...";
                         Application.DoEvents();
-                        progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_USER.xml", "user");
-                        gcount = progressBar2.Maximum - 1;
+                        progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_USER.xml", "user");
+                        gcount = progressBar.Maximum - 1;
                         logCreate("[IMPORT USER] : Starting... Record Count = " + gcount, logFileDest);
                         while (xmlImp_user.Read())
                         {
@@ -681,7 +681,7 @@ namespace MigrationTool_01
                                     inUser6.Dispose();
                                     //cmd - update tblUserDocFolders - END
 
-                                    progressBar2.Value = progressBar2.Value + 1;
+                                    progressBar.Value = progressBar.Value + 1;
                                     Application.DoEvents();
                                 }
                                 if (xmlImp_user.LocalName.Equals("userConfig"))
@@ -877,11 +877,11 @@ namespace MigrationTool_01
                     if (Convert.ToBoolean(iConfig[2]))
                     {
                         XmlTextReader xmlImp_domaddr = new XmlTextReader(logFileDest + @"\WelsaRix4370_DOMAIN_ADDRBOOKS.xml");
-                        progressBar2.Value = 1;
-                        label18.Text = "Current importing : WelsaRix 4370 Domains Address Books ...";
+                        progressBar.Value = 1;
+                        progressLabel.Text = "Current importing : WelsaRix 4370 Domains Address Books ...";
                         Application.DoEvents();
-                        progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_DOMAIN_ADDRBOOKS.xml", "domainAddrBook");
-                        gcount = progressBar2.Maximum - 1;
+                        progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_DOMAIN_ADDRBOOKS.xml", "domainAddrBook");
+                        gcount = progressBar.Maximum - 1;
                         logCreate("[IMPORT DOMAIN ADDRESS BOOKS] : Starting... Record Count = " + gcount, logFileDest);
 
                         while (xmlImp_domaddr.Read())
@@ -961,7 +961,7 @@ namespace MigrationTool_01
                                     {
                                         xmlImp_domaddr.MoveToElement();
                                     }
-                                    progressBar2.Value = progressBar2.Value + 1;
+                                    progressBar.Value = progressBar.Value + 1;
                                     Application.DoEvents();
                                 }
                                 else if (xmlImp_domaddr.LocalName.Equals("domainContact"))
@@ -1119,11 +1119,11 @@ namespace MigrationTool_01
                     if (Convert.ToBoolean(iConfig[3]))
                     {
                         XmlTextReader xmlImp_useraddr = new XmlTextReader(logFileDest + @"\WelsaRix4370_CONTACT.xml");
-                        progressBar2.Value = 1;
-                        label18.Text = "Current importing : WelsaRix 4370 Users Address Books ...";
+                        progressBar.Value = 1;
+                        progressLabel.Text = "Current importing : WelsaRix 4370 Users Address Books ...";
                         Application.DoEvents();
-                        progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_CONTACT.xml", "userAddrBookFolder");
-                        gcount = progressBar2.Maximum - 1;
+                        progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_CONTACT.xml", "userAddrBookFolder");
+                        gcount = progressBar.Maximum - 1;
                         logCreate("[IMPORT USER ADDRESS BOOK] : Starting... Record Count = " + gcount, logFileDest);
 
                         while (xmlImp_useraddr.Read())
@@ -1163,7 +1163,7 @@ namespace MigrationTool_01
                                         xmlImp_useraddr.MoveToElement();
                                     }
 
-                                    progressBar2.Value = progressBar2.Value + 1;
+                                    progressBar.Value = progressBar.Value + 1;
                                     Application.DoEvents();
                                 }
                                 else if (xmlImp_useraddr.LocalName.Equals("userContact"))
@@ -1319,11 +1319,11 @@ namespace MigrationTool_01
                     if (Convert.ToBoolean(iConfig[4]))
                     {
                         XmlTextReader xmlImp_groupconv = new XmlTextReader(logFileDest + @"\WelsaRix4370_CONTACT_GROUP.xml");
-                        progressBar2.Value = 1;
-                        label18.Text = "Current importing : WelsaRix 4370 Group Contacts ...";
+                        progressBar.Value = 1;
+                        progressLabel.Text = "Current importing : WelsaRix 4370 Group Contacts ...";
                         Application.DoEvents();
-                        progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_CONTACT_GROUP.xml", "groupContactList"); //Counting total element
-                        gcount = progressBar2.Maximum - 1;
+                        progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_CONTACT_GROUP.xml", "groupContactList"); //Counting total element
+                        gcount = progressBar.Maximum - 1;
                         logCreate("[IMPORT GROUP CONTACT] : Starting... Record Count = " + gcount, logFileDest);
                         while (xmlImp_groupconv.Read())
                         {
@@ -1406,7 +1406,7 @@ namespace MigrationTool_01
                                     inGrpCont6.Dispose();
                                 }
 
-                                progressBar2.Value = progressBar2.Value + 1;
+                                progressBar.Value = progressBar.Value + 1;
                                 Application.DoEvents();
                             }
                         }
@@ -1419,11 +1419,11 @@ namespace MigrationTool_01
                     if (Convert.ToBoolean(iConfig[5]))
                     {
                         XmlTextReader xmlImp_groupuser = new XmlTextReader(logFileDest + @"\WelsaRix4370_USER_GROUP.xml");
-                        progressBar2.Value = 1;
-                        label18.Text = "Current importing : WelsaRix 4370 Group Users ...";
+                        progressBar.Value = 1;
+                        progressLabel.Text = "Current importing : WelsaRix 4370 Group Users ...";
                         Application.DoEvents();
-                        progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_USER_GROUP.xml", "userGroup"); //Counting total element
-                        gcount = progressBar2.Maximum - 1;
+                        progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_USER_GROUP.xml", "userGroup"); //Counting total element
+                        gcount = progressBar.Maximum - 1;
                         logCreate("[IMPORT GROUP USER] : Starting... Record Count = " + gcount, logFileDest);
                         while (xmlImp_groupuser.Read())
                         {
@@ -1464,7 +1464,7 @@ namespace MigrationTool_01
                                 inGrpUser3.Parameters.Clear();
                                 inGrpUser3.Dispose();
 
-                                progressBar2.Value = progressBar2.Value + 1;
+                                progressBar.Value = progressBar.Value + 1;
                                 Application.DoEvents();
                             }
                         }
@@ -1477,11 +1477,11 @@ namespace MigrationTool_01
                     if (Convert.ToBoolean(iConfig[6]))
                     {
                         XmlTextReader xmlImp_groupuserlist = new XmlTextReader(logFileDest + @"\WelsaRix4370_USER_GROUP_LIST.xml");
-                        progressBar2.Value = 1;
-                        label18.Text = "Current importing : WelsaRix 4370 Group Users List ...";
+                        progressBar.Value = 1;
+                        progressLabel.Text = "Current importing : WelsaRix 4370 Group Users List ...";
                         Application.DoEvents();
-                        progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_USER_GROUP_LIST.xml", "userGroupList");
-                        gcount = progressBar2.Maximum - 1;
+                        progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_USER_GROUP_LIST.xml", "userGroupList");
+                        gcount = progressBar.Maximum - 1;
                         logCreate("[IMPORT GROUP USER LIST] : Starting... Record Count = " + gcount, logFileDest);
                         while (xmlImp_groupuserlist.Read())
                         {
@@ -1496,7 +1496,7 @@ namespace MigrationTool_01
                                 inGrpUserlist.Parameters.Clear();
                                 inGrpUserlist.Dispose();
 
-                                progressBar2.Value = progressBar2.Value + 1;
+                                progressBar.Value = progressBar.Value + 1;
                                 Application.DoEvents();
                             }
                         }
@@ -1509,11 +1509,11 @@ namespace MigrationTool_01
                     if (Convert.ToBoolean(iConfig[7]))
                     {
                         XmlTextReader xmlImp_userfolder = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_PFOLDERS.xml");
-                        progressBar2.Value = 1;
-                        label18.Text = "Current importing : WelsaRix 4370 Users Folders ...";
+                        progressBar.Value = 1;
+                        progressLabel.Text = "Current importing : WelsaRix 4370 Users Folders ...";
                         Application.DoEvents();
-                        progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_PFOLDERS.xml", "msgFolder");
-                        gcount = progressBar2.Maximum - 1;
+                        progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_PFOLDERS.xml", "msgFolder");
+                        gcount = progressBar.Maximum - 1;
                         logCreate("[IMPORT PERSONAL FOLDER] : Starting... Record Count = " + gcount, logFileDest);
 
                         while (xmlImp_userfolder.Read())
@@ -1547,7 +1547,7 @@ namespace MigrationTool_01
                                 inPFolder2.Dispose();
 
 
-                                progressBar2.Value = progressBar2.Value + 1;
+                                progressBar.Value = progressBar.Value + 1;
                                 Application.DoEvents();
                             }
                         }
@@ -1561,7 +1561,7 @@ namespace MigrationTool_01
                     welsarix2007.Dispose();
                     if (Convert.ToBoolean(iConfig[8]))
                     {
-                        progressBar2.Value = 1;
+                        progressBar.Value = 1;
                         Application.DoEvents();
                         int fileNo = 1;
 
@@ -1571,10 +1571,10 @@ namespace MigrationTool_01
                         {
                             XmlTextReader xmlImp7 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG." + fileNo + @".xml");
 
-                            progressBar2.Value = 1;
-                            label18.Text = "Current importing : WelsaRix 4370 Messages Part 1." + fileNo.ToString() + " ...";
-                            progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG." + fileNo + @".xml", "msg"); //Counting total element
-                            gcount = progressBar2.Maximum - 1;
+                            progressBar.Value = 1;
+                            progressLabel.Text = "Current importing : WelsaRix 4370 Messages Part 1." + fileNo.ToString() + " ...";
+                            progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG." + fileNo + @".xml", "msg"); //Counting total element
+                            gcount = progressBar.Maximum - 1;
 
                             logCreate("[IMPORT MESSAGE." + fileNo + "] : Starting... Record Count = " + gcount, logFileDest);
 
@@ -1719,7 +1719,7 @@ namespace MigrationTool_01
                                             }
                                         }
 
-                                        progressBar2.Value = progressBar2.Value + 1;
+                                        progressBar.Value = progressBar.Value + 1;
                                     }
                                     else if (xmlImp7.LocalName.Equals("msgExtraOwner"))
                                     {
@@ -1818,7 +1818,7 @@ namespace MigrationTool_01
                     //=====================================
                     if (Convert.ToBoolean(iConfig[9]))
                     {
-                        progressBar2.Value = 1;
+                        progressBar.Value = 1;
                         Application.DoEvents();
 
                         int fileNo = 1;
@@ -1826,10 +1826,10 @@ namespace MigrationTool_01
                         while (System.IO.File.Exists(logFileDest + @"\WelsaRix4370_MSG_DOC." + fileNo + @".xml"))
                         {
                             XmlTextReader xmlImp8 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_DOC." + fileNo + @".xml");
-                            progressBar2.Value = 1;
-                            label18.Text = "Current importing : WelsaRix 4370 Messages Part 2." + fileNo.ToString() + " ...";
-                            progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_DOC." + fileNo + @".xml", "msgDoc"); //Counting total element
-                            gcount = progressBar2.Maximum - 1;
+                            progressBar.Value = 1;
+                            progressLabel.Text = "Current importing : WelsaRix 4370 Messages Part 2." + fileNo.ToString() + " ...";
+                            progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_DOC." + fileNo + @".xml", "msgDoc"); //Counting total element
+                            gcount = progressBar.Maximum - 1;
                             logCreate("[IMPORT MESSAGE ATTACHMENT DOC." + fileNo + "] : Starting... Record Count = " + gcount, logFileDest);
 
                             while (xmlImp8.Read())
@@ -1882,7 +1882,7 @@ namespace MigrationTool_01
                                             inMsgDoc1.Dispose();
                                         }
 
-                                        progressBar2.Value = progressBar2.Value + 1;
+                                        progressBar.Value = progressBar.Value + 1;
                                         Application.DoEvents();
                                     }
                                 }
@@ -1897,17 +1897,17 @@ namespace MigrationTool_01
                     // 7.8 Message Verification (msgXsact) - Information (msgXsact)
                     if (Convert.ToBoolean(iConfig[10]))
                     {
-                        progressBar2.Value = 1;
+                        progressBar.Value = 1;
                         Application.DoEvents();
 
                         int fileNo = 1;
                         while (System.IO.File.Exists(logFileDest + @"\WelsaRix4370_MSG_XSACT." + fileNo + @".xml"))
                         {
                             XmlTextReader xmlImp9 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_XSACT." + fileNo + @".xml");
-                            progressBar2.Value = 1;
-                            label18.Text = "Current importing : WelsaRix 4370 Messages Part 3." + fileNo.ToString() + " ...";
-                            progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_XSACT." + fileNo + @".xml", "msgXsact"); //Counting total element
-                            gcount = progressBar2.Maximum - 1;
+                            progressBar.Value = 1;
+                            progressLabel.Text = "Current importing : WelsaRix 4370 Messages Part 3." + fileNo.ToString() + " ...";
+                            progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_XSACT." + fileNo + @".xml", "msgXsact"); //Counting total element
+                            gcount = progressBar.Maximum - 1;
                             logCreate("[IMPORT MESSAGE TRANSACTION." + fileNo + "] : Starting... Record Count = " + gcount, logFileDest);
 
                             while (xmlImp9.Read())
@@ -2003,7 +2003,7 @@ namespace MigrationTool_01
                                         }
                                     }
 
-                                    progressBar2.Value = progressBar2.Value + 1;
+                                    progressBar.Value = progressBar.Value + 1;
                                     Application.DoEvents();
                                 }
                             }
@@ -2017,7 +2017,7 @@ namespace MigrationTool_01
 
                     if (Convert.ToBoolean(iConfig[12]))
                     {
-                        progressBar2.Value = 1;
+                        progressBar.Value = 1;
                         Application.DoEvents();
 
                         int fileNo = 1;
@@ -2036,7 +2036,7 @@ namespace MigrationTool_01
                             // xBaseAddrTypeID, not from i.
                             if (xBaseAddrTypeID == 7) { xBaseAddrTypeID = 2; }
 
-                            progressBar2.Value = 1;
+                            progressBar.Value = 1;
                             Application.DoEvents();
 
                             // This reader is replaced inside the loop for each numbered file.
@@ -2044,12 +2044,12 @@ namespace MigrationTool_01
 
                             while (File.Exists(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + (fileNo) + @".xml"))
                             {
-                                progressBar2.Value = 1;
-                                label18.Text = "Current importing : WelsaRix 4370 Messages Part 5." + i.ToString() + "." + fileNo.ToString() + " ...";
+                                progressBar.Value = 1;
+                                progressLabel.Text = "Current importing : WelsaRix 4370 Messages Part 5." + i.ToString() + "." + fileNo.ToString() + " ...";
                                 xmlImp10 = new XmlTextReader(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + fileNo + @".xml");
 
-                                progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + fileNo + @".xml", "msgXmit"); //Counting total element
-                                gcount = progressBar2.Maximum - 1;
+                                progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_MSG_XMIT_DEL" + i.ToString() + "." + fileNo + @".xml", "msgXmit"); //Counting total element
+                                gcount = progressBar.Maximum - 1;
                                 logCreate("[IMPORT XMIT Type " + i + "." + fileNo + "] : Starting... Record Count = " + gcount, logFileDest);
 
                                 while (xmlImp10.Read())
@@ -2167,7 +2167,7 @@ namespace MigrationTool_01
                                             }
                                         }
 
-                                        progressBar2.Value = progressBar2.Value + 1;
+                                        progressBar.Value = progressBar.Value + 1;
                                         Application.DoEvents();
                                     }
                                 }
@@ -2189,11 +2189,11 @@ namespace MigrationTool_01
                     {
                         XmlTextReader xmlImp16 = new XmlTextReader(logFileDest + @"\WelsaRix4370_ROUTE_IB.xml");
 
-                        progressBar2.Value = 1;
-                        label18.Text = "Current importing : WelsaRix 4370 Routing Rules ...";
+                        progressBar.Value = 1;
+                        progressLabel.Text = "Current importing : WelsaRix 4370 Routing Rules ...";
                         Application.DoEvents();
-                        progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_ROUTE_IB.xml", "ibRoute"); //Record Count = rows
-                        gcount = progressBar2.Maximum - 1;
+                        progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_ROUTE_IB.xml", "ibRoute"); //Record Count = rows
+                        gcount = progressBar.Maximum - 1;
                         logCreate("[IMPORT ROUTE IB] : Starting... Record Count = " + gcount, logFileDest);
                         while (xmlImp16.Read())
                         {
@@ -2233,7 +2233,7 @@ namespace MigrationTool_01
                                     ibRuleCr.Dispose();
                                 }
 
-                                progressBar2.Value = progressBar2.Value + 1;
+                                progressBar.Value = progressBar.Value + 1;
                                 Application.DoEvents();
                             }
                         }
@@ -2245,11 +2245,11 @@ namespace MigrationTool_01
                     if (Convert.ToBoolean(iConfig[15]))
                     {
                         XmlTextReader xmlImp21 = new XmlTextReader(logFileDest + @"\WelsaRix4370_EMAIL_MAPS.xml");
-                        progressBar2.Value = 1;
-                        label18.Text = "Current importing : WelsaRix 4370 Domains Email Mapping ...";
+                        progressBar.Value = 1;
+                        progressLabel.Text = "Current importing : WelsaRix 4370 Domains Email Mapping ...";
                         Application.DoEvents();
-                        progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_EMAIL_MAPS.xml", "domainEmailMap");
-                        gcount = progressBar2.Maximum - 1;
+                        progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_EMAIL_MAPS.xml", "domainEmailMap");
+                        gcount = progressBar.Maximum - 1;
                         logCreate("[IMPORT DOMAIN EMAIL MAPS] : Starting... Record Count = " + gcount, logFileDest);
 
                         while (xmlImp21.Read())
@@ -2292,7 +2292,7 @@ namespace MigrationTool_01
                                         inDomEmlMap.Dispose();
                                     }
 
-                                    progressBar2.Value = progressBar2.Value + 1;
+                                    progressBar.Value = progressBar.Value + 1;
                                     Application.DoEvents();
                                 }
                             }
@@ -2305,11 +2305,11 @@ namespace MigrationTool_01
                     if (Convert.ToBoolean(iConfig[16]))
                     {
                         XmlTextReader xmlImp22 = new XmlTextReader(logFileDest + @"\WelsaRix4370_NETWORK_PRINTER.xml");
-                        progressBar2.Value = 1;
-                        label18.Text = "Current importing : WelsaRix 4370 Network Printer ...";
+                        progressBar.Value = 1;
+                        progressLabel.Text = "Current importing : WelsaRix 4370 Network Printer ...";
                         Application.DoEvents();
-                        progressBar2.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_NETWORK_PRINTER.xml", "netPrinter");
-                        gcount = progressBar2.Maximum - 1;
+                        progressBar.Maximum = elementCountGet(logFileDest + @"\WelsaRix4370_NETWORK_PRINTER.xml", "netPrinter");
+                        gcount = progressBar.Maximum - 1;
                         logCreate("[IMPORT NETWORK PRINTER] : Starting... Record Count = " + gcount, logFileDest);
 
 
@@ -2364,7 +2364,7 @@ namespace MigrationTool_01
                                         npPrinterCr.Dispose();
                                     }
 
-                                    progressBar2.Value = progressBar2.Value + 1;
+                                    progressBar.Value = progressBar.Value + 1;
                                     Application.DoEvents();
                                 }
                             }

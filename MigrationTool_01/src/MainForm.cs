@@ -9,10 +9,10 @@ namespace MigrationTool_01
         private TextBox DataSource = new TextBox();
         private TextBox dbName = new TextBox();
         private TextBox imageSourcePath = new TextBox();
-        private CheckBox checkBox1 = new CheckBox();
+        private CheckBox clearDatabase = new CheckBox();
         private CheckBox delTempResources = new CheckBox();
-        private ProgressBar progressBar2 = new ProgressBar();
-        private Label label18 = new Label();
+        private ProgressBar progressBar = new ProgressBar();
+        private Label progressLabel = new Label();
         private Button welsaRixButton = new Button();
         private Button rfButton = new Button();
 
@@ -30,10 +30,10 @@ namespace MigrationTool_01
             AddField("Image folder (RF)", imageSourcePath, ref y);
             DataSource.Text = "127.0.0.1,14330";
             dbName.Text = "gartevio";
-            AddRow(checkBox1, "Clear database and create temporary resources", ref y);
+            AddRow(clearDatabase, "Clear database and create temporary resources", ref y);
             AddRow(delTempResources, "Delete temporary resources when done", ref y);
-            AddRow(progressBar2, "", ref y);
-            AddRow(label18, "", ref y);
+            AddRow(progressBar, "", ref y);
+            AddRow(progressLabel, "", ref y);
             welsaRixButton.Text = "Import WelsaRix 4370";
             welsaRixButton.SetBounds(10, y, 200, 25);
             welsaRixButton.Click += new EventHandler(welsaRixButton_Click);
@@ -67,16 +67,16 @@ namespace MigrationTool_01
 
         private void welsaRixButton_Click(object sender, EventArgs e)
         {
-            progressBar2.Maximum = 100; // the last stage of an earlier import may have left a Maximum below 5
-            new ImportWelsaRix().ImportSourceWelsaRix(xmlFilePath.Text, DataSource.Text, progressBar2, label18, checkBox1.Checked, delTempResources.Checked);
-            label18.Text = "Import finished.";
+            progressBar.Maximum = 100; // the last stage of an earlier import may have left a Maximum below 5
+            new ImportWelsaRix().ImportSourceWelsaRix(xmlFilePath.Text, DataSource.Text, progressBar, progressLabel, clearDatabase.Checked, delTempResources.Checked);
+            progressLabel.Text = "Import finished.";
         }
 
         private void rfButton_Click(object sender, EventArgs e)
         {
-            progressBar2.Maximum = 100;
-            new ImportRF().ImportSourceRF(xmlFilePath.Text, DataSource.Text, dbName.Text, progressBar2, label18, checkBox1.Checked, delTempResources.Checked, imageSourcePath.Text);
-            label18.Text = "Import finished.";
+            progressBar.Maximum = 100;
+            new ImportRF().ImportSourceRF(xmlFilePath.Text, DataSource.Text, dbName.Text, progressBar, progressLabel, clearDatabase.Checked, delTempResources.Checked, imageSourcePath.Text);
+            progressLabel.Text = "Import finished.";
         }
     }
 }
