@@ -192,7 +192,7 @@ namespace MigrationTool_01 {
 
 					SqlCommand tMyCommand = new SqlCommand(ImportWelsaRixSQL.tmpspUserCr(),sourceConnection);
 					tMyCommand.CommandType = CommandType.StoredProcedure;
-					//Load the data and convert into Datatable
+					//Load the data and convert into DataTable
 					if(userDs.Tables.Count > 0) {
 						foreach(DataRow drUser in userDs.Tables[0].Rows){
 							tUserRoleID = 4;
@@ -507,7 +507,7 @@ namespace MigrationTool_01 {
 					string contactFileName = xsrcPath + "\\RF_CONTACT.xml";            
 					DataSet contactDs =new DataSet();
 					contactDs.ReadXml(contactFileName);          
-					//Load the data and convert into Datatable
+					//Load the data and convert into DataTable
 					if(contactDs.Tables.Count > 0) {
 						foreach(DataRow drContact in contactDs.Tables[0].Rows){            
 							sysStr = "Read User's New Address Book ID";
@@ -694,7 +694,7 @@ namespace MigrationTool_01 {
 					string contactFileName = xsrcPath + "\\RF_CONTACT_GROUP.xml";          
 					DataSet contactDs =new DataSet();
 					contactDs.ReadXml(contactFileName);          
-					//Load the data and convert into Datatable
+					//Load the data and convert into DataTable
 					if(contactDs.Tables.Count > 0) {
 						foreach(DataRow drContact in contactDs.Tables[0].Rows){   	
 							sysStr = "Read User's New Contact Group ID";
@@ -758,7 +758,7 @@ namespace MigrationTool_01 {
 					string ufolderFileName = xsrcPath + "\\RF_USER_MSG_FOLDER.xml";            
 					DataSet folderDs =new DataSet();
 					folderDs.ReadXml(ufolderFileName);      
-					//Load the data and convert into Datatable
+					//Load the data and convert into DataTable
 					if(folderDs.Tables.Count > 0) {
 						foreach(DataRow drFolder in folderDs.Tables[0].Rows){              
 							sysStr = "Read User's message parent folder ID";
@@ -962,7 +962,7 @@ namespace MigrationTool_01 {
 						string msgXsactFileName = xsrcPath + "\\RF_MSG_XSACT." + (xXsactFileNo) + ".xml"; 		
 						DataSet msgXsactDs =new DataSet();
 						msgXsactDs.ReadXml(msgXsactFileName); 
-						//Load the data and convert into Datatable
+						//Load the data and convert into DataTable
 						if(msgXsactDs.Tables.Count > 0) {
 							foreach(DataRow drXsact in msgXsactDs.Tables[0].Rows){
 								int xMsgTypeID = -1;
@@ -1016,7 +1016,7 @@ namespace MigrationTool_01 {
 											MyCommand1.Parameters["@xDestFilePath"].Direction = System.Data.ParameterDirection.Output;
 											MyCommand1.CommandTimeout = 300;
 											MyCommand1.ExecuteNonQuery();
-											long xCreateMsgID = (long)MyCommand1.Parameters["@xMsgTransactID"].Value;
+											long xMsgTransactID = (long)MyCommand1.Parameters["@xMsgTransactID"].Value;
 											path = System.Convert.ToString(MyCommand1.Parameters["@xDestFilePath"].Value);												
 											MyCommand1.Parameters.Clear();
 											MyCommand1.Dispose();
@@ -1041,14 +1041,14 @@ namespace MigrationTool_01 {
 											MyCommand3.Parameters["@xDestFilePath"].Direction = System.Data.ParameterDirection.Output;
 											MyCommand3.CommandTimeout = 300;
 											MyCommand3.ExecuteNonQuery();
-											long xCreateMsgID = (long)MyCommand3.Parameters["@xMsgTransactID"].Value;
+											long xMsgTransactID = (long)MyCommand3.Parameters["@xMsgTransactID"].Value;
 											path = System.Convert.ToString(MyCommand3.Parameters["@xDestFilePath"].Value);												
 											MyCommand3.Parameters.Clear();
 											MyCommand3.Dispose();
 										}
 										fileName = System.Convert.ToString(drXsact["xMsgID"]) + ".tif";
 									
-										//copying temporary movement of images
+										//moving the image into its storage folder
 										if (path != "") { 
 											sysStr = "Check if source image file does exists";
 											if (System.IO.File.Exists(imageSourcePath + @"\" + fileName)) {
@@ -1103,7 +1103,7 @@ namespace MigrationTool_01 {
 						string msgXmitFileName = xsrcPath + "\\RF_MSG_XMIT." + (xXmitFileNo) + ".xml";            
 						DataSet msgXmitDs =new DataSet();
 						msgXmitDs.ReadXml(msgXmitFileName);      
-						//Load the data and convert into Datatable
+						//Load the data and convert into DataTable
 						if(msgXmitDs.Tables.Count > 0) {
 							foreach(DataRow drXmit in msgXmitDs.Tables[0].Rows){
 								System.Windows.Forms.Application.DoEvents();
@@ -1162,7 +1162,7 @@ namespace MigrationTool_01 {
 					netPrinterDs.ReadXml(netPrinterFileName);
 					SqlConnection sqlConn = new SqlConnection(ImportRF.ImportConnString(DataSource,dbName));
 					sqlConn.Open();
-					//Load the data and convert into Datatable
+					//Load the data and convert into DataTable
 					if(netPrinterDs.Tables.Count > 0) {
 						foreach(DataRow drPrinter in netPrinterDs.Tables[0].Rows){
 							MyCommand2 = new SqlCommand(ImportWelsaRixSQL.fxsp_Printer_cr(),sqlConn);

@@ -782,7 +782,7 @@ namespace MigrationTool_01
                                         inUser3.Parameters.Clear();
                                         inUser3.Dispose();
                                     }
-                                    //import tbl_domains_links_DOCFOLDER
+                                    //import tb_Imp_Users_Docs_Folders
                                     SqlCommand inUser4 = new SqlCommand(ImportWelsaRixSQL.tbImpUserDocFolderInsert(), welsarix2007);
                                     inUser4.Parameters.Add("@xOldDocFolderID", SqlDbType.BigInt).Value = Convert.ToInt64(xmlImp_user["xFolderID"]);
                                     inUser4.Parameters.Add("@xNewDocFolderID", SqlDbType.BigInt).Value = (newdocfolderid);
@@ -1538,7 +1538,7 @@ namespace MigrationTool_01
 
                                 oldpfolderid = Convert.ToInt64(xmlImp_userfolder[0]);
 
-                                // Import: tbl_Messages_PFolders_Links(inPFolder1)
+                                // Import: tb_Imp_PFolder_Links
                                 SqlCommand inPFolder2 = new SqlCommand(ImportWelsaRixSQL.tbImpPFolderLinksInsert(), welsarix2007);
                                 inPFolder2.Parameters.Add("@xOldPFolderID", SqlDbType.BigInt).Value = oldpfolderid;
                                 inPFolder2.Parameters.Add("@xNewPFolderID", SqlDbType.BigInt).Value = newpfolderid;
@@ -1603,9 +1603,9 @@ namespace MigrationTool_01
                                                 inMsgTemp2.Parameters.Add("@xCallingNumber", SqlDbType.NVarChar, 100).Value = xmlImp7["xSenderDisplayName"];
                                                 if (xmlImp7["xDBCreateDT"] == String.Empty)
                                                 {
-                                                    // An empty creation date is sent as SQL NULL.
-                                                    // Convert.ToDateTime would give DateTime.MinValue,
-                                                    // which is outside the SQL datetime range.
+                                                    // An empty creation date is sent as SQL NULL;
+                                                    // Convert.ToDateTime would throw a
+                                                    // FormatException on it.
                                                     inMsgTemp2.Parameters.Add("@xCrDate", SqlDbType.DateTime).Value = System.DBNull.Value;
                                                 }
                                                 else
@@ -2240,7 +2240,7 @@ namespace MigrationTool_01
                         xmlImp16.Close();
                         logCreate("[IMPORT ROUTE IB] : Done" + "\r\n", logFileDest);
                     }
-                    //23. Email Mapping
+                    // Email Mapping
 
                     if (Convert.ToBoolean(iConfig[15]))
                     {
@@ -2300,7 +2300,7 @@ namespace MigrationTool_01
                         xmlImp21.Close();
                         logCreate("[IMPORT DOMAIN EMAIL MAPS] : Done" + "\r\n", logFileDest);
                     }
-                    //24. Network Printer
+                    // Network Printer
 
                     if (Convert.ToBoolean(iConfig[16]))
                     {
