@@ -64,11 +64,10 @@ namespace SqlServerStandIn
                 foreach (var p in ps)
                 {
                     var clientT = TType.Parse(p.TypeDecl, -1);
-                    var rp = p;
                     args.Add(new Arg
                     {
                         Name = p.Name ?? "", V = Val.FromClr(p.Value), T = clientT, Out = p.IsOutput, Default = p.IsDefault,
-                        Back = (v, t) => rp.Value = Val.ToClr(Val.Conv(v, t, clientT), clientT)
+                        Back = (v, t) => p.Value = Val.ToClr(Val.Conv(v, t, clientT), clientT)
                     });
                 }
                 Call(procName, args, true);

@@ -185,7 +185,7 @@ namespace SqlServerStandIn
                     try { ot.WriteValue(w, ps[i].Value); }
                     catch (Exception e)
                     {
-                        // Conversion failed: send a typed NULL instead (the error goes in as a message).
+                        // Conversion failed: send a typed NULL instead (the error goes to the stand-in's stderr).
                         w.Ms.SetLength(mark); w.Ms.Position = mark;
                         ot.WriteValue(w, null);
                         Console.Error.WriteLine("RETURNVALUE " + ps[i].Name + ": " + e.Message);
@@ -223,7 +223,6 @@ namespace SqlServerStandIn
 
         bool Login(byte[] msg)
         {
-            var r = new TdsReader(msg);
             tdsVersion = BitConverter.ToUInt32(msg, 4);
             if ((tdsVersion >> 24) < 0x70 || (tdsVersion >> 24) > 0x74) tdsVersion = 0x74000004;
             int ibDb = BitConverter.ToUInt16(msg, 68), cchDb = BitConverter.ToUInt16(msg, 70);

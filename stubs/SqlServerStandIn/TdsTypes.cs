@@ -105,7 +105,7 @@ namespace SqlServerStandIn
                     return data.Length == 1 ? data[0] : data.Length == 2 ? BitConverter.ToInt16(data, 0)
                         : data.Length == 4 ? BitConverter.ToInt32(data, 0) : (object)BitConverter.ToInt64(data, 0);
                 case BITN: return data[0] != 0;
-                case FLTN: return data.Length == 4 ? (double)BitConverter.ToSingle(data, 0) : BitConverter.ToDouble(data, 0);
+                case FLTN: return data.Length == 4 ? BitConverter.ToSingle(data, 0) : BitConverter.ToDouble(data, 0);
                 case DATETIMN: return Base1900.AddDays(BitConverter.ToInt32(data, 0)).AddTicks((long)Math.Round(BitConverter.ToUInt32(data, 4) * (10000000.0 / 300)));
                 case NVARCHAR: return Encoding.Unicode.GetString(data);
                 default: return Ansi.GetString(data);
